@@ -1,0 +1,559 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Serilog.Context;
+using GalvoLin.Models;
+using GalvoLin.RequestModels;
+using GalvoLin.Repositories;
+using LanlenorDbService.Modules;
+using Couchbase.Lite;
+
+
+using Newtonsoft.Json;
+using System.Security.Claims;
+using GalvoLin.Modules;
+
+namespace GalvoLin.Controllers
+{
+    [Route("api/transaction")]
+    [ApiController]
+    [Authorize]
+    public class TransactionController : ControllerBase
+    {
+
+        private readonly Collection _collection;
+        private readonly ILogger<StoreExpenseController> _logger;
+
+        private readonly TransactionRepo _transactionRepo;
+
+        public TransactionController(TransactionRepo transactionRepo, DatabaseModule databaseModule, ILogger<StoreExpenseController> logger)
+        {
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+
+            _transactionRepo = transactionRepo;
+
+            Database _database = databaseModule.GetDatabase();
+            _collection = _database.GetDefaultCollection();
+        }
+
+        [HttpPost("search-invoice")]
+       [AllowAnonymous]
+       public IActionResult SearchInvoice([FromForm] SearchTransactionRequest request)
+        {
+            try
+            {
+                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
+                 string _storeId = storeClaim?.Value ?? "3221";
+
+                 DateTime today = DateTime.Now;
+                 DateTime firstDayOfCurrentMonth = new DateTime(today.Year, today.Month, 1);
+                 DateTime lastDayOfCurrentMonth = firstDayOfCurrentMonth.AddMonths(1).AddDays(-1);
+
+
+                 string storeCode = request.store_code ?? _storeId;
+                 string invoiceid = request.invoice_id ?? string.Empty;
+                 string filterType = request.filter_type ?? string.Empty;
+                 string dateFrom = request.date_from ?? firstDayOfCurrentMonth.ToString("yyyy-MM-dd");
+                 string dateTo = request.date_to ?? lastDayOfCurrentMonth.ToString("yyyy-MM-dd");
+                 string dateFilter = request.date_filter ?? string.Empty;
+
+                 var invoices = _transactionRepo.GetCustomerOrders(invoiceid, filterType, storeCode, dateFrom, dateTo);
+
+
+                 var data = invoices;
+                 var response = new { date_from = dateFrom, date_to = dateTo, invoices = data };
+
+                 return ResponseHelper.OkResponse(response, "");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("single-invoice")]
+       [AllowAnonymous]
+       public IActionResult SingleInvoice([FromForm] GeneralFormRequest request)
+        {
+            try
+            {
+
+                string invoiceid = request.id ?? string.Empty;
+
+                var invoices = _transactionRepo.GetSingleInvoice(invoiceid);
+
+                return ResponseHelper.OkResponse(invoices, "");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+                [HttpPost("invoice-details")]
+       [AllowAnonymous]
+       public IActionResult InvoiceDetails([FromForm] GeneralFormRequest request)
+        {
+            try
+            {
+
+                string invoiceid = request.id ?? string.Empty;
+
+                var generate_invoice = _transactionRepo.GetInvoiceDetails(invoiceid);
+
+                  var scheduleId   = generate_invoice?.Invoice?.Id;
+                  var scheduleName = generate_invoice?.Schedule?.ScheduleName;
+                  var customerName = generate_invoice?.Invoice?.Customer;
+                  var customerTel = generate_invoice?.Invoice?.CustomerTel;
+                  var referalOrCorp = generate_invoice?.Invoice?.ReferalOrCorp;
+                  var accountType = generate_invoice?.Invoice?.AccountType;
+                  var referalOrCorpId = generate_invoice?.Invoice?.ReferalOrCorpId;
+                  var description = generate_invoice?.Invoice?.Description;
+                  var defectReason = generate_invoice?.Invoice?.DefectReason;
+                  var dueTime = generate_invoice?.Invoice?.DueTime;
+                  var dueDate = generate_invoice?.Invoice?.DueDate;
+                  var discountMethod = generate_invoice?.Invoice?.DiscountMethod;
+                  var discount  =  generate_invoice?.Invoice?.Discount;
+                  var totalQty = generate_invoice?.Invoice?.TotalQty;
+                  var totalBill = generate_invoice?.Invoice?.TotalBill;
+                  var totalAfterDisc = generate_invoice?.Invoice?.TotalAfterDisc;
+                  var totalDiscount = generate_invoice?.Invoice?.TotalDiscount;
+                  var taxCode = generate_invoice?.Invoice?.TaxCode;
+                  var canadaExempt = generate_invoice?.Invoice?.CanadaExempt;
+                  var provinceExempt = generate_invoice?.Invoice?.ProvinceExempt;
+                  var invoiceServices = generate_invoice?.Invoice?.InvoiceServices;
+                  var pickupName = generate_invoice?.Invoice?.PickupName;
+                  var customerSignature  =  generate_invoice?.Invoice?.CustomerSignature;
+                  var invoice   = generate_invoice?.Invoice;
+                  var fitNames  =  generate_invoice?.FitNames;
+    
+    
+                 var data = new
+                 {
+                    scheduleId   = scheduleId,
+                    scheduleName = scheduleName,
+                    customerName = customerName,
+                    customerTel = customerTel,
+                    referalOrCorp = referalOrCorp,
+                    accountType = accountType,
+                    referalOrCorpId = referalOrCorpId,
+                    description = description,
+                    defectReason = defectReason,
+                    dueTime = dueTime,
+                    dueDate = dueDate,
+                    discountMethod = discountMethod,
+                    discount = discount,
+                    totalQty = totalQty,
+                    totalBill = totalBill,
+                    totalAfterDisc = totalAfterDisc,
+                    totalDiscount = totalDiscount,
+                    taxCode = taxCode,
+                    canadaExempt = canadaExempt,
+                    provinceExempt = provinceExempt,
+                    invoiceServices = invoiceServices,
+                    pickupName = pickupName,
+                    customerSignature = customerSignature,
+                    invoice = invoice,
+                    fitNames = fitNames
+                 };
+
+                return ResponseHelper.OkResponse(data, "");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        
+       [HttpPost("redo-reason-list")]
+       [AllowAnonymous]
+       public IActionResult GetRedoReasonList([FromForm] SearchForm request)
+        {
+            try
+            {
+
+                string keyword = request.keyword ?? string.Empty;
+
+                var redo_reason = _transactionRepo.GetRedoReasonList(keyword);
+
+                return ResponseHelper.OkResponse(redo_reason, "");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("void-invoice")]
+       [AllowAnonymous]
+       public IActionResult VoidInvoice([FromForm] VoidReceiptRequest request)
+        {
+            try
+            {
+                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
+                 string _storeId = storeClaim?.Value ?? "3221";
+
+                 string _void_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                 string inv_status = request.inv_status;
+
+                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.VoidReceiptModel();
+                 var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
+
+                 if(!string.IsNullOrEmpty(request.order_items))
+                 {
+                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.VoidReceiptModel>(request.order_items);
+                    if(voidModel != null)
+                    {
+                        voidModel.VoidId = _void_id;
+                        voidModel.Id = _void_id;
+                        void_receipt = voidModel;
+                    }
+                 }
+
+                 if(!string.IsNullOrEmpty(request.customer_receipt))
+                 {
+                    var customerModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.InvoiceModel.InvoiceModel>(request.customer_receipt);
+                    if(customerModel != null)
+                    {
+                        customerModel.Status = inv_status;
+                        customer_invoice = customerModel;
+                    }
+                 }
+                
+                bool void_status =  _transactionRepo.VoidReceipt(void_receipt, customer_invoice);
+
+                if(void_status )
+                {
+                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with void successfully");
+                }else{
+                    return ResponseHelper.ErrorResponse("Invoice cannot marked with voide");
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("redo-invoice")]
+       [AllowAnonymous]
+       public IActionResult RedoInvoice([FromForm] VoidReceiptRequest request)
+        {
+            try
+            {
+                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
+                 string _storeId = storeClaim?.Value ?? "3221";
+
+                 string _redo_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                 string inv_status = request.inv_status;
+
+                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel();
+                 var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
+
+                 if(!string.IsNullOrEmpty(request.order_items))
+                 {
+                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel>(request.order_items);
+                    if(voidModel != null)
+                    {
+                        voidModel.RedoId = _redo_id;
+                        voidModel.Id = _redo_id;
+                        void_receipt = voidModel;
+                    }
+                 }
+
+                 if(!string.IsNullOrEmpty(request.customer_receipt))
+                 {
+                    var customerModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.InvoiceModel.InvoiceModel>(request.customer_receipt);
+                    if(customerModel != null)
+                    {
+                        customerModel.Status = inv_status;
+                        customer_invoice = customerModel;
+                    }
+                 }
+                
+                bool void_status =  _transactionRepo.RedoReceipt(void_receipt, customer_invoice);
+
+                if(void_status )
+                {
+                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with redo successfully");
+                }else{
+                    return ResponseHelper.ErrorResponse("Invoice cannot marked with redo");
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("refund-invoice")]
+       [AllowAnonymous]
+       public IActionResult RefundInvoice([FromForm] VoidReceiptRequest request)
+        {
+            try
+            {
+                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
+                 string _storeId = storeClaim?.Value ?? "3221";
+
+                 string _refund_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                 string inv_status = request.inv_status;
+
+                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel();
+                 var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
+                 var drawer_history = new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel();
+
+                 if(!string.IsNullOrEmpty(request.order_items))
+                 {
+                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel>(request.order_items);
+                    if(voidModel != null)
+                    {
+                        voidModel.RefundId = _refund_id;
+                        voidModel.Id = _refund_id;
+                        void_receipt = voidModel;
+                    }
+                 }
+
+                 if(!string.IsNullOrEmpty(request.customer_receipt))
+                 {
+                    var customerModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.InvoiceModel.InvoiceModel>(request.customer_receipt);
+                    if(customerModel != null)
+                    {
+                        customerModel.Status = inv_status;
+                        customer_invoice = customerModel;
+                    }
+                 }
+
+                 if(request.drawer_status == "Yes")
+                 {
+                     string _drawer_history_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                     drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
+                            Id = _drawer_history_id,
+                            EmployeeId =  void_receipt.Description,
+                            BranchId = _storeId,
+                            Date = UtilityHelpers.GetDateToday(),
+                            Time = UtilityHelpers.GetCurrentTime(),
+                            Reason = void_receipt.Description,
+                            Source ="refund",
+                            UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
+                            Type = "store_drawer_history"
+                      };
+                 }
+                
+                bool void_status =  _transactionRepo.RefundReceipt(void_receipt, customer_invoice, drawer_history);
+
+                if(void_status )
+                {
+                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with refund successfully");
+                }else{
+                    return ResponseHelper.ErrorResponse("Invoice cannot marked with refund");
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("buyback-invoice")]
+       [AllowAnonymous]
+       public IActionResult BuyBackInvoice([FromForm] VoidReceiptRequest request)
+        {
+            try
+            {
+                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
+                 string _storeId = storeClaim?.Value ?? "3221";
+
+                 string _refund_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                 string inv_status = request.inv_status;
+
+                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel();
+                 var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
+                 var drawer_history = new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel();
+
+                 if(!string.IsNullOrEmpty(request.order_items))
+                 {
+                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel>(request.order_items);
+                    if(voidModel != null)
+                    {
+                        voidModel.Id = _refund_id;
+                        void_receipt = voidModel;
+                    }
+                 }
+
+                 if(!string.IsNullOrEmpty(request.customer_receipt))
+                 {
+                    var customerModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.InvoiceModel.InvoiceModel>(request.customer_receipt);
+                    if(customerModel != null)
+                    {
+                        customerModel.Status = inv_status;
+                        customer_invoice = customerModel;
+                    }
+                 }
+
+                 if(request.drawer_status == "Yes")
+                 {
+                     string _drawer_history_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                     drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
+                            Id = _drawer_history_id,
+                            EmployeeId =  void_receipt.EmployeeId,
+                            BranchId = _storeId,
+                            Date = UtilityHelpers.GetDateToday(),
+                            Time = UtilityHelpers.GetCurrentTime(),
+                            Reason = void_receipt.Reason,
+                            Source ="buyback",
+                            UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
+                            Type = "store_drawer_history"
+                      };
+                 }
+                
+                bool void_status =  _transactionRepo.BuyBackReceipt(void_receipt, customer_invoice, drawer_history);
+
+                if(void_status )
+                {
+                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with Buyback successfully");
+                }else{
+                    return ResponseHelper.ErrorResponse("Invoice cannot marked with Buyback");
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+
+         [HttpPost("receipt-history")]
+       [AllowAnonymous]
+       public IActionResult ReceiptHistory([FromForm] GeneralFormRequest request)
+        {
+            try
+            {
+
+                 string invoice_id = request.id ?? string.Empty;
+                 var history =  _transactionRepo.GetInvoiceHistory(invoice_id);
+
+                 var data = new
+                 {
+                     InvoiceProcess = history?.InvoiceProcess,
+                     InvoiceTransaction = history?.InvoiceTransaction
+
+                 };
+
+                return ResponseHelper.OkResponse(data, "");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("save-signature")]
+       [AllowAnonymous]
+       public IActionResult SaveSignature([FromForm] CustomerSignatureRequest request)
+        {
+            try
+            {
+
+                 string invoiceId = request.invoice_id??string.Empty;
+                 string customerSignature = request.save_customer_signature??string.Empty;
+                 string customerPickUpName = request.customer_pickup_name??string.Empty;
+                 
+
+                 bool rs =  _transactionRepo.SaveCustomerSignature(invoiceId, customerSignature, customerPickUpName);
+
+                if (rs == true){
+                    return ResponseHelper.OkResponse("", "Customer signature saved successfully");
+                }else{
+                    return ResponseHelper.ErrorResponse("Failed to save customer signature");
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+
+        [HttpPost("checkout-invoice")]
+       [AllowAnonymous]
+       public IActionResult CheckOutInvoice([FromForm] CheckOutReceiptRequest request)
+        {
+            try
+            {
+                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
+                 string _storeId = storeClaim?.Value ?? "3221";
+
+                 string _invoiceId = request.invoice_id??string.Empty;
+
+                 var order_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
+                 var history = new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel();
+
+                 if(!string.IsNullOrEmpty(request.receipt))
+                 {
+                    var inv_data = JsonConvert.DeserializeObject<GalvoLin.Models.Core.InvoiceModel.InvoiceModel>(request.receipt);
+                    if(inv_data != null)
+                    {
+                        order_invoice = inv_data;
+                    }
+                 }
+
+                 if(request.drawer_status == "Yes")
+                 {
+                     string _drawer_history_id = UtilityHelpers.GenerateUniqueID(_storeId);
+
+                     history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
+                            Id = _drawer_history_id,
+                            EmployeeId =  order_invoice.EmployeeId,
+                            BranchId = _storeId,
+                            Date = UtilityHelpers.GetDateToday(),
+                            Time = UtilityHelpers.GetCurrentTime(),
+                            Reason = "checkout receipt no "+_invoiceId,
+                            Source ="checkout",
+                            UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
+                            Type = "store_drawer_history"
+                      };
+                 }
+                
+                bool status =  _transactionRepo.CheckOutReceipt(order_invoice, history );
+
+                if(status )
+                {
+                    return ResponseHelper.OkResponse("", "Invoice checked out successfully");
+                }else{
+                    return ResponseHelper.ErrorResponse("Invoice cannot checked out successfully");
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error retrieving store deposits.");
+                return ResponseHelper.ErrorResponse(ex.Message);
+            }
+        }
+        
+    }
+}

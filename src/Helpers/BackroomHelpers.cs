@@ -1,0 +1,400 @@
+using Newtonsoft.Json;
+using GalvoLin.Models;
+using GalvoLin.Models.Core.InvoiceModel;
+
+namespace GalvoLin.Helpers;
+
+/// <summary>
+/// Provides helper methods for processing data related to backroom operations.
+/// </summary>
+public static class BackroomHelpers
+{
+    /// <summary>
+    /// Processes orders of the week and generates a list of BkrWeekOrdersModel.
+    /// </summary>
+    /// <param name="orders">The list of orders.</param>
+    /// <param name="weekDates">The dictionary containing the dates of the week.</param>
+    /// <param name="status">The status of the orders.</param>
+    /// <returns>A list of BkrWeekOrdersModel representing the orders of the week.</returns>
+    public static List<BkrWeekOrdersModel> ProcessOrdersOfWeek(List<InvoiceModel> orders, Dictionary<string, string> weekDates, string status)
+    {
+        var weekList = GetSortedWeekDays(weekDates);
+
+        // Initialize the result list with nested model
+        var weekOrders = new List<BkrWeekOrdersModel>();
+
+        foreach (var date in weekList ?? new List<BkrWeekDatesModel>())
+        {
+            // Initialize variables
+            double dayTotal = 0.0;
+            var dayOrders = new List<BkrUnNestInvoiceModel>();
+
+            if (orders != null && orders.Count > 0)
+            {
+                foreach (var inv in orders)
+                {
+                    List<InvoiceService> services = inv.InvoiceServices ?? new List<InvoiceService>();
+
+                    foreach (var eachService in services)
+                    {
+                        if (status == "dryCleaning") // List only the dry cleaning services
+                        {
+                            if (eachService.ServiceId == "12") // only dry cleaning services
+                            {
+                                string prodDueDate = GetProductionDate(eachService, inv);
+
+                                if (date.WeekDate == prodDueDate)
+                                {
+                                    double b = Convert.ToDouble(eachService.TotalBill);
+                                    dayTotal += b;
+
+                                    if (eachService.Express == "express")
+                                    {
+                                        string danger = CheckAlertNessOfOrder(prodDueDate, eachService.DueTime);
+
+                                        var order = new BkrUnNestInvoiceModel()
+                                        {
+                                            invoiceId = inv.Id,
+                                            cusId = inv.CusId,
+                                            status = eachService.WorkingStatus,
+                                            invStatus = inv.Status,
+                                            totalBill = inv.TotalBill,
+                                            customer = inv.Customer,
+                                            dueDate = inv.DueDate,
+                                            dueTime = inv.DueTime,
+                                            prodDate = prodDueDate,
+                                            completedNotification = inv.CompletedNotification,
+                                            sDueDate = eachService.DueDate,
+                                            sDueTime = eachService.DueTime,
+                                            sProdDate = eachService.ProdDueDate,
+                                            salesId = eachService.Id,
+                                            expressNotification = eachService.ExpressNotification,
+                                            serviceId = eachService.ServiceId,
+                                            serviceTotal = eachService.TotalBill,
+                                            express = eachService.Express,
+                                            danger = danger
+                                        };
+                                        order.totalBill = b;
+
+                                        dayOrders.Add(order);
+                                    }
+                                    else
+                                    {
+                                        // Check if a non-express order with the same inv id was already added
+                                        var ef = dayOrders.Where(e => e.invoiceId == inv.Id && e.express == "no").ToList();
+                                        if (!ef.Any())
+                                        {
+                                            string danger = CheckAlertNessOfOrder(prodDueDate, inv.DueTime);
+
+                                            var order = new BkrUnNestInvoiceModel()
+                                            {
+                                                invoiceId = inv.Id,
+                                                cusId = inv.CusId,
+                                                status = eachService.WorkingStatus,
+                                                invStatus = inv.Status,
+                                                totalBill = inv.TotalBill,
+                                                customer = inv.Customer,
+                                                dueDate = inv.DueDate,
+                                                dueTime = inv.DueTime,
+                                                prodDate = prodDueDate,
+                                                completedNotification = inv.CompletedNotification,
+                                                sDueDate = eachService.DueDate,
+                                                sDueTime = eachService.DueTime,
+                                                sProdDate = eachService.ProdDueDate,
+                                                salesId = eachService.Id,
+                                                expressNotification = eachService.ExpressNotification,
+                                                serviceId = eachService.ServiceId,
+                                                serviceTotal = eachService.TotalBill,
+                                                express = eachService.Express,
+                                                danger = danger
+                                            };
+                                            order.totalBill = b;
+
+                                            dayOrders.Add(order);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        else // just normal orders
+                        {
+                            if (eachService.WorkingStatus == status)
+                            {
+                                string prodDueDate = GetProductionDate(eachService, inv);
+
+                                if (date.WeekDate == prodDueDate)
+                                {
+                                    // Avoid adding over the day total
+                                    if (eachService.ServiceId != "11" && eachService.ServiceId != "12")
+                                    {
+                                        if (eachService.TotalBill != null)
+                                        {
+                                            double b = Convert.ToDouble(eachService.TotalBill);
+                                            dayTotal += b;
+                                        }
+                                    }
+
+                                    if (eachService.Express == "express")
+                                    {
+                                        string danger = CheckAlertNessOfOrder(prodDueDate, eachService.DueTime);
+
+                                        var order = new BkrUnNestInvoiceModel()
+                                        {
+                                            invoiceId = inv.Id,
+                                            cusId = inv.CusId,
+                                            status = eachService.WorkingStatus,
+                                            invStatus = inv.Status,
+                                            totalBill = inv.TotalBill,
+                                            customer = inv.Customer,
+                                            dueDate = inv.DueDate,
+                                            dueTime = inv.DueTime,  
+                                            prodDate = prodDueDate,
+                                            completedNotification = inv.CompletedNotification,
+                                            sDueDate = eachService.DueDate,
+                                            sDueTime = eachService.DueTime,
+                                            sProdDate = eachService.ProdDueDate,
+                                            salesId = eachService.Id,
+                                            expressNotification = eachService.ExpressNotification,
+                                            serviceId = eachService.ServiceId,
+                                            serviceTotal = eachService.TotalBill,
+                                            express = eachService.Express,
+                                            danger = danger
+                                        };
+
+                                        dayOrders.Add(order);
+                                    }
+                                    else
+                                    {
+                                        // Check if a non-express order with the same inv id was already added
+                                        var ef = dayOrders.Where(e => e.invoiceId == inv.Id && e.express == "no").ToList();
+                                        if (!ef.Any())
+                                        {
+                                            string danger = CheckAlertNessOfOrder(prodDueDate, eachService.DueTime);
+                                            
+                                            var order = new BkrUnNestInvoiceModel()
+                                            {
+                                                invoiceId = inv.Id,
+                                                cusId = inv.CusId,
+                                                status = eachService.WorkingStatus,
+                                                invStatus = inv.Status,
+                                                totalBill = inv.TotalBill,
+                                                customer = inv.Customer,
+                                                dueDate = inv.DueDate,
+                                                dueTime = inv.DueTime,
+                                                prodDate = prodDueDate,
+                                                completedNotification = inv.CompletedNotification,
+                                                sDueDate = eachService.DueDate,
+                                                sDueTime = eachService.DueTime,
+                                                sProdDate = eachService.ProdDueDate,
+                                                salesId = eachService.Id,
+                                                expressNotification = eachService.ExpressNotification,
+                                                serviceId = eachService.ServiceId,
+                                                serviceTotal = eachService.TotalBill,
+                                                express = eachService.Express,
+                                                danger = danger
+                                            };
+
+                                            dayOrders.Add(order);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+            var dayOrder = new BkrWeekOrdersModel()
+            {
+                rDate = date.WeekDate,
+                dayTotal = dayTotal,
+                order = dayOrders
+            };
+
+            weekOrders.Add(dayOrder);
+        }
+
+        return weekOrders;
+    }
+
+    /// <summary>
+    /// Checks the alert status of an order based on its production date and due time.
+    /// </summary>
+    /// <param name="pD">Production date of the order.</param>
+    /// <param name="dT">Due time of the order.</param>
+    /// <returns>The alert status of the order.</returns>
+    public static string CheckAlertNessOfOrder(string pD, string dT)
+    {
+        try
+        {
+            DateTime orderCreateDate = DateTime.Now;
+            DateTime prodDate = DateTime.Parse(pD);
+            var dangerStatus = string.Empty;
+
+            // Production date is already past
+            if (orderCreateDate.Date > prodDate.Date)
+            {
+                // Move to danger to not completed
+                dangerStatus = "over";
+            }
+            // If the dates are the same check if valid due date time
+            else if (orderCreateDate.Date == prodDate.Date)
+            {
+                // Convert order due time to time only
+                TimeSpan timeSpan;
+                if (TimeSpan.TryParse(dT, out timeSpan))
+                {
+                    int timeLeft = (timeSpan - orderCreateDate.TimeOfDay).Hours;
+
+                    if (timeLeft > 3) // if greater than 3 hours
+                    {
+                        dangerStatus = "has_time";
+                    }
+                    else
+                    {
+                        dangerStatus = "over";
+                    }
+                }
+                else
+                {
+                    dangerStatus = "over";
+                }
+            }
+            // Order create date is less than the prod date
+            // This is a valid order that has time
+            else if (orderCreateDate < prodDate)
+            {
+                dangerStatus = "has_time";
+            }
+
+            return dangerStatus;
+        }
+        catch
+        {
+            return string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Gets the production date of a service based on its express status and due date.
+    /// </summary>
+    /// <param name="ins">The invoice service.</param>
+    /// <param name="invoice">The invoice model.</param>
+    /// <returns>The production date of the service.</returns>
+    public static string GetProductionDate(InvoiceService ins, InvoiceModel invoice)
+    {
+        try
+        {
+            string koher = string.Empty;
+
+            if (ins.Express == "express")
+            {
+                // Give prodDueDate priority
+                if (ins.ProdDueDate != null)
+                {
+                    koher = ins.ProdDueDate ?? string.Empty;
+                }
+                else
+                {
+                    koher = ins.DueDate ?? string.Empty;
+                }
+            }
+            else
+            {
+                if (invoice.ProdDate != null)
+                {
+                    koher = invoice.ProdDate ?? string.Empty;
+                }
+                else
+                {
+                    koher = invoice.DueDate ?? string.Empty;
+                }
+            }
+
+            return koher;
+        }
+        catch
+        {
+            return string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Sorts the week days and returns a list of BkrWeekDatesModel.
+    /// </summary>
+    /// <param name="weeks">The dictionary containing the dates of the week.</param>
+    /// <returns>A list of BkrWeekDatesModel representing the sorted week days.</returns>
+    public static List<BkrWeekDatesModel> GetSortedWeekDays(Dictionary<string, string> weeks)
+    {
+        var list = new List<BkrWeekDatesModel>();
+
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["sunday"] });
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["monday"] });
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["tuesday"] });
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["wednesday"] });
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["thursday"] });
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["friday"] });
+        list.Add(new BkrWeekDatesModel() { WeekDate = weeks["saturday"] });
+
+        return list;
+    }
+
+    /// <summary>
+    /// Extracts invoice service based on the provided data.
+    /// </summary>
+    /// <param name="data">The invoice service data.</param>
+    /// <param name="workingStatus">The working status.</param>
+    /// <param name="reqType">The request type.</param>
+    /// <returns>The extracted invoice service as a BkrOrderModel.</returns>
+    public static BkrOrderModel ExtractInvoiceService(List<Dictionary<string, object>> data, string workingStatus, string reqType)
+    {
+        var orderServices = new BkrOrderModel();
+
+        if (data != null)
+        {
+            var invoice = new InvoiceModel();
+            var orderService = new List<BkrOrderServiceModel>();
+
+            foreach (var eachData in data)
+            {
+                var invoiceMap = (eachData.ContainsKey("invoice") ? eachData["invoice"] as Dictionary<string, object> : null) ?? new Dictionary<string, object>();
+
+                var jsonInvoice = JsonConvert.SerializeObject(invoiceMap);
+                
+                invoice = JsonConvert.DeserializeObject<InvoiceModel>(jsonInvoice) ?? new InvoiceModel();
+                var invoServices = invoice.InvoiceServices ?? new List<InvoiceService>();
+                foreach (var service in invoServices)
+                {
+                    var workStat = service.WorkingStatus ?? string.Empty;
+                    var req = service.Express ?? string.Empty;
+                    var servId = service.ServiceId ?? string.Empty;
+                    var serviceId = eachData.ContainsKey("service_id")
+                            ? eachData["service_id"]?.ToString() ?? ""
+                            : "";
+
+                    if (workStat == workingStatus && req == reqType && servId == serviceId)
+                    {
+                        var imageService = new ServiceModel();
+                        imageService.Picture = eachData.ContainsKey("image")
+                                    ? eachData["image"]?.ToString() ?? ""
+                                    : "";
+
+
+                        var order = new BkrOrderServiceModel()
+                        {
+                            InvoiceService = service,
+                            Service = imageService
+                        };
+
+                        orderService.Add(order);
+                    }
+                }
+            }
+
+            orderServices.Invoice = invoice;
+            orderServices.OrderService = orderService.AsEnumerable().Reverse().ToList();
+        }
+
+        return orderServices;
+    }
+}
