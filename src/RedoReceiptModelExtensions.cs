@@ -2,7 +2,7 @@ using Couchbase.Lite;
 using GalvoLin.Modules;
 using System;
 using System.Linq;
-using static GalvoLin.Models.Core.InvoiceModel;
+using GalvoLin.Models.Core.InvoiceModel;
 
 namespace GalvoLin;
 /// <summary>

@@ -79,7 +79,7 @@ namespace GalvoLin.Controllers
                 var _ress = query.Execute();
 
                 List<Dictionary<string, object>?> results = _ress
-                .Select(result => result.ToDictionary() as Dictionary<string, object>?)
+                .Select(result => result.ToDictionary() as Dictionary<string, object>)
                 .ToList();
 
                 return ResponseHelper.OkResponse(results, "");

@@ -14,7 +14,6 @@ using GalvoLin.RequestModels;
 using GalvoLin.Modules;
 using LanlenorDbService.Modules;
 using GalvoLin.Models;
-using GalvoLin.Services;
 
 namespace GalvoLin.Controllers
 {

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using System.Security.Claims;
 using GalvoLin.Repositories;
 using System.Runtime.Versioning;
-using GalvoLin.Modules.Enumerations;
 
 namespace GalvoLin.Controllers
 {

@@ -41,9 +41,9 @@ namespace GalvoLin.Controllers
                 string pos_id = "", store_id = "", gateway_ip = "", language = "";
 
                 // 2. Check if the file exists
-                if (File.Exists(filePath))
+                if (System.IO.File.Exists(filePath))
                 {
-                    string json = File.ReadAllText(filePath);
+                    string json = System.IO.File.ReadAllText(filePath);
                     
                     // 3. Deserialize to your class
                     var appConfig = JsonConvert.DeserializeObject<AppConfig>(json);
@@ -97,9 +97,9 @@ namespace GalvoLin.Controllers
 
                 // 3. Load existing config (if any) to preserve unmodified fields
                 AppConfig appConfig;
-                if (File.Exists(filePath))
+                if (System.IO.File.Exists(filePath))
                 {
-                    string existingJson = File.ReadAllText(filePath);
+                    string existingJson = System.IO.File.ReadAllText(filePath);
                     appConfig = JsonConvert.DeserializeObject<AppConfig>(existingJson) ?? new AppConfig();
                 }
                 else
@@ -130,9 +130,9 @@ namespace GalvoLin.Controllers
 
                 // 6. Write to a temp file, then copy it over the config file
                 string tempFilePath = filePath + ".tmp";
-                File.WriteAllText(tempFilePath, json, System.Text.Encoding.UTF8);
-                File.Copy(tempFilePath, filePath, true);
-                File.Delete(tempFilePath);
+                System.IO.File.WriteAllText(tempFilePath, json, System.Text.Encoding.UTF8);
+                System.IO.File.Copy(tempFilePath, filePath, true);
+                System.IO.File.Delete(tempFilePath);
                 var datatosend = new
                 {
                     pos_id = appConfig.PosId,

@@ -10,7 +10,6 @@ using GalvoLin.Repositories;
 using System.Linq;
 using GalvoLin.Models.Core.InvoiceModel;
 using GalvoLin.Helpers;
-using GalvoLin.Services;
 using Couchbase.Lite.Query;
 using Couchbase.Lite;
 using GalvoLin.Modules;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using LanlenorDbService.Modules;
 using GalvoLin.Helpers;
-using GalvoLin.Models.View;
 using GalvoLin.Modules;
 using GalvoLin.Repositories;
 using System.Reflection.Metadata;

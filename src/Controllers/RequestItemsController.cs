@@ -10,10 +10,8 @@ using GalvoLin.Repositories;
 using GalvoLin.Helpers;
 using GalvoLin.Models.Core.TicketModel;
 using ResponseHelper = GalvoLin.Modules.ResponseHelper;
-using GalvoLin.Models.Core.SalesModel;
 using GalvoLin.Models.Core.InvoiceModel;
 using Newtonsoft.Json;
-using GalvoLin.Models.Core.RequestItemsModel;
 using GalvoLin.Models.Core;
 
 namespace GalvoLin.Controllers

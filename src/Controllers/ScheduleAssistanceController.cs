@@ -10,9 +10,7 @@ using GalvoLin.Modules;
 using System.Linq;
 using GalvoLin.Helpers;
 using System.Dynamic;
-using Globals = GalvoLin.Models.Globals.GlobalModel;
 using GalvoLin.Models.Core;
-using GalvoLin.Services;
 using Newtonsoft.Json;
 
 namespace GalvoLin.Controllers

@@ -9,7 +9,6 @@ using LanlenorDbService.Modules;
 using GalvoLin.Controllers;
 using GalvoLin.Models;
 using GalvoLin.Modules;
-using GalvoLin.Services;
 using System.Security.Claims;
 
 namespace GalvoLin.Controllers

@@ -11,7 +11,6 @@ using GalvoLin.Models;
 using GalvoLin.Modules;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
-using GalvoLin.Services;
 using GalvoLin.Repositories;
 
 namespace GalvoLin.Controllers

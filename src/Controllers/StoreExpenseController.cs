@@ -10,7 +10,6 @@ using System.Linq;
 using Couchbase.Lite;
 using Couchbase.Lite.Query;
 using LanlenorDbService.Modules;
-using GalvoLin.Services;
 using Microsoft.AspNetCore.Authorization;
 
 namespace GalvoLin.Controllers

@@ -121,7 +121,7 @@ namespace GalvoLin.Modules
             return uniqueID + $"{DateTime.Now:yyyyMMddHmmss}";
         }
 
-        public static MutableArrayObject ToMutableArray<T>(IEnumerable<T> items) where T : class, IConvertibleToDictionary
+        public static MutableArrayObject ToMutableArray<T>(this IEnumerable<T> items) where T : class, IConvertibleToDictionary
         {
             MutableArrayObject mutableArray = new MutableArrayObject();
             if (items != null)

@@ -11,10 +11,7 @@ using GalvoLin.Models;
 using GalvoLin.Models.Core.CustomerModel;
 using GalvoLin.Models.Core.EmployeeModel;
 using GalvoLin.Models.Core.InvoiceModel;
-using GalvoLin.Models.Core.StoreModel;
 using GalvoLin.Modules;
-using GalvoLin.LanlenorPosLabel.PosLabelHelper.StandardDuplex;
-using GalvoLin.LanlenorPosLabel.PosLabelHelper.WindowsPrint;
 using Document = Couchbase.Lite.Document;
 
 namespace GalvoLin.Repositories;
@@ -317,7 +314,7 @@ public class BackroomRepo
                 var empDocJson = JsonConvert.SerializeObject(empDocDict);
                 // The employee name fields are read from whatever document is loaded just above;
                 // when they are absent from it, the names come out null.
-                var employee = JsonConvert.DeserializeObject<EmployeeModel>(empDocJson);
+                var employee = JsonConvert.DeserializeObject<GalvoLin.Models.Core.EmployeeModel.EmployeeModel>(empDocJson);
 
                 var workorders = new BkrEmployeeWorkedOnModel
                 {

@@ -8,16 +8,12 @@ using GalvoLin.Models.Core.AnnouncementModel;
 using GalvoLin.Models.Core.BranchModel;
 using GalvoLin.Models.Core.CustomerModel;
 using GalvoLin.Models.Core.InvoiceModel;
-using GalvoLin.Models.Core.PlannedSalesModel;
 using GalvoLin.Models.Core.StoreHoursModel;
 using GalvoLin.Models.Core.VoidReceiptModel;
 using GalvoLin.Models.DashboardModel;
 using GalvoLin.Modules;
 using System.Diagnostics;
 using Microsoft.AspNetCore.Mvc;
-using GalvoLin.ViewModels;
-using GalvoLin.Models.Core.DrawerCoinsModel;
-using GalvoLin.Services;
 namespace GalvoLin.Repositories
 {
     /// <summary>
@@ -1828,7 +1824,7 @@ namespace GalvoLin.Repositories
             var results = query.Execute();
 
             var jsonResults = results.Select(result => result.ToDictionary()).ToList();
-            var serList = new List<ItemList>();
+            var serList = new List<GalvoLin.Models.Core.InvoiceModel.ItemList>();
 
             if (jsonResults.Count > 0)
             {

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using GalvoLin.Models.Core.InvoiceModel;
 using GalvoLin.Models.Core.BranchModel;
-using GalvoLin.Models.Core.RawItemsDataModel;
 using GalvoLin.Modules;
 using LanlenorDbService.Modules;
 using GalvoLin.Models;

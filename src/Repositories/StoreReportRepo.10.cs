@@ -4,11 +4,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Globalization;
 using GalvoLin.Models;
-using GalvoLin.Models.Core.DonationModel;
 using GalvoLin.Models.Core.InvoiceModel;
 using GalvoLin.Models.Core.VoidReceiptModel;
 using GalvoLin.Modules;
-using GalvoLin.Repositories.Context;
 
 namespace GalvoLin.Repositories
 {

@@ -17,11 +17,8 @@ namespace GalvoLin.Repositories
     /// Each report figure runs its own query against the collection for one store and an inclusive
     /// date range.
     /// </summary>
-    public class StoreReportRepo
+    public partial class StoreReportRepo
     {
-        private readonly Collection _collection;
-        private readonly EmployeeRepo _employeeRepo;
-
         // LY: last-year equivalent between dateFrom/dateTo
         public long LastYearStoreQty(string dateFrom, string dateTo, string activeStoreId)
         {

@@ -15,12 +15,8 @@ namespace GalvoLin.Repositories;
 /// the local collection. Every query is scoped by store_id and type 'invoice'. Date bounds are
 /// bound as strings, so BETWEEN compares text and includes both ends.
 /// </summary>
-public class StoreReportRepo
+public partial class StoreReportRepo
 {
-    private readonly Collection _collection;
-
-    private readonly EmployeeRepo _employeeRepo;
-
     /// <summary>
     /// Lists invoice services in the given working status whose CompletedDate falls between
     /// dateFrom and dateTo. Rows with service id "11" or "12" are left out. When associateId is

@@ -1,18 +1,12 @@
 using Couchbase.Lite;
 using Couchbase.Lite.Query;
 using Newtonsoft.Json;
-using GalvoLin.Managers;
 using GalvoLin.Models;
 using GalvoLin.Models.Core.BranchModel;
 using GalvoLin.Models.Core.CorporateModel;
-using GalvoLin.Models.Core.EmployeeAvailedLeaves;
 using GalvoLin.Models.Core.EmployeeModel;
 using GalvoLin.Models.Core.InvoiceModel;
-using GalvoLin.Models.Core.ProductModel;
-using GalvoLin.Models.Core.ServicesListModel;
-using GalvoLin.Models.Core.SettingsDataModel;
 using GalvoLin.Models.Core.StoreHoursModel;
-using GalvoLin.Models.Reports;
 using System.Dynamic;
 namespace GalvoLin.Repositories
 {
@@ -168,7 +162,7 @@ namespace GalvoLin.Repositories
                                 corpEmp = invoiceData.CorpEmp,
                                 corpPo = invoiceData.CorpPo,
                                 corpReq = invoiceData.CorpReq,
-                                corporateMeta = invoiceData.CorporateMeta ?? new List<CorporateMeta>(),
+                                corporateMeta = invoiceData.CorporateMeta ?? new List<GalvoLin.Models.Core.InvoiceModel.CorporateMeta>(),
                                 invoiceTaxes = invoiceData.InvoiceTaxes,
                                 taxCode = invoiceData.TaxCode,
                                 cusId = invoiceData.CusId,

@@ -5,8 +5,6 @@ using GalvoLin.Helpers;
 using GalvoLin.Models;
 using Newtonsoft.Json;
 using GalvoLin.Models.Core.InvoiceModel;
-using GalvoLin.Models.Core.RegisterModel;
-using GalvoLin.Models.Core.StoreExpenseModel;
 using GalvoLin.Modules;
 
 
@@ -17,7 +15,7 @@ namespace GalvoLin.Repositories;
 /// weekDates to hold the keys "sunday" and "saturday", which bound the query range, and returns one
 /// value per weekDates entry in the dictionary's enumeration order.
 /// </summary>
-public class StoreReportRepo
+public partial class StoreReportRepo
 {
     private readonly Collection _collection;
     private readonly EmployeeRepo _employeeRepo;

@@ -3,7 +3,6 @@ using GalvoLin.Models;
 using GalvoLin.Models.Core.DrawerModel;
 using GalvoLin.Models.Core.InvoiceModel;
 using GalvoLin.Models.Core.VoidReceiptModel;
-using GalvoLin.Models.Core.VoidReceiptModel.VoidReceiptModelExtensions;
 using GalvoLin.Modules;
 using LanlenorDbService.Modules;
 using Couchbase.Lite;
@@ -11,10 +10,6 @@ using Couchbase.Lite.Query;
 using System.Collections.Generic;
 using System.Linq;
 using GalvoLin.Models.Core.CustomerModel;
-using GalvoLin.Models.Core.InvoiceModel.InvoiceModelExtensions;
-using GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModelExtensions;
-using GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModelExtensions;
-using GalvoLin.Models.Core.VoidReceiptModel.BuyBackReceiptModelExtensions;
 
 namespace GalvoLin.Repositories
 {

@@ -1,0 +1,20 @@
+namespace GalvoLin.RequestModels
+{
+    public class GetRequest
+    {
+        public string date_from { get; set; } = string.Empty;
+    }
+
+    public class SaveRequest
+    {
+        public string id { get; set; } = string.Empty;
+        public string associate_id { get; set; } = string.Empty;
+        public string pin { get; set; } = string.Empty;
+        public string image { get; set; } = string.Empty;
+    }
+
+    public class GetPinVerfication
+    {
+        public string pin { get; set; } = string.Empty;
+    }
+}

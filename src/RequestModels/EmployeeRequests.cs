@@ -1,0 +1,7 @@
+namespace GalvoLin.RequestModels
+{
+    public class EmployeeVerificationRequest
+    {
+        public string employeePin { get; set; } = string.Empty;
+    }
+}

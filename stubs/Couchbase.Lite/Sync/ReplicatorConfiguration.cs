@@ -1,0 +1,35 @@
+// Replacement of the Couchbase.Lite library for this project: what a Replicator replicates, with whom and how.
+namespace Couchbase.Lite.Sync
+{
+    public enum ReplicatorType
+    {
+        /// <summary>Local changes go to the remote and remote changes come to the local database.</summary>
+        PushAndPull,
+    }
+
+    public sealed class ReplicatorConfiguration
+    {
+        public ReplicatorConfiguration(IEndpoint target)
+        {
+            Target = target ?? throw new ArgumentNullException(nameof(target));
+        }
+
+        public IEndpoint Target { get; }
+
+        public ReplicatorType ReplicatorType { get; set; } = ReplicatorType.PushAndPull;
+
+        /// <summary>True: keep replicating until Stop(); false: one pass, then stop.</summary>
+        public bool Continuous { get; set; }
+
+        internal Collection? Collection { get; private set; }
+
+        /// <summary>Adds the collection to replicate. This replacement replicates one collection.</summary>
+        public void AddCollection(Collection collection)
+        {
+            ArgumentNullException.ThrowIfNull(collection);
+            if (Collection != null && Collection != collection)
+                throw new NotSupportedException("This replacement of Couchbase.Lite replicates one collection per replicator.");
+            Collection = collection;
+        }
+    }
+}
