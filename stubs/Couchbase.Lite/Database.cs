@@ -109,8 +109,6 @@ namespace Couchbase.Lite
             }
         }
 
-        public ulong Count { get { lock (_lock) return (ulong)_docs.Count; } }
-
         // ---- queries and indexes ----
 
         public IQuery CreateQuery(string sql) => new SqlQuery(this, sql);
@@ -118,11 +116,6 @@ namespace Couchbase.Lite
         public void CreateIndex(string name, IIndex config)
         {
             lock (_lock) _indexes[name] = config;
-        }
-
-        public void DeleteIndex(string name)
-        {
-            lock (_lock) _indexes.Remove(name);
         }
 
         internal IIndex? GetIndex(string name)

@@ -122,7 +122,7 @@ namespace Couchbase.Lite
         /// What a setter keeps: live mutable containers as they are, anything else as plain data.
         internal static object? Store(object? v) => v is MutableDictionaryObject or MutableArrayObject ? v : Plain(v);
 
-        /// Deep copy into plain data (whole doubles become long).
+        /// Deep copy into plain data (a double stays a double, whole or not).
         internal static object? Plain(object? v)
         {
             switch (v)
@@ -132,8 +132,7 @@ namespace Couchbase.Lite
                 case int or short or byte or sbyte or ushort or uint: return Convert.ToInt64(v);
                 case ulong u: return u <= long.MaxValue ? (long)u : (double)u;
                 case double or float or decimal:
-                    var d = Convert.ToDouble(v);
-                    return d == Math.Floor(d) && Math.Abs(d) < 9e15 ? (object)(long)d : d;
+                    return Convert.ToDouble(v);
                 case char c: return c.ToString();
                 case DateTime dt: return dt.ToString("o", CultureInfo.InvariantCulture);
                 case DateTimeOffset dto: return dto.ToString("o", CultureInfo.InvariantCulture);

@@ -36,7 +36,6 @@ namespace Couchbase.Lite.Query
     {
         internal ResultFragment(object? value) => Value = value;
         public object? Value { get; }
-        public bool Exists => Value != null;
         public override string? ToString() => Value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : Value?.ToString();
     }
 
@@ -144,24 +143,11 @@ namespace Couchbase.Lite.Query
         public static IExpression Value(object? value) => new Literal(Couchbase.Lite.Values.Plain(value));
         public static IExpression String(string? value) => new Literal(value);
         public static IExpression Int(int value) => new Literal((long)value);
-        public static IExpression Long(long value) => new Literal(value);
-        public static IExpression Double(double value) => new Literal(Couchbase.Lite.Values.Plain(value));
-        public static IExpression Boolean(bool value) => new Literal(value);
-        public static IExpression Parameter(string name) => new Param(name);
-        public static IExpression Negated(IExpression e) => new Not((Expr)e);
     }
 
     public static class Function
     {
         public static IExpression Lower(IExpression e) => new Call("LOWER", new() { (Expr)e });
-        public static IExpression Upper(IExpression e) => new Call("UPPER", new() { (Expr)e });
-        public static IExpression Count(IExpression e) => new Call("COUNT", new() { (Expr)e });
-        public static IExpression Sum(IExpression e) => new Call("SUM", new() { (Expr)e });
-    }
-
-    public static class Meta
-    {
-        public static IExpression ID => new Field(new MetaRef(null), "id");
     }
 
     public sealed class SelectResult : ISelectResult
@@ -169,18 +155,13 @@ namespace Couchbase.Lite.Query
         internal Projection P;
         private SelectResult(Projection p) => P = p;
         public static SelectResult Expression(IExpression e) => new(new Projection((Expr)e, Expr.ColumnName((Expr)e), null));
-        public static SelectResult Property(string path) => Expression(Couchbase.Lite.Query.Expression.Property(path));
-        public static SelectResult All() => new(new Projection(null, null, ""));
-        public SelectResult As(string alias) { P = P with { Alias = alias }; return this; }
     }
 
     public sealed class DataSource : IDataSource
     {
-        internal Collection Source;
-        internal string? Alias;
+        internal readonly Collection Source;
         private DataSource(Collection c) => Source = c;
         public static DataSource Collection(Collection collection) => new(collection);
-        public DataSource As(string alias) { Alias = alias; return this; }
     }
 
     public sealed class Ordering : IOrdering
@@ -188,7 +169,6 @@ namespace Couchbase.Lite.Query
         internal OrderItem Item;
         private Ordering(Expr e) => Item = new OrderItem(e, false);
         public static Ordering Expression(IExpression e) => new((Expr)e);
-        public static Ordering Property(string path) => new(Expr.PropertyPath(path));
         public Ordering Ascending() { Item = Item with { Desc = false }; return this; }
         public Ordering Descending() { Item = Item with { Desc = true }; return this; }
     }
@@ -209,12 +189,10 @@ namespace Couchbase.Lite.Query
         {
             var ds = (DataSource)source;
             _collection = ds.Source;
-            _stmt.From = new FromItem(ds.Alias ?? "_", ds.Alias ?? "_");
+            _stmt.From = new FromItem("_", "_");
             return this;
         }
         public BuiltQuery Where(IExpression e) { _stmt.Where = (Expr)e; return this; }
-        public BuiltQuery GroupBy(params IExpression[] e) { _stmt.GroupBy = e.Cast<Expr>().ToList(); return this; }
-        public BuiltQuery Having(IExpression e) { _stmt.Having = (Expr)e; return this; }
         public BuiltQuery OrderBy(params IOrdering[] o) { _stmt.OrderBy = o.Select(x => ((Ordering)x).Item).ToList(); return this; }
         public BuiltQuery Limit(IExpression limit, IExpression? offset = null)
         {
@@ -230,7 +208,6 @@ namespace Couchbase.Lite.Query
     public static class QueryBuilder
     {
         public static BuiltQuery Select(params ISelectResult[] results) => new(false, results);
-        public static BuiltQuery SelectDistinct(params ISelectResult[] results) => new(true, results);
     }
 
     // ---------------- indexes ----------------
@@ -244,7 +221,6 @@ namespace Couchbase.Lite.Query
         internal readonly Expr E;
         private ValueIndexItem(Expr e) => E = e;
         public static ValueIndexItem Expression(IExpression e) => new((Expr)e);
-        public static ValueIndexItem Property(string path) => new(Expr.PropertyPath(path));
     }
 
     public sealed class FullTextIndexItem : IFullTextIndexItem
@@ -264,8 +240,6 @@ namespace Couchbase.Lite.Query
     {
         internal readonly List<string> Paths;
         internal FullTextIndex(IEnumerable<IFullTextIndexItem> items) => Paths = items.Select(i => ((FullTextIndexItem)i).Path).ToList();
-        public FullTextIndex IgnoreAccents(bool ignore) => this;
-        public FullTextIndex SetLanguage(string? language) => this;
     }
 
     public static class IndexBuilder

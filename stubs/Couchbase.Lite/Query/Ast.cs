@@ -186,7 +186,7 @@ namespace Couchbase.Lite.Query
         public override object? Eval(Ctx c)
         {
             var v = E.Eval(c);
-            return v is Missing ? v : V.IsNum(v) ? V.Number(-V.Num(v)) : null;
+            return v is Missing ? v : v is long l ? -l : V.IsNum(v) ? V.Number(-V.Num(v)) : null;
         }
     }
 
@@ -401,9 +401,8 @@ namespace Couchbase.Lite.Query
         public static bool IsNum(object? v) => v is long or double;
         public static double Num(object? v) => v is long l ? l : v is double d ? d : double.NaN;
 
-        /// Whole doubles become long, as stored values do.
-        public static object? Number(double d) =>
-            double.IsNaN(d) || double.IsInfinity(d) ? null : d == Math.Floor(d) && Math.Abs(d) < 9e15 ? (object)(long)d : d;
+        /// A computed double stays a double, as a stored one does; NaN and infinities are NULL.
+        public static object? Number(double d) => double.IsNaN(d) || double.IsInfinity(d) ? null : d;
 
         public static bool Truthy(object? v) => v switch
         {

@@ -46,6 +46,7 @@ namespace Couchbase.Lite.Query
                         Missing m => m,
                         long or double => A(0),
                         bool b => b ? 1L : 0L,
+                        string s when long.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) => n,
                         string s when double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) => V.Number(d),
                         _ => null
                     };
