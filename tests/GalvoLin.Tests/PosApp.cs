@@ -38,6 +38,11 @@ public class PosApp : WebApplicationFactory<Program>
     /// <summary>No run may call the default gateway address: pos_config.json names 127.0.0.1.</summary>
     public static void PointGatewayAtThisMachine()
     {
+        lock (typeof(PosApp)) WriteConfig();
+    }
+
+    static void WriteConfig()
+    {
         string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "LanlenorConfig");
         string path = Path.Combine(dir, "pos_config.json");
         Directory.CreateDirectory(dir);
