@@ -8,6 +8,11 @@ using static GalvoLin.Tests.PosApp;
 
 namespace GalvoLin.Tests;
 
+/// <summary>Runs alone: while its gateway listens, every other test host would replicate with it.</summary>
+[CollectionDefinition("gateway", DisableParallelization = true)]
+public class GatewayCollection { }
+
+[Collection("gateway")]
 public class ReplicationTests
 {
     private class EmptyPosApp : PosApp { public EmptyPosApp() : base(seed: false) { } }
