@@ -99,11 +99,13 @@ public static class BuyBackReceiptModelExtensions
         d.SetDouble("total_to_paid", instance.TotalToPaid ?? default(double));
         d.SetString("garment_description", instance.GarmentDescription);
         d.SetString("receipt_in_mail", instance.ReceiptInMail);
+        d.SetString("garment_in_mail", instance.GarmentInMail);
         d.SetString("fit_expert_name", instance.FitExpertName);
         d.SetString("sew_expert_name", instance.SewExpertName);
         d.SetString("associate_responsible", instance.AssociateResponsible);
         d.SetString("admin_approve", instance.AdminApprove);
         d.SetString("cheque_no", instance.ChequeNo);
+        d.SetString("responsible", instance.Responsible);
         // Buyback lines go under "buyback_items" but use the same RefundItemsList element type as
         // redo and refund lines. A null list becomes an empty array, so every list key is always
         // present as an array.

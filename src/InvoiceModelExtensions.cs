@@ -59,9 +59,7 @@ public static class InvoiceModelExtensions
             d.SetString("description", instance.Description);
             d.SetString("tax_no", instance.TaxNo);
             d.SetDouble("total_express", instance.TotalExpress.GetValueOrDefault());
-            // corp_po is stored as a number, unlike the neighbouring corp_req and corp_emp
-            // strings.
-            d.SetDouble("corp_po", instance.CorpPo.GetValueOrDefault());
+            d.SetString("corp_po", instance.CorpPo);
             d.SetString("discount_method", instance.DiscountMethod);
             d.SetString("total_paid", instance.TotalPaid);
             d.SetString("corp_req", instance.CorpReq);

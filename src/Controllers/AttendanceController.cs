@@ -124,14 +124,14 @@ namespace GalvoLin.Controllers
                         document.SetString("time_out", "");
                         document.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
                         document.SetString("manager_id", "");
-                        document.SetString("employee_name", associate_info.employee_firstname);
+                        document.SetString("employee_name", associate_info.employee_name);
                         document.SetString("job_class", associate_info.job_class);
                         document.SetString("branch_name", mall_name);
                         document.SetString("picture_in", request.image);
                         document.SetString("picture_out", "");
                         document.SetString("time_in_by", "Self");
                         document.SetString("time_out_by", "");
-                        document.SetString("employee_firstname", associate_info.employee_name);
+                        document.SetString("employee_firstname", associate_info.employee_firstname);
                         document.SetString("created_date", DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
                         document.SetString("updated_date", "");
                         _collection.Save(document);

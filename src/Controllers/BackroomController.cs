@@ -231,7 +231,7 @@ namespace GalvoLin.Controllers
           if (invType == "item" || invType == "invoice")
           {        
             var empBranchDetail = _employeeRepo.CheckEmployeeExistBranch(storeIDClaim, employeeId);
-            var empHqDetails = _employeeRepo.GetSingleHqEmployee(employeeId, storeIDClaim);
+            var empHqDetails = _employeeRepo.GetSingleHqEmployee(storeIDClaim, employeeId);
             if (empBranchDetail == null && empHqDetails == null)
             {
               return ResponseHelper.ErrorResponse("Invalid  Employee ID");
@@ -328,7 +328,7 @@ else
           return ResponseHelper.ErrorResponse("Please choose any service item for prep");
         }
         var empBranchDetail = _employeeRepo.CheckEmployeeExistBranch(storeIDClaim, employeeId);
-        var empHqDetails = _employeeRepo.GetSingleHqEmployee(employeeId, storeIDClaim);
+        var empHqDetails = _employeeRepo.GetSingleHqEmployee(storeIDClaim, employeeId);
         if (empBranchDetail == null && empHqDetails == null)
         {
           return ResponseHelper.ErrorResponse("Invalid  Employee ID");

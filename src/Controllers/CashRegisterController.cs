@@ -437,11 +437,11 @@ namespace GalvoLin.Controllers
                             Twenty = request.total_twenties,
                             Ten = request.total_tens,
                             Five = request.total_fives,
-                            Cone = request.total_fives,
-                            Conezero = request.total_fives,
-                            Ctwo = request.total_fives,
-                            Czerotwofive = request.total_fives,
-                            Czerozerofive = request.total_fives,
+                            Cone = request.total_coins_ones,
+                            Conezero = request.total_coins_one_zero,
+                            Ctwo = request.total_coins_twos,
+                            Czerotwofive = request.total_coins_two_five,
+                            Czerozerofive = request.total_coins_zero_five,
                             TotalBalance = request.total_balance
                         },
                         CashRegisterEnd = new CashRegisterEnd()

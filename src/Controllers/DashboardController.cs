@@ -70,8 +70,8 @@ namespace GalvoLin.Controllers
                 else if (dateFrom == "" || dateTo == "")
                 {
                     var defaultRange = DateHelpers.GetTheDates("this_month", dateFrom, dateTo);
-                    dateFrom = defaultRange["start"] ?? "";
-                    dateTo   = defaultRange["end"] ?? "";
+                    dateFrom = defaultRange["date1"] ?? "";
+                    dateTo   = defaultRange["date2"] ?? "";
                 }
 
                 var avgValTransaction = _dashboardRepo.AvgTransactionValue(storeId, dateFrom, dateTo);
@@ -97,13 +97,13 @@ namespace GalvoLin.Controllers
                 var ProjectedSalesDates = _dashboardRepo.GetProjectedSales(storeId, dateFrom, dateTo);
                 var projected_sales_start = UtilityHelpers.GetOrDefault(ProjectedSalesDates, "start", "0");
                 var projected_sales_end = UtilityHelpers.GetOrDefault(ProjectedSalesDates, "end", "0");
-                var currentYear = UtilityHelpers.GetOrDefault(ProjectedSalesDates, "year", "0");
+                var currentYear = UtilityHelpers.GetOrDefault(ProjectedSalesDates, "fiscal_year", "0");
 
-                var projectedSales = _dashboardRepo.FetchProjectedSales(storeId, currentYear, 5, 6, filter);
+                var projectedSales = _dashboardRepo.FetchProjectedSales(storeId, currentYear, int.TryParse(projected_sales_start, out var weekStartNo) ? weekStartNo : 0, int.TryParse(projected_sales_end, out var weekEndNo) ? weekEndNo : 0, filter);
                 var projected_corp = Convert.ToDouble(UtilityHelpers.GetOrDefault(projectedSales, "corp", "0"));
                 var projected_dc = Convert.ToDouble(UtilityHelpers.GetOrDefault(projectedSales, "dc", "0"));
                 var projected_prod = Convert.ToDouble(UtilityHelpers.GetOrDefault(projectedSales, "prod", "0"));
-                var projected_reff = Convert.ToDouble(UtilityHelpers.GetOrDefault(projectedSales, "reff", "0"));
+                var projected_reff = Convert.ToDouble(UtilityHelpers.GetOrDefault(projectedSales, "ref", "0"));
                 var projected_walk = Convert.ToDouble(UtilityHelpers.GetOrDefault(projectedSales, "walk", "0"));
 
                 // Get current week range
@@ -219,8 +219,8 @@ namespace GalvoLin.Controllers
                 else if (dateFrom == "" || dateTo == "")
                 {
                     var defaultRange = DateHelpers.GetTheDates("this_month", dateFrom, dateTo);
-                    dateFrom = defaultRange["start"] ?? "";
-                    dateTo   = defaultRange["end"] ?? "";
+                    dateFrom = defaultRange["date1"] ?? "";
+                    dateTo   = defaultRange["date2"] ?? "";
                 }
 
                 var planned_data = _dashboardRepo.GetPlannedData(storeId, dateFrom, dateTo);
@@ -285,8 +285,8 @@ namespace GalvoLin.Controllers
                 else if (dateFrom == "" || dateTo == "")
                 {
                     var defaultRange = DateHelpers.GetTheDates("this_month", dateFrom, dateTo);
-                    dateFrom = defaultRange["start"] ?? "";
-                    dateTo   = defaultRange["end"] ?? "";
+                    dateFrom = defaultRange["date1"] ?? "";
+                    dateTo   = defaultRange["date2"] ?? "";
                 }
 
                 var servicesList = _dashboardRepo.GetServices(storeId, dateFrom, dateTo);
@@ -331,8 +331,8 @@ namespace GalvoLin.Controllers
                 else if (dateFrom == "" || dateTo == "")
                 {
                     var defaultRange = DateHelpers.GetTheDates("this_month", dateFrom, dateTo);
-                    dateFrom = defaultRange["start"] ?? "";
-                    dateTo   = defaultRange["end"] ?? "";
+                    dateFrom = defaultRange["date1"] ?? "";
+                    dateTo   = defaultRange["date2"] ?? "";
                 }
 
                 var customerList = _dashboardRepo.GetCustomerVisitings(storeId, dateFrom, dateTo);

@@ -150,7 +150,7 @@ public class HealthSafetySurveyController : ControllerBase
 
             var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
             var branchName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
-            var email = User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
+            var email = User.Claims.FirstOrDefault(c => c.Type == "email_address")?.Value;
 
             var surveyObj = new HealthSafetyModel();
 

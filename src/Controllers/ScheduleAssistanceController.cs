@@ -66,7 +66,7 @@ namespace GalvoLin.Controllers
                 
                 var fetch_store_hours = _saRepo.FetchStoreHours(selected_week_dates["saturday"], namedIdentifier ?? "0000");
                 
-                 var fetch_record_week_rack = _saRepo.FetchRecordWeekRack(selected_week_dates["sunday"], selected_week_dates["sunday"], namedIdentifier ?? "0000");
+                 var fetch_record_week_rack = _saRepo.FetchRecordWeekRack(selected_week_dates["sunday"], selected_week_dates["next_sunday"], namedIdentifier ?? "0000");
 
 
                 

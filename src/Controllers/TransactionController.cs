@@ -102,7 +102,7 @@ namespace GalvoLin.Controllers
 
                 var generate_invoice = _transactionRepo.GetInvoiceDetails(invoiceid);
 
-                  var scheduleId   = generate_invoice?.Invoice?.Id;
+                  var scheduleId   = generate_invoice?.Schedule?.Id;
                   var scheduleName = generate_invoice?.Schedule?.ScheduleName;
                   var customerName = generate_invoice?.Invoice?.Customer;
                   var customerTel = generate_invoice?.Invoice?.CustomerTel;
@@ -313,7 +313,7 @@ namespace GalvoLin.Controllers
 
                  var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
-                 var drawer_history = new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel();
+                 GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel drawer_history = null;
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
@@ -342,7 +342,7 @@ namespace GalvoLin.Controllers
 
                      drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
                             Id = _drawer_history_id,
-                            EmployeeId =  void_receipt.Description,
+                            EmployeeId =  void_receipt.EmployeeId,
                             BranchId = _storeId,
                             Date = UtilityHelpers.GetDateToday(),
                             Time = UtilityHelpers.GetCurrentTime(),
@@ -386,7 +386,7 @@ namespace GalvoLin.Controllers
 
                  var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
-                 var drawer_history = new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel();
+                 GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel drawer_history = null;
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
@@ -509,7 +509,7 @@ namespace GalvoLin.Controllers
                  string _invoiceId = request.invoice_id??string.Empty;
 
                  var order_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
-                 var history = new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel();
+                 GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel history = null;
 
                  if(!string.IsNullOrEmpty(request.receipt))
                  {

@@ -13,7 +13,7 @@ public class CorporateReportModel
     public string branchCode { get; set; }
     public string branchName { get; set; }
     public string corpEmp { get; set; }
-    public double? corpPo { get; set; }
+    public string? corpPo { get; set; }
     public string corpReq { get; set; }
     public List<CorporateMeta> corporateMeta { get; set; }
     public string cusId { get; set; }

@@ -4,7 +4,8 @@ namespace GalvoLin.Models
 {
     /// <summary>
     /// Weekly capacity settings for one branch. Each weekday pairs an actual value with a
-    /// _fore_cast value. All are nullable ints, so a missing day stays null rather than 0.
+    /// _fore_cast value. All are nullable doubles, as add-schedule saves them, so a missing day
+    /// stays null rather than 0.
     /// </summary>
     public class WeekPercentageModel
     {
@@ -18,52 +19,52 @@ namespace GalvoLin.Models
         public string BranchForId { get; set; }
 
         [JsonProperty("sunday")]
-        public int? Sunday { get; set; }
+        public double? Sunday { get; set; }
 
         [JsonProperty("monday")]
-        public int? Monday { get; set; }
+        public double? Monday { get; set; }
 
         [JsonProperty("tuesday")]
-        public int? Tuesday { get; set; }
+        public double? Tuesday { get; set; }
 
         [JsonProperty("wednesday")]
-        public int? Wednesday { get; set; }
+        public double? Wednesday { get; set; }
 
         [JsonProperty("thursday")]
-        public int? Thursday { get; set; }
+        public double? Thursday { get; set; }
 
         [JsonProperty("friday")]
-        public int? Friday { get; set; }
+        public double? Friday { get; set; }
 
         [JsonProperty("saturday")]
-        public int? Saturday { get; set; }
+        public double? Saturday { get; set; }
 
         [JsonProperty("sunday_fore_cast")]
-        public int? SundayForeCast { get; set; }
+        public double? SundayForeCast { get; set; }
 
         [JsonProperty("monday_fore_cast")]
-        public int? MondayForeCast { get; set; }
+        public double? MondayForeCast { get; set; }
 
         [JsonProperty("tuesday_fore_cast")]
-        public int? TuesdayForeCast { get; set; }
+        public double? TuesdayForeCast { get; set; }
 
         [JsonProperty("wednesday_fore_cast")]
-        public int? WednesdayForeCast { get; set; }
+        public double? WednesdayForeCast { get; set; }
 
         [JsonProperty("thursday_fore_cast")]
-        public int? ThursdayForeCast { get; set; }
+        public double? ThursdayForeCast { get; set; }
 
         [JsonProperty("friday_fore_cast")]
-        public int? FridayForeCast { get; set; }
+        public double? FridayForeCast { get; set; }
 
         [JsonProperty("saturday_fore_cast")]
-        public int? SaturdayForeCast { get; set; }
+        public double? SaturdayForeCast { get; set; }
 
         /// <summary>
         /// RushCapacity is stored on its own; nothing here checks it against the daily values.
         /// </summary>
         [JsonProperty("rush_capacity")]
-        public int? RushCapacity { get; set; }
+        public double? RushCapacity { get; set; }
 
         /// <summary>
         /// WeekNo and WeekDate are strings, so ordering weeks needs parsing first.

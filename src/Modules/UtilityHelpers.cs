@@ -455,8 +455,8 @@ namespace GalvoLin.Modules
         }
 
         /// <summary>
-        /// Sums approved hours per employee, treating null as 0; other fields come from the first
-        /// row, and a null ID goes under the empty-string key.
+        /// Sums approved hours and earning amounts per employee, treating null as 0; other fields
+        /// come from the first row, and a null ID goes under the empty-string key.
         /// </summary>
         public static Dictionary<string, TipReportModel> GroupByEmployeeId(List<TipReportModel> tips)
         {
@@ -471,6 +471,7 @@ namespace GalvoLin.Modules
                 if (result.TryGetValue(empId, out var existing))
                 {
                     existing.ApproveHrs = (existing.ApproveHrs ?? 0.0) + (data.ApproveHrs ?? 0.0);
+                    existing.EarningAmount = (existing.EarningAmount ?? 0.0) + (data.EarningAmount ?? 0.0);
                 }
                 else
                 {

@@ -44,7 +44,8 @@ public class BackroomRepo
             $@"
                 SELECT * 
                 FROM {databaseName} invoice 
-                    WHERE ANY ins IN invoice.invoice_services SATISFIES ins.working_status = $status END 
+                    WHERE ANY ins IN invoice.invoice_services SATISFIES ins.working_status = $status
+                        OR ($status = 'dryCleaning' AND ins.service_id = '12') END 
                     AND invoice.due_date BETWEEN $firstDate AND $lastDate 
                     AND invoice.store_id = $branchId 
                     AND invoice.type = 'invoice'
@@ -156,13 +157,13 @@ public class BackroomRepo
             var process = new MutableDictionaryObject();
             process.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
             process.SetString("time", DateTime.Now.ToString("HH:mm"));
-            process.SetString("branchId", "3221");
-            process.SetString("employeeId", employeeId);
-            process.SetString("invoiceId", invoiceId);
-            process.SetString("itemId", itemId);
-            process.SetString("itemName", selectedServiceName[processIndex]);
+            process.SetString("branch_id", "3221");
+            process.SetString("employee_id", employeeId);
+            process.SetString("invoice_id", invoiceId);
+            process.SetString("item_id", itemId);
+            process.SetString("item_name", selectedServiceName[processIndex]);
             process.SetInt("qty", selectedServiceQty[processIndex]);
-            process.SetDouble("totalBill", selectedOrderBills[processIndex]);
+            process.SetDouble("total_bill", selectedOrderBills[processIndex]);
             process.SetString("status", "pending");
             invoiceProcess.AddDictionary(process);
             processIndex++;
@@ -211,13 +212,13 @@ public class BackroomRepo
             var status = new MutableDictionaryObject();
             status.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
             status.SetString("time", DateTime.Now.ToString("HH:mm"));
-            status.SetString("branchId", "3221");
-            status.SetString("employeeId", employeeId);
-            status.SetString("invoiceId", invoiceId);
-            status.SetString("itemId", itemId);
-            status.SetString("itemName", selectedServiceName[processIndex]);
+            status.SetString("branch_id", "3221");
+            status.SetString("employee_id", employeeId);
+            status.SetString("invoice_id", invoiceId);
+            status.SetString("item_id", itemId);
+            status.SetString("item_name", selectedServiceName[processIndex]);
             status.SetInt("qty", selectedServiceQty[processIndex]);
-            status.SetDouble("totalBill", selectedOrderBills[processIndex]);
+            status.SetDouble("total_bill", selectedOrderBills[processIndex]);
             status.SetString("status", "ready");
             invoiceProcess.AddDictionary(status);
             processIndex++;
@@ -269,13 +270,13 @@ public class BackroomRepo
             var status = new MutableDictionaryObject();
             status.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
             status.SetString("time", DateTime.Now.ToString("HH:mm"));
-            status.SetString("branchId", "3221");
-            status.SetString("employeeId", employeeId);
-            status.SetString("invoiceId", invoiceId);
-            status.SetString("itemId", itemId);
-            status.SetString("itemName", selectedServiceName[processIndex]);
+            status.SetString("branch_id", "3221");
+            status.SetString("employee_id", employeeId);
+            status.SetString("invoice_id", invoiceId);
+            status.SetString("item_id", itemId);
+            status.SetString("item_name", selectedServiceName[processIndex]);
             status.SetInt("qty", selectedServiceQty[processIndex]);
-            status.SetDouble("totalBill", selectedOrderBills[processIndex]);
+            status.SetDouble("total_bill", selectedOrderBills[processIndex]);
             status.SetString("status", "cancel");
             invoiceProcess.AddDictionary(status);
             processIndex++;
@@ -307,13 +308,13 @@ public class BackroomRepo
             var invoiceServices = invoice.InvoiceServices ?? new List<InvoiceService>();
             foreach (var service in invoiceServices)
             {
-                docId = $"invoice_{invoiceId}";
+                docId = $"employee_{service.WorkingEmployee}";
                 document = _collection.GetDocument(docId);
                 if (document == null) continue;
                 var empDocDict = document.ToDictionary();
                 var empDocJson = JsonConvert.SerializeObject(empDocDict);
-                // The employee name fields are read from whatever document is loaded just above;
-                // when they are absent from it, the names come out null.
+                // The employee names come from the working employee's document; a service with no
+                // such document gets no row.
                 var employee = JsonConvert.DeserializeObject<GalvoLin.Models.Core.EmployeeModel.EmployeeModel>(empDocJson);
 
                 var workorders = new BkrEmployeeWorkedOnModel
@@ -510,14 +511,14 @@ public class BackroomRepo
         if (invType != "item") return "failed";
         {
             // An item barcode starts with its 14-character invoice id, so the first 14 characters
-            // go into each process entry's InvoiceId; a shorter id is used whole.
+            // load the invoice and go into each process entry's InvoiceId; a shorter id is used whole.
             var invoiceIdFromItem = id.Length >= 14 ? id.Substring(0, 14) : id;
             // Special Case When user want process selected due to print it
             if (id.Length == 16)
             {
                 if (actionType == statusRack)
                 {
-                    var editInvoice = _transactionRepo.GetSingleInvoice(id) ?? new InvoiceModel();
+                    var editInvoice = _transactionRepo.GetSingleInvoice(invoiceIdFromItem) ?? new InvoiceModel();
                     var invoiceServices = editInvoice.InvoiceServices ?? new List<InvoiceService>();
                     foreach (var service in invoiceServices)
                     {
@@ -557,7 +558,7 @@ public class BackroomRepo
 
                 if (actionType == statusPending)
                 {
-                    var editInvoice = _transactionRepo.GetSingleInvoice(id) ?? new InvoiceModel();
+                    var editInvoice = _transactionRepo.GetSingleInvoice(invoiceIdFromItem) ?? new InvoiceModel();
                     var invoiceServices = editInvoice.InvoiceServices ?? new List<InvoiceService>();
                     foreach (var service in invoiceServices)
                     {
@@ -599,7 +600,7 @@ public class BackroomRepo
 
                 if (actionType == statusReady)
                 {
-                    var editInvoice = _transactionRepo.GetSingleInvoice(id) ?? new InvoiceModel();
+                    var editInvoice = _transactionRepo.GetSingleInvoice(invoiceIdFromItem) ?? new InvoiceModel();
                     var invoiceServices = editInvoice.InvoiceServices ?? new List<InvoiceService>();
                     foreach (var service in invoiceServices)
                     {

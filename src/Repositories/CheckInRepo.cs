@@ -86,14 +86,15 @@ namespace GalvoLin.Repositories
         }
 
         /// <summary>
-        /// Returns the Sunday-to-Saturday week of the current year's ISO week and the week after
-        /// it, as yyyy-MM-dd strings.
+        /// Returns the Sunday-to-Saturday week of the given ISO week of today's ISO week-numbering
+        /// year (which differs from the calendar year around New Year) and the week after it, as
+        /// yyyy-MM-dd strings.
         /// </summary>
         public Dictionary<string, string> FetchTheWeekDates(int weekNo)
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
 
-            int year = DateTime.Now.Year;
+            int year = ISOWeek.GetYear(DateTime.Now);
 
             // ISO weeks begin on Monday, so the Sunday before it opens the returned week; e.g.
             // week 1 of 2025 starts Monday 2024-12-30, so "sunday" is 2024-12-29.

@@ -1186,7 +1186,7 @@ namespace GalvoLin.Repositories
             var databaseName = AppConstants.DATABASE_NAME;
 
             var branchCondition = !string.IsNullOrEmpty(branchId)
-                ? "AND cus.store_id = $branchId"
+                ? "AND cus.branch_id = $branchId"
                 : "";
 
             var cus_sql = $@"
@@ -1346,15 +1346,17 @@ namespace GalvoLin.Repositories
                     var endIndex = weekEndNo - 1;
                     var perLength = endIndex - startIndex + 1;
 
-                    // The "as List<double>" casts yield null whenever the stored array is not
-                    // materialised as that exact list type, and a null array contributes nothing
-                    // to its total, so a failed cast shows as a zero figure rather than an error.
-                    var corporate = json_obj["corporate"] as List<double>;
-                    var dry_clean = json_obj["dry_clean"] as List<double>;
-                    var products = json_obj["products"] as List<double>;
-                    var referral = json_obj["referral"] as List<double>;
-                    var walk_in = json_obj["walk_in"] as List<double>;
-                    var totals = json_obj["totals"] as List<double>;
+                    // Rows from "SELECT ps.*" hold the document under "ps"; its arrays come back
+                    // as lists of numbers, read here as doubles. A missing array contributes
+                    // nothing to its total.
+                    var ps = json_obj["ps"] as Dictionary<string, object?>;
+                    List<double>? Weeks(string key) => (ps?.GetValueOrDefault(key) as List<object?>)?.Select(v => Convert.ToDouble(v)).ToList();
+                    var corporate = Weeks("corporate");
+                    var dry_clean = Weeks("dry_clean");
+                    var products = Weeks("products");
+                    var referral = Weeks("referral");
+                    var walk_in = Weeks("walk_in");
+                    var totals = Weeks("totals");
 
                     if (corporate != null)
                     {
@@ -1585,7 +1587,7 @@ namespace GalvoLin.Repositories
                 WHERE anc.status = 'active' AND anc.type = 'annoucements' AND anc.location = 'Dashboard' 
                 AND (
                     ANY b IN anc.assigned_branch_id SATISFIES b = $branchId END
-                    OR anc.announcement_type = 'All Branches'
+                    OR anc.annoucements_type = 'All Branches'
                     OR anc.branch_id = $branchId
                 )
                 ORDER BY anc.annoucement_id DESC
@@ -1673,7 +1675,7 @@ namespace GalvoLin.Repositories
                 WHERE anc.type = 'annoucements' AND anc.created_date = $dateToday AND anc.location = 'Dashboard'
                 AND (
                     ANY b IN anc.assigned_branch_id SATISFIES b = $branchId END
-                    OR anc.announcement_type = 'All Branches'
+                    OR anc.annoucements_type = 'All Branches'
                     OR anc.branch_id = $branchId
                 )
             ";

@@ -95,12 +95,8 @@ namespace GalvoLin.Repositories
                 selectedDate = selectedDate.AddDays(1);
             }
 
-            // Use a calendar configured for the week starting on Monday.
-            Calendar calendar = CultureInfo.InvariantCulture.Calendar;
-            CalendarWeekRule rule = CalendarWeekRule.FirstFourDayWeek;
-            DayOfWeek firstDayOfWeek = DayOfWeek.Monday;
-
-            int weekNo = calendar.GetWeekOfYear(selectedDate, rule, firstDayOfWeek);
+            // ISO week number and ISO week-based year, so the two always describe the same week.
+            int weekNo = ISOWeek.GetWeekOfYear(selectedDate);
             // The ISO week-based year is taken rather than the calendar year so that early January
             // dates in the previous year's last week map back to that week.
             int weekYear = ISOWeek.GetYear(selectedDate);
@@ -398,9 +394,9 @@ namespace GalvoLin.Repositories
 
             // Week number with Monday as the first day of the week
             CultureInfo canadaCulture = CultureInfo.CurrentCulture;
-            // This uses the current culture's calendar, while FetchWeekDates and the shift_week
-            // value in CreateSchedule use the invariant culture's calendar; all three agree only
-            // while both calendars are Gregorian.
+            // This uses the current culture's calendar, while the shift_week value in
+            // CreateSchedule uses the invariant culture's calendar; the two agree only while both
+            // calendars are Gregorian.
             int weekNo = canadaCulture.Calendar.GetWeekOfYear(
                 parsedDate,
                 CalendarWeekRule.FirstFourDayWeek,

@@ -430,12 +430,12 @@ namespace GalvoLin.Repositories
 
             foreach (var rowDict in resultData)
             {
-                // rowDict["r"] contains the actual redo document (dictionary). Serialize->Deserialize to typed model.
-                if (rowDict.TryGetValue("r", out var rObj) && rObj is not null)
+                // rowDict holds the selected redo fields. Serialize->Deserialize to typed model.
+                if (rowDict.TryGetValue("invoice_id", out var rObj) && rObj is not null)
                 {
                     // Each redo document is read with the refund receipt model, so only the fields
                     // that model maps are carried into the report.
-                    var json = JsonConvert.SerializeObject(rObj);
+                    var json = JsonConvert.SerializeObject(rowDict);
                     var typed = JsonConvert.DeserializeObject<RefundReceiptModel>(json);
                     if (typed is not null) refundReceiptList.Add(typed);
                 }
@@ -566,10 +566,10 @@ namespace GalvoLin.Repositories
 
             foreach (var rowDict in resultData)
             {
-                // rowDict["inv"] contains the actual invoice document (dictionary).
-                if (rowDict.TryGetValue("inv", out var invObj) && invObj is not null)
+                // rowDict holds the selected invoice fields.
+                if (rowDict.TryGetValue("id", out var invObj) && invObj is not null)
                 {
-                    var json = JsonConvert.SerializeObject(invObj);
+                    var json = JsonConvert.SerializeObject(rowDict);
                     var typed = JsonConvert.DeserializeObject<InvoiceModel>(json);
                     if (typed is not null) resultDataList.Add(typed);
                 }

@@ -200,9 +200,9 @@ namespace GalvoLin.Repositories
             var results = result.Select(r => r.ToDictionary()).ToList();
             foreach (var dict in results)
             {
-                // Rows from SELECT inv.* are read under the "invoice" key; a row without it
+                // Rows from SELECT inv.* are read under the "inv" key; a row without it
                 // contributes nothing.
-                if (dict.TryGetValue("invoice", out var invoiceObj) && invoiceObj != null)
+                if (dict.TryGetValue("inv", out var invoiceObj) && invoiceObj != null)
                 {
                     string json = JsonConvert.SerializeObject(invoiceObj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -271,7 +271,7 @@ namespace GalvoLin.Repositories
             var results = result.Select(r => r.ToDictionary()).ToList();
             foreach (var dict in results)
             {
-                if (dict.TryGetValue("invoice", out var invoiceObj) && invoiceObj != null)
+                if (dict.TryGetValue("inv", out var invoiceObj) && invoiceObj != null)
                 {
                     string json = JsonConvert.SerializeObject(invoiceObj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -341,7 +341,7 @@ namespace GalvoLin.Repositories
             var dictList = result.Select(r => r.ToDictionary()).ToList();
             foreach (var dict in dictList)
             {
-                if (dict.TryGetValue("store_hours", out var storeHoursObj) && storeHoursObj != null)
+                if (dict.TryGetValue("sh", out var storeHoursObj) && storeHoursObj != null)
                 {
                     string json = JsonConvert.SerializeObject(storeHoursObj);
                     var storeHours = JsonConvert.DeserializeObject<StoreHoursModel>(json);
@@ -439,7 +439,7 @@ namespace GalvoLin.Repositories
             var dictList = result.Select(r => r.ToDictionary()).ToList();
             foreach (var dict in dictList)
             {
-                if (dict.TryGetValue("invoice", out var invoiceObj) && invoiceObj != null)
+                if (dict.TryGetValue("inv", out var invoiceObj) && invoiceObj != null)
                 {
                     string json = JsonConvert.SerializeObject(invoiceObj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -479,7 +479,7 @@ namespace GalvoLin.Repositories
             var dictList = result.Select(r => r.ToDictionary()).ToList();
             foreach (var dict in dictList)
             {
-                if (dict.TryGetValue("invoice", out var invoiceObj) && invoiceObj != null)
+                if (dict.TryGetValue("inv", out var invoiceObj) && invoiceObj != null)
                 {
                     string json = JsonConvert.SerializeObject(invoiceObj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -543,7 +543,7 @@ namespace GalvoLin.Repositories
             var dictList = result.Select(r => r.ToDictionary()).ToList();
             foreach (var dict in dictList)
             {
-                if (dict.TryGetValue("invoice", out var invoiceObj) && invoiceObj != null)
+                if (dict.TryGetValue("inv", out var invoiceObj) && invoiceObj != null)
                 {
                     string json = JsonConvert.SerializeObject(invoiceObj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);

@@ -63,8 +63,8 @@ namespace GalvoLin.Repositories
 
             foreach (var row in results)
             {
-                // Rows without an "invoice" entry, or where it is null, add nothing.
-                if (row.TryGetValue("invoice", out var obj) && obj != null)
+                // Rows without an "inv" entry, or where it is null, add nothing.
+                if (row.TryGetValue("inv", out var obj) && obj != null)
                 {
                     // The row is serialized and read back so that the loose dictionary becomes a
                     // typed InvoiceModel.
@@ -155,7 +155,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("invoice", out var obj) && obj != null)
+                if (result.TryGetValue("inv", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var readyInvoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -225,7 +225,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("invoice", out var obj) && obj != null)
+                if (result.TryGetValue("inv", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -289,7 +289,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("store_hours", out var obj) && obj != null)
+                if (result.TryGetValue("sh", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var storeHours = JsonConvert.DeserializeObject<StoreHoursModel>(json);
@@ -436,7 +436,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("invoice", out var obj) && obj != null)
+                if (result.TryGetValue("inv", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -494,7 +494,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("invoice", out var obj) && obj != null)
+                if (result.TryGetValue("inv", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -556,7 +556,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("store_hours", out var obj) && obj != null)
+                if (result.TryGetValue("sh", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var storeHours = JsonConvert.DeserializeObject<StoreHoursModel>(json);
@@ -667,7 +667,7 @@ namespace GalvoLin.Repositories
             // Summation
             foreach (var result in results)
             {
-                if (result.TryGetValue("invoice", out var obj) && obj != null)
+                if (result.TryGetValue("inv", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
@@ -724,7 +724,7 @@ namespace GalvoLin.Repositories
 
             foreach (var result in results)
             {
-                if (result.TryGetValue("store_hours", out var obj) && obj != null)
+                if (result.TryGetValue("sh", out var obj) && obj != null)
                 {
                     var json = JsonConvert.SerializeObject(obj);
                     var storeHours = JsonConvert.DeserializeObject<StoreHoursModel>(json);

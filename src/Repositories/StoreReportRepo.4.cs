@@ -60,10 +60,10 @@ namespace GalvoLin.Repositories
                         SELECT store.code, store.mall, store.store_magic, store.service_date
                         FROM {databaseName} AS store   
                         WHERE store.type = 'branch' AND store.region = $regionId
-                        AND store.status = 'Active' AND store.code != '3221'
+                        AND store.status = 'Active'
                     ");
                     // The branch list is re-queried for each region. It includes only Active
-                    // branch documents and leaves out the one code that is excluded by name.
+                    // branch documents.
                     branchQuery.Parameters = new Parameters().SetString("regionId", regionId);
                     var branchResults = branchQuery.Execute();
                     var branchList = branchResults.Select(result => (Dictionary<string, object>)result.ToDictionary()!).ToList();

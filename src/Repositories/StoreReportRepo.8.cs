@@ -70,7 +70,7 @@ namespace GalvoLin.Repositories
 
                 foreach (var record in resultData)
                 {
-                    if (record.TryGetValue("inv", out var invData) && invData is IDictionary<string, object> invObj)
+                    if (record.TryGetValue("id", out var invData) && invData != null)
                     {
                         var report = new CouponReportModel
                         {
@@ -316,10 +316,10 @@ namespace GalvoLin.Repositories
 
                 foreach (var record in resultData)
                 {
-                    if (record.TryGetValue("store", out var storeData) && storeData != null)
+                    if (record.TryGetValue("code", out var storeData) && storeData != null)
                     {
                         var ctr = 1;
-                        string json = Newtonsoft.Json.JsonConvert.SerializeObject(storeData);
+                        string json = Newtonsoft.Json.JsonConvert.SerializeObject(record);
                         var storeObj = JsonConvert.DeserializeObject<BranchModel>(json);
 
                         // Sales, invoice count and new customers are limited to the date range,

@@ -417,13 +417,13 @@ public partial class StoreReportRepo
 
             var invoices = new List<InvoiceModel>();
 
-            // Rows without a non-null "invoice" entry are skipped. Each remaining one is
+            // Rows without a non-null "inv" entry are skipped. Each remaining one is
             // round-tripped through JSON to map it onto InvoiceModel, and a null deserialization
             // result is dropped.
             foreach (var item in resultDictionary)
             {
                 object itemValue;
-                if (item.TryGetValue("invoice", out itemValue) && itemValue != null)
+                if (item.TryGetValue("inv", out itemValue) && itemValue != null)
                 {
                     string invoiceItemValue = JsonConvert.SerializeObject(itemValue);
                     InvoiceModel invoice = JsonConvert.DeserializeObject<InvoiceModel>(invoiceItemValue);

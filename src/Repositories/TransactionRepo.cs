@@ -228,23 +228,19 @@ namespace GalvoLin.Repositories
         }
 
         /// <summary>
-        /// The void record is saved before the invoice is looked up, so a missing invoice returns
-        /// false while the void record is still kept.
+        /// The invoice is looked up first, so a missing invoice returns false with nothing saved.
         /// </summary>
         public bool VoidReceipt(VoidReceiptModel order_item, InvoiceModel customer_receipt)
         {
-            var void_mut = new MutableDocument(order_item.VoidId);
-            void_mut = VoidReceiptModelExtensions.ToDocument(order_item, void_mut);
-            _collection.Save(void_mut);
-
-
-            
-
             var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
 
 
             if (invoice_doc_original == null)
                 return false;
+
+            var void_mut = new MutableDocument(order_item.VoidId);
+            void_mut = VoidReceiptModelExtensions.ToDocument(order_item, void_mut);
+            _collection.Save(void_mut);
 
             // Writing onto the existing document keeps its id and revision, so the save updates it
             // in place.
@@ -256,19 +252,19 @@ namespace GalvoLin.Repositories
         }
 
         /// <summary>
-        /// Same order as voiding: the redo record is saved even when the invoice is missing.
+        /// Same order as voiding: nothing is saved when the invoice is missing.
         /// </summary>
         public bool RedoReceipt(RedoReceiptModel order_item, InvoiceModel customer_receipt)
         {
-            var void_mut = new MutableDocument(order_item.RedoId);
-            void_mut = RedoReceiptModelExtensions.ToDocument(order_item, void_mut);
-            _collection.Save(void_mut);
-
             var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
 
 
             if (invoice_doc_original == null)
                 return false;
+
+            var void_mut = new MutableDocument(order_item.RedoId);
+            void_mut = RedoReceiptModelExtensions.ToDocument(order_item, void_mut);
+            _collection.Save(void_mut);
 
             void_mut = invoice_doc_original.ToMutable();
             void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
@@ -279,8 +275,12 @@ namespace GalvoLin.Repositories
 
         public bool RefundReceipt(RefundReceiptModel order_item, InvoiceModel customer_receipt, DrawerHistoryModel drawer)
         {
-            // Needles are subtracted from the customer, and the drawer entry is written, before
-            // the invoice is checked, so both stay applied when false is returned.
+            var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
+
+
+            if (invoice_doc_original == null)
+                return false;
+
             _customerRepo.CalculateNeedles("sub", order_item.CusId ?? string.Empty, 0, order_item.NewNeedle ?? 0);
             if (drawer != null)
             {
@@ -291,12 +291,6 @@ namespace GalvoLin.Repositories
             var void_mut = new MutableDocument(order_item.RefundId);
             void_mut = RefundReceiptModelExtensions.ToDocument(order_item, void_mut);
             _collection.Save(void_mut);
-
-            var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
-
-
-            if (invoice_doc_original == null)
-                return false;
 
             void_mut = invoice_doc_original.ToMutable();
             void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
@@ -310,6 +304,12 @@ namespace GalvoLin.Repositories
         /// </summary>
         public bool BuyBackReceipt(BuybackReceiptModel order_item, InvoiceModel customer_receipt, DrawerHistoryModel drawer)
         {
+            var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
+
+
+            if (invoice_doc_original == null)
+                return false;
+
             _customerRepo.CalculateNeedles("sub", order_item.CustomerId ?? string.Empty, 0, order_item.NewNeedle ?? 0);
             if (drawer != null)
             {
@@ -320,12 +320,6 @@ namespace GalvoLin.Repositories
             var void_mut = new MutableDocument(order_item.Id);
             void_mut = BuyBackReceiptModelExtensions.ToDocument(order_item, void_mut);
             _collection.Save(void_mut);
-
-            var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
-
-
-            if (invoice_doc_original == null)
-                return false;
 
             void_mut = invoice_doc_original.ToMutable();
             void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
@@ -405,21 +399,20 @@ namespace GalvoLin.Repositories
         }
 
         /// <summary>
-        /// Needles and the drawer entry are applied before the invoice lookup, so a missing invoice
-        /// still leaves them changed.
+        /// The invoice is looked up first, so a missing invoice leaves needles and drawer unchanged.
         /// </summary>
         public bool CheckOutReceipt(InvoiceModel customer_receipt, DrawerHistoryModel drawer)
         {
-            _customerRepo.CalculateNeedles("sub", customer_receipt.CustomerId ?? string.Empty, customer_receipt.UsedNeedles ?? 0, customer_receipt.CurrentNeedles ?? 0);
-            if (drawer != null)
-            {
-                _storeDrawerRepo.create(drawer!);
-            }
-
             var invoice_doc_original = _collection.GetDocument("invoice_" + customer_receipt.Id);
 
             if (invoice_doc_original == null)
                 return false;
+
+            _customerRepo.CalculateNeedles("add", customer_receipt.CusId ?? string.Empty, customer_receipt.UsedNeedles ?? 0, customer_receipt.CurrentNeedles ?? 0);
+            if (drawer != null)
+            {
+                _storeDrawerRepo.create(drawer!);
+            }
 
             var invoice_mut = invoice_doc_original.ToMutable();
             invoice_mut = InvoiceModelExtensions.ToDocument(customer_receipt, invoice_mut);

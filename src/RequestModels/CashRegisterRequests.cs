@@ -62,6 +62,11 @@ namespace GalvoLin.RequestModels
         public int? total_twenties { get; set; }
         public int? total_tens { get; set; }
         public int? total_fives { get; set; }
+        public int? total_coins_twos { get; set; }
+        public int? total_coins_ones { get; set; }
+        public int? total_coins_two_five { get; set; }
+        public int? total_coins_one_zero { get; set; }
+        public int? total_coins_zero_five { get; set; }
         public double? total_balance { get; set; }
     }
 }

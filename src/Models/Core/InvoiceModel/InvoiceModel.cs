@@ -130,12 +130,8 @@ public class InvoiceModel
     [JsonProperty("total_express")]
     public double? TotalExpress { get; set; }
 
-    /// <summary>
-    /// Stored as a number, so a purchase order value with leading zeros or letters will fail to
-    /// deserialize.
-    /// </summary>
     [JsonProperty("corp_po")]
-    public double? CorpPo { get; set; }
+    public string? CorpPo { get; set; }
 
     [JsonProperty("discount_method")]
     public string? DiscountMethod { get; set; }
