@@ -1292,7 +1292,7 @@ namespace GalvoLin.Repositories
             // The fiscal year reported is the one of the start date; the earlier check guarantees
             // the end date falls in that same year.
             var start = UtilityHelpers.GetOrDefault(weekNumber_from, "week_number", "");
-            var fiscal_year = UtilityHelpers.GetOrDefault(weekNumber_from, "year", "");
+            var fiscal_year = UtilityHelpers.GetOrDefault(weekNumber_from, "fiscal_year", "");
             var end = UtilityHelpers.GetOrDefault(weekNumber_to, "week_number", "");
 
 

@@ -83,7 +83,13 @@ namespace Couchbase.Lite
                 }
                 if (_logLines > 2 * _docs.Count + 100) Compact();
             }
+            // Full-text indexes outlive a restart, as the documents do (value indexes change no result).
+            if (File.Exists(IndexFile))
+                foreach (var (name, paths) in JObject.Parse(File.ReadAllText(IndexFile)))
+                    _indexes[name] = new FullTextIndex(paths!.Select(p => FullTextIndexItem.Property((string)p!)));
         }
+
+        private string IndexFile => Path.Combine(Path.GetDirectoryName(_file)!, "fulltext_indexes.json");
 
         // ---- documents ----
 
@@ -115,7 +121,13 @@ namespace Couchbase.Lite
 
         public void CreateIndex(string name, IIndex config)
         {
-            lock (_lock) _indexes[name] = config;
+            lock (_lock)
+            {
+                _indexes[name] = config;
+                if (config is FullTextIndex)
+                    File.WriteAllText(IndexFile, new JObject(_indexes.Where(i => i.Value is FullTextIndex)
+                        .Select(i => new JProperty(i.Key, new JArray(((FullTextIndex)i.Value).Paths)))).ToString());
+            }
         }
 
         internal IIndex? GetIndex(string name)

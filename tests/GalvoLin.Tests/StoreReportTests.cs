@@ -161,6 +161,8 @@ public class StoreReportTests : IClassFixture<PosApp>
 
         var associate = (await Report(client, "associate-report", ("id", "10002")))["info_rs"].Single();
         Assert.True((double)associate["invoiceEntered"] >= 2 && (double)associate["productSalesValue"] >= 4.59);
+        Assert.True((double)associate["twMonthSales"] >= (double)associate["saleInvoicesEntered"] && (double)associate["saleInvoicesEntered"] >= 76.83);
+        Assert.True((double)associate["twMonthAverageSale"] > 0 && (double)associate["twMonthAverageOfProductSales"] > 0);
     }
 
     [Fact]
@@ -230,6 +232,31 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Equal(25, (double)after["salesNewCustomerEmail"] - (double)before["salesNewCustomerEmail"], 2);
         Assert.Equal(28, await Region() - regionBefore, 2);
         Assert.Equal("Lower Mainland", (string)(await Report(client, "customer-related-report", ("filter_region", "5")))["info_rs"][0]["regionName"]);
+    }
+
+    [Fact]
+    public async Task Refund_buyback_and_redo_reports_list_what_the_transaction_jobs_saved()
+    {
+        var client = await _app.LoggedInClient();
+        var id = await Invoice(client, "rr" + U, "10002", null, ("1", "Alterations", new[] { 50.0 }), ("12", "Dry Cleaning", new[] { 10.0 }));
+        var receipt = (await Json(await client.PostAsync("api/transaction/single-invoice", Form(("id", id)))))["data"].ToString();
+        foreach (var kind in new[] { "refund", "buyback", "redo" })
+        {
+            var items = new JObject { ["type"] = kind, ["store_id"] = StoreCode, ["date"] = Today, ["invoice_id"] = id, ["inv_id"] = id,
+                ["cus_id"] = "rr" + U, ["customer"] = "Rita " + kind, ["customer_name"] = "Rita " + kind, ["employee_id"] = "10002",
+                ["total_bill"] = 56.0, ["total_inv_bill"] = 67.2, ["description"] = kind + " " + U,
+                ["refund_items_list"] = new JArray(new JObject { ["service_id"] = "12" }) };
+            var saved = await Json(await client.PostAsync($"api/transaction/{kind}-invoice",
+                Form(("order_items", items.ToString()), ("customer_receipt", receipt), ("inv_status", "Paid"))));
+            Assert.True((bool)saved["success"], (string)saved["message"]);
+            await Task.Delay(1100); // record ids are made to the second
+        }
+        var refund = Rows(await Report(client, "refund-report"), "invoiceId", id).Single();
+        Assert.Equal(("refund " + U, 56.0), ((string)refund["description"], (double)refund["totalBill"]));
+        Assert.Equal("Rita buyback", (string)Rows(await Report(client, "buyback-report"), "invId", id).Single()["customer"]);
+        var redo = Rows(await Report(client, "redo-report", ("redo_type", "dry_clean")), "invoiceId", id).Single();
+        Assert.Equal(("Rita redo", 67.2), ((string)redo["customerName"], (double)redo["totalBill"]));
+        Assert.Empty(Rows(await Report(client, "redo-report", ("redo_type", "alteration")), "invoiceId", id));
     }
 
     [Fact]

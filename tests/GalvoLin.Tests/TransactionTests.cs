@@ -31,7 +31,7 @@ public class TransactionTests : IClassFixture<PosApp>
 
     List<Dictionary<string, object>> Rows(string where, string value)
     {
-        using var q = Db.CreateQuery($"SELECT d.* FROM {AppConstants.DATABASE_NAME} d WHERE {where} = $v");
+        using var q = Db.CreateQuery($"SELECT d.employee_id, d.source, d.branch_id FROM {AppConstants.DATABASE_NAME} d WHERE {where} = $v");
         q.Parameters = new Parameters().SetString("v", value);
         return q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
     }
@@ -60,8 +60,9 @@ public class TransactionTests : IClassFixture<PosApp>
         var client = await _app.LoggedInClient();
         var cid = await CreateCustomer(client, "Search", "Person");
         var plain = await CreateInvoice(client, cid);
+        var receipt = Receipt(cid, null, ("1", "Alterations", new[] { 14.0, 22.0 }), ("12", "Dry Cleaning", new[] { 22.0, 6.5 }));
         var corp = await Json(await client.PostAsync("api/check-in/create-invoice",
-            Form(("receipt", Receipt(cid, null).Replace("\"corpPo\":\"\"", "\"corpPo\":\"PO-7\""))))));
+            Form(("receipt", receipt.Replace("\"corpPo\":\"\"", "\"corpPo\":\"PO-7\"")))));
         var corpId = ((string)corp["data"]!).Substring("invoice_".Length);
 
         var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
