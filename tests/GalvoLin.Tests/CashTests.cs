@@ -1,31 +1,13 @@
-using LanlenorDbService.Modules;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static GalvoLin.Tests.PosApp;
 
 namespace GalvoLin.Tests;
 
-/// <summary>
-/// PosApp without replication: a register, deposit or expense of today from any other run on a shared
-/// gateway would otherwise arrive here (one register a day; lists and stated cash take every one of
-/// today's documents of the store), and ours would reach the other runs.
-/// </summary>
-public class LocalPosApp : PosApp
+public class CashTests : IClassFixture<PosApp>
 {
-    protected override void ConfigureWebHost(IWebHostBuilder builder)
-    {
-        base.ConfigureWebHost(builder);
-        builder.ConfigureTestServices(s => s.AddSingleton(p => new LanlenorReplication(p.GetRequiredService<DatabaseModule>().GetDatabase())));
-    }
-}
-
-public class CashTests : IClassFixture<LocalPosApp>
-{
-    private readonly LocalPosApp _app;
-    public CashTests(LocalPosApp app) => _app = app;
+    private readonly PosApp _app;
+    public CashTests(PosApp app) => _app = app;
     internal static readonly string Today = DateTime.Now.ToString("yyyy-MM-dd");
 
     internal static async Task<JObject> Post(HttpClient c, string url, params (string, string)[] f) => await Json(await c.PostAsync(url, Form(f)));
@@ -85,10 +67,10 @@ public class CashTests : IClassFixture<LocalPosApp>
     }
 }
 
-public class CashRegisterDayTests : IClassFixture<LocalPosApp>
+public class CashRegisterDayTests : IClassFixture<PosApp>
 {
-    private readonly LocalPosApp _app;
-    public CashRegisterDayTests(LocalPosApp app) => _app = app;
+    private readonly PosApp _app;
+    public CashRegisterDayTests(PosApp app) => _app = app;
     static readonly string Today = CashTests.Today;
     static Task<JObject> Post(HttpClient c, string url, params (string, string)[] f) => CashTests.Post(c, url, f);
 
