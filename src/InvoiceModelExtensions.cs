@@ -34,10 +34,7 @@ public static class InvoiceModelExtensions
             d.SetString("cus_id", instance.CusId);
             d.SetString("referal_or_corp", instance.ReferalOrCorp);
             d.SetString("due_date", instance.DueDate);
-            // Several totals such as total_qty, total_discount and total_paid are stored as
-            // strings while others are doubles; queries that compare or sum them must account for
-            // the mixed types.
-            d.SetString("total_qty", instance.TotalQty);
+            d.SetInt("total_qty", instance.TotalQty.GetValueOrDefault());
             d.SetString("discount_id", instance.DiscountId);
             d.SetString("customer", instance.Customer);
             d.SetArray("invoice_process", (instance.InvoiceProcess ?? Enumerable.Empty<GalvoLin.Models.Core.InvoiceModel.InvoiceProcess>()).ToMutableArray());
@@ -49,7 +46,7 @@ public static class InvoiceModelExtensions
             d.SetString("discount_name", instance.DiscountName);
             d.SetString("province_exempt", instance.ProvinceExempt);
             d.SetString("customer_email", instance.CustomerEmail);
-            d.SetString("total_discount", instance.TotalDiscount);
+            d.SetDouble("total_discount", instance.TotalDiscount.GetValueOrDefault());
             d.SetArray("invoice_payment", (instance.InvoicePayment ?? Enumerable.Empty<GalvoLin.Models.Core.InvoiceModel.InvoicePayment>()).ToMutableArray());
             d.SetString("address", instance.Address);
             d.SetString("price_list_id", instance.PriceListId);
@@ -61,7 +58,7 @@ public static class InvoiceModelExtensions
             d.SetDouble("total_express", instance.TotalExpress.GetValueOrDefault());
             d.SetString("corp_po", instance.CorpPo);
             d.SetString("discount_method", instance.DiscountMethod);
-            d.SetString("total_paid", instance.TotalPaid);
+            d.SetDouble("total_paid", instance.TotalPaid.GetValueOrDefault());
             d.SetString("corp_req", instance.CorpReq);
             d.SetDouble("total_round", instance.TotalRound.GetValueOrDefault());
             d.SetString("pickup_name", instance.PickupName);

@@ -4,8 +4,7 @@ using GalvoLin.Models.Core.InvoiceModel;
 namespace GalvoLin.Models;
 
 /// <summary>
-/// One corporate invoice line. totalPaid is a string while other amounts are doubles, so parse it
-/// before doing any arithmetic.
+/// One corporate invoice line.
 /// </summary>
 public class CorporateReportModel
 {
@@ -23,7 +22,7 @@ public class CorporateReportModel
     public string id { get; set; }
     public double? itemDetailCharges { get; set; }
     public double? taxAmountPrice { get; set; }
-    public string totalPaid { get; set; }
+    public double? totalPaid { get; set; }
     public string itemId { get; set; }
     public string itemName { get; set; }
     public int? itemQty { get; set; }

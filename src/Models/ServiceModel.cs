@@ -99,6 +99,7 @@ namespace GalvoLin.Models
     {
         public string Date { get; set; }
         public string Message { get; set; }
+        [JsonProperty("store_id")]
         public string StoreId { get; set; }
     }
     /// <summary>
@@ -106,6 +107,7 @@ namespace GalvoLin.Models
     /// </summary>
     public class DashNotificationCount
     { 
+        [JsonProperty("seen_status")]
         public string SeenStatus { get; set; }
         public DashComments comments { get; set; } 
     }

@@ -360,6 +360,7 @@ namespace GalvoLin.Modules
                     {
                         Ctr = num,
                         StoreId = data.StoreId,
+                        BranchName = data.BranchName,
                         CustomerName = data.CustomerName,
                         CusId = data.CusId,
                         CustomeTel = data.CustomeTel,
@@ -435,6 +436,7 @@ namespace GalvoLin.Modules
                     {
                         Ctr = num,
                         StoreId = data.StoreId,
+                        BranchName = data.BranchName,
                         CustomerName = data.CustomerName,
                         CusId = data.CusId,
                         CustomeTel = data.CustomeTel,

@@ -837,7 +837,7 @@ namespace GalvoLin.Repositories
                         itemInvoiceServices.SetArray("item_list", itemMutableInvoiceItemList);
 
                         var itemMutableInvoiceCategoryList = UtilityHelpers.ConvertJsonArrayToMutableArray(item["categoryList"].ToString() ?? "[]");
-                        itemInvoiceServices.SetArray("category_list", itemMutableInvoiceCategoryList);
+                        itemInvoiceServices.SetArray("tags_list", itemMutableInvoiceCategoryList);
 
                         var itemMutableInvoiceWavier = UtilityHelpers.ConvertJsonArrayToMutableArray(item["invoiceWavier"].ToString() ?? "[]");
                         itemInvoiceServices.SetArray("invoice_wavier", itemMutableInvoiceWavier);

@@ -581,9 +581,8 @@ namespace GalvoLin.Repositories
             {
                 // A missing bill counts as 0.
                 var totalBill = item.TotalBill ?? 0;
-                // The paid amount is stored as text. Text that does not parse counts as 0, which
-                // makes the balance equal to the full bill.
-                var totalPaid = double.TryParse(item.TotalPaid, out var paidParsed) ? paidParsed : 0d;
+                // A missing paid amount counts as 0, which makes the balance equal to the full bill.
+                var totalPaid = item.TotalPaid ?? 0;
 
                 var invoicePayments = item.InvoicePayment ?? new List<InvoicePayment>();
                 // Only the first payment entry sets the payment type. An invoice with no payments,

@@ -198,12 +198,12 @@ namespace GalvoLin.Repositories
 
                                     // Exclude ServiceId "11" or "12"
                                     var sid = item.ServiceId ?? string.Empty;
-                                    // Items with service id "11" or "12" are left out; each other
-                                    // item adds the whole receipt's TotalAfterDisc, so a receipt
-                                    // with two such items adds that total twice.
+                                    // Items with service id "11" or "12" are left out; the first
+                                    // other item adds the whole receipt's TotalAfterDisc, once.
                                     if (sid != "11" && sid != "12")
                                     {
                                         totalAmt += rfm.TotalAfterDisc ?? 0.0;
+                                        break;
                                     }
                                 }
                             }

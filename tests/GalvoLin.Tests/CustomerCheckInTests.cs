@@ -40,7 +40,7 @@ public class CustomerCheckInTests : IClassFixture<PosApp>
                 ["totalDiscountAmt"] = 0, ["discountMethod"] = "", ["discountName"] = "", ["qty"] = s.Prices.Length, ["tax"] = tax,
                 ["description"] = "", ["tag1"] = "T" + s.ServiceId, ["tag2"] = "", ["prodDueDate"] = "2026-12-19", ["dueDate"] = "2026-12-20",
                 ["dueTime"] = "17:00", ["upchargeCharges"] = 0, ["upchargeChargesPer"] = 0, ["express"] = "no", ["expressAmt"] = 0,
-                ["totalBill"] = Math.Round(sub + tax, 2), ["internalStatus"] = "", ["categoryList"] = new object[0], ["invoiceWavier"] = new object[0],
+                ["totalBill"] = Math.Round(sub + tax, 2), ["internalStatus"] = "", ["categoryList"] = new[] { new { id = "category_navy", category_name = "Navy" } }, ["invoiceWavier"] = new object[0],
                 ["itemList"] = s.Prices.Select((p, i) => new Dictionary<string, object>
                 {
                     ["salesItemId"] = (i + 1).ToString(), ["departmentId"] = "1", ["departmentName"] = "Pants & Skirts", ["itemId"] = "10" + (i + 1),

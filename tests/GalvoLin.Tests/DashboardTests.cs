@@ -50,10 +50,14 @@ public class DashboardTests : IClassFixture<PosApp>
         await Invoice(client, customer, "", "no", ("1", "Alterations", new[] { 14.0, 22.0 }), ("12", "Dry Cleaning", new[] { 22.0, 6.5 }));
         await Invoice(client, customer, "Referral", "no", ("11", "Products", new[] { 10.0 }));
         await Invoice(client, customer, "Corporate", "express", ("1", "Alterations", new[] { 20.0 }));
+        var note = "Call me " + customer;
+        await client.PostAsync("api/request-items/add-ticket", Form(("employee_id", "10002"), ("request_type", "supplies"), ("status", "New"), ("description", note)));
 
         var after = await Data(client, "get-top-tiles", ("filter", "today"));
         var today = DateTime.Now.ToString("yyyy-MM-dd");
         Assert.Equal((today, today), ((string)after["start_date"]!, (string)after["end_date"]!));
+        var notice = after["appoint_rem"]!.Single(n => (string)n["comments"]!["message"]! == note);
+        Assert.Equal(("not_seen", "3221"), ((string)notice["seen_status"]!, (string)notice["comments"]!["store_id"]!));
         double Added(string tile) => (double)after["data"]![tile]! - (double)before[tile]!;
         Assert.Equal(94.5, Added("total_inv_amount"), 2);   // sub_totals 64.5 + 10 + 20
         Assert.Equal(64.5, Added("walkin"), 2);

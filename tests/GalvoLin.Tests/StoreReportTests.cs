@@ -170,16 +170,26 @@ public class StoreReportTests : IClassFixture<PosApp>
     {
         var client = await _app.LoggedInClient();
         string referrer = "ref" + U, coupon = "cp" + U, accountType = "Hotel" + U, cus = "cc" + U;
+        async Task<JToken> Flash() => (await Report(client, "flash-report"))["info_rs"].Single(r => (string)r["branchCode"] == StoreCode);
+        var flashBefore = await Flash();
         var referred = await Invoice(client, cus, "10003", r =>
         {
             r["referalOrCorp"] = "Referral"; r["referalOrCorpId"] = referrer; r["referralOrCorpName"] = "Jane Doe";
             r["discountId"] = coupon; r["discountName"] = "10% off"; r["invoiceServices"][0]["discountId"] = coupon;
+            r["totalQty"] = 2; r["totalDiscount"] = 7.5;
         }, ("1", "Alterations", new[] { 50.0 }));
+        // the pick-up saves the invoice back through the program's invoice model
+        var picked = (JObject)(await Json(await client.PostAsync("api/transaction/single-invoice", Form(("id", referred)))))["data"];
+        picked["status"] = "Completed";
+        Assert.True((bool)(await Json(await client.PostAsync("api/transaction/checkout-invoice",
+            Form(("invoice_id", referred), ("drawer_status", "No"), ("receipt", picked.ToString())))))["success"]);
         var corporate = await Invoice(client, cus, "10003", r =>
         {
             r["referalOrCorp"] = "Corporate"; r["referalOrCorpId"] = "501"; r["referralOrCorpName"] = "Burnaby Hotel Group"; r["accountType"] = accountType;
         }, ("1", "Alterations", new[] { 20.0, 30.0 }));
+        var flash = await Flash();
 
+        Assert.Equal(7.5, D(flash["disc"]) - D(flashBefore["disc"]), 2);
         var referral = (await Report(client, "referral-invoices-report", ("referralor_corp_id", referrer)))["info_rs"].Single();
         Assert.Equal((referred, 56.0), ((string)referral["id"], (double)referral["totalBill"]));
         var corpRows = Rows(await Report(client, "corporate-report"), "id", corporate).ToList();
@@ -188,7 +198,7 @@ public class StoreReportTests : IClassFixture<PosApp>
         var customerCorp = (await Report(client, "customer-corporate-report", ("corporate_type", accountType)))["info_rs"].Single();
         Assert.Equal(("501", 56.0), ((string)customerCorp["corporateId"], (double)customerCorp["totalBill"]));
         var coupons = (await Report(client, "coupon-report", ("discount_id", coupon)))["info_rs"].Single();
-        Assert.Equal((referred, 1, 56.0), ((string)coupons["id"], (int)coupons["totalInvoice"], (double)coupons["totalBill"]));
+        Assert.Equal((referred, 1, 56.0, 2), ((string)coupons["id"], (int)coupons["totalInvoice"], (double)coupons["totalBill"], (int)coupons["totalQty"]));
         var serviceCoupons = (await Report(client, "service-coupon-report", ("discount_id", coupon)))["info_rs"].Single();
         Assert.Equal((cus, 1), ((string)serviceCoupons["cusId"], (int)serviceCoupons["totalQty"]));
 
@@ -240,12 +250,15 @@ public class StoreReportTests : IClassFixture<PosApp>
         var client = await _app.LoggedInClient();
         var id = await Invoice(client, "rr" + U, "10002", null, ("1", "Alterations", new[] { 50.0 }), ("12", "Dry Cleaning", new[] { 10.0 }));
         var receipt = (await Json(await client.PostAsync("api/transaction/single-invoice", Form(("id", id)))))["data"].ToString();
+        var flashBefore = D((await Report(client, "flash-report"))["info_rs"].Single(r => (string)r["branchCode"] == StoreCode)["refund"]);
         foreach (var kind in new[] { "refund", "buyback", "redo" })
         {
             var items = new JObject { ["type"] = kind, ["store_id"] = StoreCode, ["date"] = Today, ["invoice_id"] = id, ["inv_id"] = id,
                 ["cus_id"] = "rr" + U, ["customer"] = "Rita " + kind, ["customer_name"] = "Rita " + kind, ["employee_id"] = "10002",
-                ["total_bill"] = 56.0, ["total_inv_bill"] = 67.2, ["description"] = kind + " " + U,
-                ["refund_items_list"] = new JArray(new JObject { ["service_id"] = "12" }) };
+                ["total_bill"] = 56.0, ["total_inv_bill"] = 67.2, ["description"] = kind + " " + U, ["branch_name"] = "Riverside Centre",
+                ["total_after_disc"] = 50.0, ["refund_items_list"] = kind == "refund"
+                    ? new JArray(new JObject { ["service_id"] = "1" }, new JObject { ["service_id"] = "1" })
+                    : new JArray(new JObject { ["service_id"] = "12" }) };
             var saved = await Json(await client.PostAsync($"api/transaction/{kind}-invoice",
                 Form(("order_items", items.ToString()), ("customer_receipt", receipt), ("inv_status", "Paid"))));
             Assert.True((bool)saved["success"], (string)saved["message"]);
@@ -255,7 +268,9 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Equal(("refund " + U, 56.0), ((string)refund["description"], (double)refund["totalBill"]));
         Assert.Equal("Rita buyback", (string)Rows(await Report(client, "buyback-report"), "invId", id).Single()["customer"]);
         var redo = Rows(await Report(client, "redo-report", ("redo_type", "dry_clean")), "invoiceId", id).Single();
-        Assert.Equal(("Rita redo", 67.2), ((string)redo["customerName"], (double)redo["totalBill"]));
+        Assert.Equal(("Rita redo", 67.2, "Riverside Centre"), ((string)redo["customerName"], (double)redo["totalBill"], (string)redo["branchName"]));
+        // a refund of two services counts its total once
+        Assert.Equal(50.0, D((await Report(client, "flash-report"))["info_rs"].Single(r => (string)r["branchCode"] == StoreCode)["refund"]) - flashBefore, 2);
         Assert.Empty(Rows(await Report(client, "redo-report", ("redo_type", "alteration")), "invoiceId", id));
     }
 

@@ -90,6 +90,7 @@ public class TransactionTests : IClassFixture<PosApp>
         var single = await Invoice(client, inv);
         Assert.Equal(("Paid", cid, 72.24), ((string)single["status"]!, (string)single["cus_id"]!, (double)single["total_bill"]!));
         Assert.Equal(new[] { inv + "00", inv + "01" }, single["invoice_services"]!.Select(s => (string)s["id"]!).Order());
+        Assert.All(single["invoice_services"]!, s => Assert.Equal("Navy", (string)s["tags_list"]![0]!["category_name"]!));
 
         var details = (await Post(client, "invoice-details", ("id", inv)))["data"]!;
         Assert.Equal("1", (string)details["scheduleId"]!);
@@ -137,6 +138,7 @@ public class TransactionTests : IClassFixture<PosApp>
         Assert.True((bool)(await Checkout(first, "Yes", 3, 5))["success"]!);
         Assert.Equal(12, await Needles(client, cid));   // 10 - 3 used + 5 earned
         Assert.Equal("Completed", (string)(await Invoice(client, first))["status"]!);
+        Assert.Equal("Navy", (string)(await Invoice(client, first))["invoice_services"]![0]!["tags_list"]![0]!["category_name"]!);
         var drawer = Drawers("checkout receipt no " + first).Single();
         Assert.Equal(("10001", "checkout", "3221"), ((string)drawer["employee_id"], (string)drawer["source"], (string)drawer["branch_id"]));
 

@@ -69,12 +69,8 @@ public class InvoiceModel
     [JsonProperty("due_date")]
     public string? DueDate { get; set; }
 
-    /// <summary>
-    /// Quantity, discount total and paid total are kept as strings here while other totals are
-    /// doubles, so callers must parse them before doing arithmetic.
-    /// </summary>
     [JsonProperty("total_qty")]
-    public string? TotalQty { get; set; }
+    public int? TotalQty { get; set; }
 
     [JsonProperty("discount_id")]
     public string? DiscountId { get; set; }
@@ -104,7 +100,7 @@ public class InvoiceModel
     public string? CustomerEmail { get; set; }
 
     [JsonProperty("total_discount")]
-    public string? TotalDiscount { get; set; }
+    public double? TotalDiscount { get; set; }
 
     [JsonProperty("address")]
     public string? Address { get; set; }
@@ -137,7 +133,7 @@ public class InvoiceModel
     public string? DiscountMethod { get; set; }
 
     [JsonProperty("total_paid")]
-    public string? TotalPaid { get; set; }
+    public double? TotalPaid { get; set; }
 
     [JsonProperty("corp_req")]
     public string? CorpReq { get; set; }
