@@ -950,9 +950,8 @@ namespace GalvoLin.Helpers
 
                 string start = item.GetString("start");
                 string end = item.GetString("end");
-                // "fiscal_year" is read as a string here, so it is returned in whatever form it is
-                // stored.
-                string fiscalYr = item.GetString("fiscal_year");
+                // "fiscal_year" is stored as a number and returned as its text.
+                string fiscalYr = item.GetInt("fiscal_year").ToString();
 
                 // Attempt to parse the start, end dates
                 if (DateTime.TryParseExact(start, "yyyy-MM-dd", CultureInfo.InvariantCulture,
@@ -1160,9 +1159,9 @@ namespace GalvoLin.Helpers
                 continue;
 
             // Check for the matching fiscal year string
-            var fy = rangeDict.GetString("fiscal_year");
-            // An ordinal string comparison, so the caller's text must equal the stored string
-            // exactly.
+            var fy = rangeDict.GetInt("fiscal_year").ToString();
+            // An ordinal string comparison, so the caller's text must equal the stored year's
+            // text exactly.
             if (fy == fiscalYear)
             {
                 // Extract "start" and "end"

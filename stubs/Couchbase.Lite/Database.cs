@@ -1,6 +1,6 @@
 // Replacement of the Couchbase.Lite library for this project, written from its callers in src/.
-// Storage: every document lives in memory; each save or delete is appended as one JSON line to
-// {Directory}/{name}.cblite2/db.jsonl ({"id","seq","body"} or {"id","seq","deleted":true}).
+// Storage: every document lives in memory; each save is appended as one JSON line to
+// {Directory}/{name}.cblite2/db.jsonl ({"id","seq","body"}).
 // Opening replays the log; Close() rewrites it compactly (the store stays usable afterwards).
 using Couchbase.Lite.Query;
 using Newtonsoft.Json;
@@ -11,7 +11,6 @@ namespace Couchbase.Lite
     public class CouchbaseLiteException : Exception
     {
         public CouchbaseLiteException(string message) : base(message) { }
-        public CouchbaseLiteException(string message, Exception inner) : base(message, inner) { }
     }
 
     public class DatabaseConfiguration
@@ -19,9 +18,8 @@ namespace Couchbase.Lite
         public string? Directory { get; set; }
     }
 
-    public class Database : IDisposable
+    public class Database
     {
-        private static readonly Dictionary<string, Collection> Open = new();
         private readonly Collection _collection;
 
         public string Name { get; }
@@ -33,18 +31,12 @@ namespace Couchbase.Lite
             var dir = string.IsNullOrEmpty(config?.Directory) ? AppContext.BaseDirectory : config!.Directory!;
             Path = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir, name + ".cblite2"));
             System.IO.Directory.CreateDirectory(Path);
-            // Databases opened on the same folder share one in-memory store and log.
-            lock (Open)
-            {
-                if (!Open.TryGetValue(Path, out var c)) Open[Path] = c = new Collection(this, System.IO.Path.Combine(Path, "db.jsonl"));
-                _collection = c;
-            }
+            _collection = new Collection(this, System.IO.Path.Combine(Path, "db.jsonl"));
         }
 
         public Collection GetDefaultCollection() => _collection;
 
         public void Close() => _collection.Close();
-        public void Dispose() => Close();
     }
 
     public class Collection
@@ -57,10 +49,8 @@ namespace Couchbase.Lite
         private readonly Dictionary<string, IIndex> _indexes = new();
         private StreamWriter? _log;
         private long _lastSequence;
-        private int _logLines;
 
         public Database Database { get; }
-        public string Name => "_default";
 
         internal Collection(Database db, string file)
         {
@@ -76,12 +66,8 @@ namespace Couchbase.Lite
                     var seq = (long)rec["seq"]!;
                     _lastSequence = Math.Max(_lastSequence, seq);
                     if (rec["id"] == null) continue; // header line carrying the last sequence
-                    var id = (string)rec["id"]!;
-                    if (rec["deleted"] != null) _docs.Remove(id);
-                    else _docs[id] = new Entry(seq, (Dictionary<string, object?>)Values.Plain(rec["body"])!);
-                    _logLines++;
+                    _docs[(string)rec["id"]!] = new Entry(seq, (Dictionary<string, object?>)Values.Plain(rec["body"])!);
                 }
-                if (_logLines > 2 * _docs.Count + 100) Compact();
             }
             // Full-text indexes outlive a restart, as the documents do (value indexes change no result).
             if (File.Exists(IndexFile))
@@ -104,15 +90,6 @@ namespace Couchbase.Lite
         public void Save(MutableDocument document)
         {
             lock (_lock) document.Sequence = Put(document.Id, (Dictionary<string, object?>)Values.Plain(document.Data)!);
-        }
-
-        public void Delete(Document document)
-        {
-            lock (_lock)
-            {
-                if (!_docs.Remove(document.Id)) return;
-                Append(new JObject { ["id"] = document.Id, ["seq"] = ++_lastSequence, ["deleted"] = true });
-            }
         }
 
         // ---- queries and indexes ----
@@ -175,7 +152,6 @@ namespace Couchbase.Lite
             _log ??= new StreamWriter(_file, append: true);
             _log.WriteLine(rec.ToString(Formatting.None));
             _log.Flush();
-            _logLines++;
         }
 
         private void Compact()
@@ -190,10 +166,9 @@ namespace Couchbase.Lite
                     w.WriteLine(new JObject { ["id"] = id, ["seq"] = e.Sequence, ["body"] = JObject.FromObject(e.Body) }.ToString(Formatting.None));
             }
             File.Move(tmp, _file, overwrite: true);
-            _logLines = _docs.Count;
         }
 
-        private static JObject ParseLine(string line)
+        internal static JObject ParseLine(string line)
         {
             using var reader = new JsonTextReader(new StringReader(line)) { DateParseHandling = DateParseHandling.None };
             return JObject.Load(reader);

@@ -3,7 +3,6 @@
 // Dictionary<string, object?> and List<object?>; a mutable container set into another stays live
 // (later changes to it show in its parent) until the document is saved.
 using System.Collections;
-using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 namespace Couchbase.Lite
@@ -14,16 +13,12 @@ namespace Couchbase.Lite
 
         internal DictionaryObject(Dictionary<string, object?> data) => Data = data;
 
-        public int Count => Data.Count;
-        public ICollection<string> Keys => Data.Keys;
         public bool Contains(string key) => Data.ContainsKey(key);
-        public object? GetValue(string key) => Values.Expose(Data.GetValueOrDefault(key));
+
         public string? GetString(string key) => Data.GetValueOrDefault(key) as string;
         public long GetLong(string key) => Values.ToLong(Data.GetValueOrDefault(key));
         public int GetInt(string key) => (int)Values.ToLong(Data.GetValueOrDefault(key));
         public double GetDouble(string key) => Values.ToDouble(Data.GetValueOrDefault(key));
-        public float GetFloat(string key) => (float)GetDouble(key);
-        public bool GetBoolean(string key) => Values.ToBool(Data.GetValueOrDefault(key));
         public DictionaryObject? GetDictionary(string key) => Values.AsDictionaryObject(Data.GetValueOrDefault(key));
         public ArrayObject? GetArray(string key) => Values.AsArrayObject(Data.GetValueOrDefault(key));
         public Dictionary<string, object?> ToDictionary() => (Dictionary<string, object?>)Values.Plain(Data)!;
@@ -40,11 +35,9 @@ namespace Couchbase.Lite
         public MutableDictionaryObject SetInt(string key, int value) => SetValue(key, value);
         public MutableDictionaryObject SetLong(string key, long value) => SetValue(key, value);
         public MutableDictionaryObject SetDouble(string key, double value) => SetValue(key, value);
-        public MutableDictionaryObject SetFloat(string key, float value) => SetValue(key, value);
         public MutableDictionaryObject SetBoolean(string key, bool value) => SetValue(key, value);
         public MutableDictionaryObject SetArray(string key, ArrayObject? value) => SetValue(key, value);
         public MutableDictionaryObject SetDictionary(string key, DictionaryObject? value) => SetValue(key, value);
-        public MutableDictionaryObject Remove(string key) { Data.Remove(key); return this; }
     }
 
     public class ArrayObject : IEnumerable<object?>
@@ -54,14 +47,8 @@ namespace Couchbase.Lite
         internal ArrayObject(List<object?> data) => Data = data;
 
         public int Count => Data.Count;
-        public object? GetValue(int index) => Values.Expose(Data[index]);
-        public string? GetString(int index) => Data[index] as string;
-        public long GetLong(int index) => Values.ToLong(Data[index]);
-        public int GetInt(int index) => (int)Values.ToLong(Data[index]);
-        public double GetDouble(int index) => Values.ToDouble(Data[index]);
-        public bool GetBoolean(int index) => Values.ToBool(Data[index]);
         public DictionaryObject? GetDictionary(int index) => Values.AsDictionaryObject(Data[index]);
-        public ArrayObject? GetArray(int index) => Values.AsArrayObject(Data[index]);
+
         public List<object?> ToList() => (List<object?>)Values.Plain(Data)!;
         public MutableArrayObject ToMutable() => new((List<object?>)Values.Plain(Data)!);
         public IEnumerator<object?> GetEnumerator() => Data.Select(Values.Expose).GetEnumerator();
@@ -74,18 +61,8 @@ namespace Couchbase.Lite
         internal MutableArrayObject(List<object?> data) : base(data) { }
 
         public MutableArrayObject AddValue(object? value) { Data.Add(Values.Store(value)); return this; }
-        public MutableArrayObject AddString(string? value) => AddValue(value);
-        public MutableArrayObject AddInt(int value) => AddValue(value);
-        public MutableArrayObject AddLong(long value) => AddValue(value);
-        public MutableArrayObject AddDouble(double value) => AddValue(value);
-        public MutableArrayObject AddBoolean(bool value) => AddValue(value);
         public MutableArrayObject AddDictionary(DictionaryObject? value) => AddValue(value);
-        public MutableArrayObject AddArray(ArrayObject? value) => AddValue(value);
-        public MutableArrayObject SetValue(int index, object? value) { Data[index] = Values.Store(value); return this; }
-        public MutableArrayObject SetString(int index, string? value) => SetValue(index, value);
-        public MutableArrayObject SetDictionary(int index, DictionaryObject? value) => SetValue(index, value);
-        public MutableArrayObject SetArray(int index, ArrayObject? value) => SetValue(index, value);
-        public MutableArrayObject RemoveAt(int index) { Data.RemoveAt(index); return this; }
+        public MutableArrayObject SetDictionary(int index, DictionaryObject? value) { Data[index] = Values.Store(value); return this; }
     }
 
     public class Document : DictionaryObject
@@ -107,13 +84,9 @@ namespace Couchbase.Lite
         public MutableDocument SetValue(string key, object? value) { Data[key] = Values.Store(value); return this; }
         public MutableDocument SetString(string key, string? value) => SetValue(key, value);
         public MutableDocument SetInt(string key, int value) => SetValue(key, value);
-        public MutableDocument SetLong(string key, long value) => SetValue(key, value);
         public MutableDocument SetDouble(string key, double value) => SetValue(key, value);
-        public MutableDocument SetFloat(string key, float value) => SetValue(key, value);
-        public MutableDocument SetBoolean(string key, bool value) => SetValue(key, value);
         public MutableDocument SetArray(string key, ArrayObject? value) => SetValue(key, value);
         public MutableDocument SetDictionary(string key, DictionaryObject? value) => SetValue(key, value);
-        public MutableDocument Remove(string key) { Data.Remove(key); return this; }
     }
 
     /// <summary>Conversions between caller values and the plain stored form.</summary>
@@ -130,26 +103,15 @@ namespace Couchbase.Lite
                 case null: return null;
                 case string or bool or long: return v;
                 case int or short or byte or sbyte or ushort or uint: return Convert.ToInt64(v);
-                case ulong u: return u <= long.MaxValue ? (long)u : (double)u;
-                case double or float or decimal:
-                    return Convert.ToDouble(v);
-                case char c: return c.ToString();
-                case DateTime dt: return dt.ToString("o", CultureInfo.InvariantCulture);
-                case DateTimeOffset dto: return dto.ToString("o", CultureInfo.InvariantCulture);
-                case Enum e: return e.ToString();
-                case Guid g: return g.ToString();
+                case double or float or decimal: return Convert.ToDouble(v);
                 case DictionaryObject dobj: return Plain(dobj.Data);
                 case ArrayObject aobj: return Plain(aobj.Data);
                 case JValue jv: return Plain(jv.Value);
                 case JObject jo: return jo.Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
                 case JArray ja: return ja.Select(t => Plain(t)).ToList();
                 case IDictionary<string, object?> dict: return dict.ToDictionary(kv => kv.Key, kv => Plain(kv.Value));
-                case IDictionary idict:
-                    var r = new Dictionary<string, object?>();
-                    foreach (DictionaryEntry e in idict) r[e.Key.ToString()!] = Plain(e.Value);
-                    return r;
                 case IEnumerable seq: return seq.Cast<object?>().Select(Plain).ToList();
-                default: return v.ToString();
+                default: throw new ArgumentException($"Invalid type in object: {v.GetType()}");
             }
         }
 
@@ -175,12 +137,13 @@ namespace Couchbase.Lite
             _ => null
         };
 
+        /// The typed getters: true gives 1, a double is rounded to the whole number, anything that
+        /// is not a number (text included) gives 0.
         internal static long ToLong(object? v) => v switch
         {
             long l => l,
-            double d => double.IsFinite(d) ? (long)d : 0,
+            double d => double.IsFinite(d) ? (long)Math.Round(d, MidpointRounding.AwayFromZero) : 0,
             bool b => b ? 1 : 0,
-            string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) => (long)d,
             _ => 0
         };
 
@@ -189,16 +152,7 @@ namespace Couchbase.Lite
             long l => l,
             double d => d,
             bool b => b ? 1 : 0,
-            string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) => d,
             _ => 0
-        };
-
-        internal static bool ToBool(object? v) => v switch
-        {
-            bool b => b,
-            long l => l != 0,
-            double d => d != 0,
-            _ => false
         };
     }
 }

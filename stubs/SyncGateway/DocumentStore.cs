@@ -27,22 +27,13 @@ public sealed class DocumentStore
 
     private DocumentStore(string pushedFile) => _pushedFile = pushedFile;
 
-    public int Count { get { lock (_lock) return _docs.Count; } }
-    public long LastSeq { get { lock (_lock) return _lastSeq; } }
-
     public static DocumentStore Load(string seedFile, string pushedFile, TextWriter log)
     {
         var store = new DocumentStore(pushedFile);
         if (File.Exists(seedFile))
         {
-            if (JsonNode.Parse(File.ReadAllText(seedFile)) is not JsonObject seed)
-                throw new InvalidDataException($"{seedFile}: expected a JSON object mapping document id -> document body");
-            foreach (var (id, body) in seed)
-            {
-                if (body is not JsonObject doc)
-                    throw new InvalidDataException($"{seedFile}: document '{id}' is not a JSON object");
-                store._docs[id] = new Entry { Seq = ++store._lastSeq, Body = (JsonObject)doc.DeepClone() };
-            }
+            foreach (var (id, body) in JsonNode.Parse(File.ReadAllText(seedFile))!.AsObject())
+                store._docs[id] = new Entry { Seq = ++store._lastSeq, Body = (JsonObject)body!.DeepClone() };
             log.WriteLine($"Seed: {store._docs.Count} document(s) from {seedFile}");
         }
         else
@@ -53,28 +44,20 @@ public sealed class DocumentStore
         if (File.Exists(pushedFile))
         {
             // { "last_seq": N, "docs": { "<id>": { "seq": s, "origin": "...", "doc": { ... } } } }
-            var saved = JsonNode.Parse(File.ReadAllText(pushedFile)) as JsonObject
-                ?? throw new InvalidDataException($"{pushedFile}: expected a JSON object");
-            var count = 0;
-            if (saved["docs"] is JsonObject docs)
+            var saved = JsonNode.Parse(File.ReadAllText(pushedFile))!;
+            var docs = saved["docs"]!.AsObject();
+            foreach (var (id, node) in docs)
             {
-                foreach (var (id, node) in docs)
+                store._docs[id] = new Entry
                 {
-                    if (node?["doc"] is not JsonObject body) continue;
-                    var seq = node["seq"]?.GetValue<long>() ?? 0;
-                    store._docs[id] = new Entry
-                    {
-                        Seq = seq,
-                        Origin = node["origin"]?.GetValue<string>(),
-                        Body = (JsonObject)body.DeepClone(),
-                        Pushed = true,
-                    };
-                    store._lastSeq = Math.Max(store._lastSeq, seq);
-                    count++;
-                }
+                    Seq = node!["seq"]!.GetValue<long>(),
+                    Origin = node["origin"]?.GetValue<string>(),
+                    Body = (JsonObject)node["doc"]!.DeepClone(),
+                    Pushed = true,
+                };
             }
-            store._lastSeq = Math.Max(store._lastSeq, saved["last_seq"]?.GetValue<long>() ?? 0);
-            log.WriteLine($"Pushed: {count} document(s) from {pushedFile}");
+            store._lastSeq = Math.Max(store._lastSeq, saved["last_seq"]!.GetValue<long>());
+            log.WriteLine($"Pushed: {docs.Count} document(s) from {pushedFile}");
         }
         log.WriteLine($"Pushed documents are kept in {pushedFile}");
         return store;

@@ -1,8 +1,8 @@
 // Stand-in for the head office's Sync Gateway: a plain HTTP server that the replicator of stubs/Couchbase.Lite talks to.
 //
 // Start: dotnet run --project stubs/SyncGateway [-- SEED_FILE [PUSHED_FILE]]
-//   SEED_FILE   (or env SYNC_GATEWAY_SEED)   default stubs/SyncGateway/store_data.json; shape { "<doc id>": { ...fields... }, ... }
-//   PUSHED_FILE (or env SYNC_GATEWAY_PUSHED) default data/pushed_data.json in the seed file's folder (git-ignored)
+//   SEED_FILE   default stubs/SyncGateway/store_data.json; shape { "<doc id>": { ...fields... }, ... }
+//   PUSHED_FILE default data/pushed_data.json in the seed file's folder (git-ignored)
 //
 // Protocol (any database name; the gateway serves one store):
 //   GET  /{db}/_changes?since=N&client=C  -> { "results": [ { "id", "seq", "doc" } ], "last_seq": M }
@@ -16,17 +16,8 @@ using SyncGatewayStandIn;
 var projectDirectory = typeof(DocumentStore).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
     .FirstOrDefault(a => a.Key == "ProjectDirectory")?.Value ?? AppContext.BaseDirectory;
 
-string? FromArgsOrEnv(int index, string variable)
-{
-    var positional = args.Where(a => !a.StartsWith("--")).ToArray();
-    if (positional.Length > index) return Path.GetFullPath(positional[index]);
-    var value = Environment.GetEnvironmentVariable(variable);
-    return string.IsNullOrWhiteSpace(value) ? null : Path.GetFullPath(value);
-}
-
-var seedFile = FromArgsOrEnv(0, "SYNC_GATEWAY_SEED") ?? Path.Combine(projectDirectory, "store_data.json");
-var pushedFile = FromArgsOrEnv(1, "SYNC_GATEWAY_PUSHED")
-    ?? Path.Combine(Path.GetDirectoryName(seedFile)!, "data", "pushed_data.json");
+var seedFile = args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(projectDirectory, "store_data.json");
+var pushedFile = args.Length > 1 ? Path.GetFullPath(args[1]) : Path.Combine(Path.GetDirectoryName(seedFile)!, "data", "pushed_data.json");
 
 var store = DocumentStore.Load(seedFile, pushedFile, Console.Out);
 
@@ -34,8 +25,6 @@ var builder = WebApplication.CreateSlimBuilder();
 builder.WebHost.UseUrls("http://127.0.0.1:4984");
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
-
-app.MapGet("/", () => Results.Json(new { gateway = "stand-in", documents = store.Count, last_seq = store.LastSeq }));
 
 app.MapGet("/{db}/_changes", (string db, long? since, string? client) =>
 {
@@ -50,26 +39,9 @@ app.MapGet("/{db}/_changes", (string db, long? since, string? client) =>
 
 app.MapPost("/{db}/_bulk_docs", async (string db, HttpRequest request) =>
 {
-    JsonObject? payload;
-    try
-    {
-        payload = (await JsonNode.ParseAsync(request.Body)) as JsonObject;
-    }
-    catch (System.Text.Json.JsonException ex)
-    {
-        return Results.BadRequest(new { error = "bad_request", reason = ex.Message });
-    }
-    if (payload?["docs"] is not JsonArray docs)
-        return Results.BadRequest(new { error = "bad_request", reason = "expected { \"client\": ..., \"docs\": [ { \"id\": ..., \"doc\": { ... } } ] }" });
-
+    var payload = (JsonObject)(await JsonNode.ParseAsync(request.Body))!;
     var client = payload["client"]?.GetValue<string>();
-    var incoming = new List<(string Id, JsonObject Body)>();
-    foreach (var item in docs)
-    {
-        if (item?["id"]?.GetValue<string>() is not { Length: > 0 } id || item["doc"] is not JsonObject body)
-            return Results.BadRequest(new { error = "bad_request", reason = "each entry needs a string \"id\" and an object \"doc\"" });
-        incoming.Add((id, body));
-    }
+    var incoming = ((JsonArray)payload["docs"]!).Select(item => (item!["id"]!.GetValue<string>(), (JsonObject)item["doc"]!)).ToList();
 
     var (saved, lastSeq) = store.Save(incoming, client);
     Console.WriteLine($"[{db}] push by {client ?? "?"}: {incoming.Count} document(s), {saved.Count(s => s.Changed)} changed");

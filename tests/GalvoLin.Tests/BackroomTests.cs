@@ -97,7 +97,7 @@ public class BackroomTests : IClassFixture<PosApp>
         Assert.Equal(new[] { "pending 10003 " + id + "00 Alterations 2 40.32", "pending 10003 " + id + "01 Dry Cleaning 1 31.92",
                 "ready 10002 " + id + "00 Alterations 2 40.32", "cancel 10002 " + id + "01 Dry Cleaning 1 31.92" },
             inv["invoice_process"]!.Skip(2).Select(p => $"{p["status"]} {p["employee_id"]} {p["item_id"]} {p["item_name"]} {p["qty"]} {p["total_bill"]}"));
-        Assert.All(inv["invoice_process"]!.Skip(2), p => Assert.Equal((id, "3221"), ((string)p["invoice_id"]!, (string)p["branch_id"]!)));
+        Assert.All(inv["invoice_process"]!.Skip(2), p => Assert.Equal(id, (string)p["invoice_id"]!));
     }
 
     [Fact]

@@ -220,7 +220,9 @@ public class CustomerCheckInTests : IClassFixture<PosApp>
         var hits = await Data(client, "api/customer/check-in-search", ("search_query", $" {q.ToLower()} "));
         Assert.Equal(new[] { twice, once }, hits.Select(h => (string)h["customer_id"]!));
         Assert.Equal(new[] { "", "Upset" }, hits.Select(h => (string)h["customer_reviews"]!));
-        Assert.Equal(once, (string)(await Data(client, "api/customer/check-in-search", ("search_query", "upset " + q[..9]))).Single()["customer_id"]!);
+        // a cut-off word matches only when written as a prefix (word*)
+        Assert.Equal(once, (string)(await Data(client, "api/customer/check-in-search", ("search_query", "upset " + q[..9] + "*"))).Single()["customer_id"]!);
+        Assert.Empty(await Data(client, "api/customer/check-in-search", ("search_query", q[..9])));
 
         var empty = await Json(await client.PostAsync("api/customer/check-in-search", Form(("search_query", " "))));
         Assert.False((bool)empty["success"]!);

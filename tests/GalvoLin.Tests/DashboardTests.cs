@@ -113,7 +113,7 @@ public class DashboardTests : IClassFixture<PosApp>
         var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
         Assert.Equal($"{month:yyyy-MM-dd}..{month.AddMonths(1).AddDays(-1):yyyy-MM-dd}", await Range(("filter", "none")));
         Assert.Equal("2026-02-02..2026-02-09", await Range(("filter", "none"), ("dateFrom", "2026-02-02"), ("dateTo", "2026-02-09")));
-        Assert.Equal($"2026-01-01..{today}", await Range(("filter", "year_to_date")));   // fiscal_year_ranges hold the year as text
+        Assert.Equal($"2026-01-01..{today}", await Range(("filter", "year_to_date")));
         Assert.Equal("2026-01-01..2026-03-31", await Range(("filter", "fiscal_year_quarter_1")));
         Assert.Equal("2025-01-01..2025-12-31", await Range(("filter", "last_fiscal_year")));
 

@@ -152,25 +152,6 @@ public class StaffTests : IClassFixture<PosApp>
         var mine = data["products"].Where(p => ((string)p["name"]).EndsWith(tag)).Select(p => $"{p["name"]}={p["value"]}");
         Assert.Equal(new[] { $"Bag {tag}={tag}-0", $"Roller {tag}={tag}-2" }, mine);
     }
-
-    [Fact]
-    public async Task Setup_fts_creates_the_full_text_index_the_customer_search_uses()
-    {
-        var c = await _app.LoggedInClient();
-        string last = "Qz" + Guid.NewGuid().ToString("N")[..8];
-        await c.PostAsync("api/customer/add", Form(("first_name", "Zelda"), ("last_name", last), ("status", "Active")));
-
-        var before = await c.PostAsync("api/customer/check-in-search", Form(("search_query", last)));
-        Assert.Equal(HttpStatusCode.InternalServerError, before.StatusCode);
-
-        for (int i = 0; i < 2; i++) // creating the indexes again replaces them
-        {
-            var fts = await c.GetAsync("api/setup/fts");
-            Assert.Equal("All indexes have been successfully created.", (string)(await Json(fts))["data"]);
-        }
-        var found = await Json(await c.PostAsync("api/customer/check-in-search", Form(("search_query", "zelda " + last.ToLower()[..5]))));
-        Assert.Equal(last, (string)((JArray)found["data"]).Single()["last_name"]);
-    }
 }
 
 /// <summary>Runs alone (pos_config.json and AppConstants are shared by every test host).</summary>

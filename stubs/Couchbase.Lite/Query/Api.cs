@@ -14,7 +14,6 @@ namespace Couchbase.Lite.Query
 
     public interface IResultSet : IEnumerable<Result>, IDisposable
     {
-        List<Result> AllResults();
     }
 
     public class Parameters
@@ -24,11 +23,7 @@ namespace Couchbase.Lite.Query
         public Parameters SetValue(string name, object? value) { Values[name] = Couchbase.Lite.Values.Plain(value); return this; }
         public Parameters SetString(string name, string? value) => SetValue(name, value);
         public Parameters SetInt(string name, int value) => SetValue(name, value);
-        public Parameters SetLong(string name, long value) => SetValue(name, value);
         public Parameters SetDouble(string name, double value) => SetValue(name, value);
-        public Parameters SetFloat(string name, float value) => SetValue(name, value);
-        public Parameters SetBoolean(string name, bool value) => SetValue(name, value);
-        public object? GetValue(string name) => Values.GetValueOrDefault(name);
     }
 
     /// <summary>One column of a result row, as returned by the row's indexers.</summary>
@@ -54,29 +49,13 @@ namespace Couchbase.Lite.Query
         private object? At(int i) => i >= 0 && i < _values.Count && _values[i] is not Missing ? _values[i] : null;
         private object? Of(string key) => At(_keys.IndexOf(key));
 
-        public int Count => _values.Count;
-        public ICollection<string> Keys => _keys.Where((k, i) => _values[i] is not Missing).ToList();
-        public bool Contains(string key) { var i = _keys.IndexOf(key); return i >= 0 && _values[i] is not Missing; }
-
         public ResultFragment this[int index] => new(Couchbase.Lite.Values.Plain(At(index)));
         public ResultFragment this[string key] => new(Couchbase.Lite.Values.Plain(Of(key)));
-
-        public object? GetValue(string key) => Couchbase.Lite.Values.Expose(Couchbase.Lite.Values.Plain(Of(key)));
-        public object? GetValue(int index) => Couchbase.Lite.Values.Expose(Couchbase.Lite.Values.Plain(At(index)));
         public string? GetString(string key) => Of(key) as string;
-        public string? GetString(int index) => At(index) as string;
         public int GetInt(string key) => (int)Couchbase.Lite.Values.ToLong(Of(key));
-        public int GetInt(int index) => (int)Couchbase.Lite.Values.ToLong(At(index));
-        public long GetLong(string key) => Couchbase.Lite.Values.ToLong(Of(key));
-        public long GetLong(int index) => Couchbase.Lite.Values.ToLong(At(index));
         public double GetDouble(string key) => Couchbase.Lite.Values.ToDouble(Of(key));
-        public double GetDouble(int index) => Couchbase.Lite.Values.ToDouble(At(index));
-        public bool GetBoolean(string key) => Couchbase.Lite.Values.ToBool(Of(key));
-        public bool GetBoolean(int index) => Couchbase.Lite.Values.ToBool(At(index));
-        public DictionaryObject? GetDictionary(string key) => Couchbase.Lite.Values.AsDictionaryObject(Couchbase.Lite.Values.Plain(Of(key)));
-        public DictionaryObject? GetDictionary(int index) => Couchbase.Lite.Values.AsDictionaryObject(Couchbase.Lite.Values.Plain(At(index)));
         public ArrayObject? GetArray(string key) => Couchbase.Lite.Values.AsArrayObject(Couchbase.Lite.Values.Plain(Of(key)));
-        public ArrayObject? GetArray(int index) => Couchbase.Lite.Values.AsArrayObject(Couchbase.Lite.Values.Plain(At(index)));
+
 
         /// The row as plain data. A SELECT RAW row that holds an object gives that object itself.
         public Dictionary<string, object?> ToDictionary()
@@ -88,14 +67,12 @@ namespace Couchbase.Lite.Query
             return r;
         }
 
-        public List<object?> ToList() => _values.Select(v => v is Missing ? null : Couchbase.Lite.Values.Plain(v)).ToList();
     }
 
     internal sealed class ResultSet : IResultSet
     {
         private readonly List<Result> _rows;
         internal ResultSet(List<Result> rows) => _rows = rows;
-        public List<Result> AllResults() => _rows.ToList();
         public IEnumerator<Result> GetEnumerator() => _rows.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
@@ -123,12 +100,6 @@ namespace Couchbase.Lite.Query
     public interface IExpression
     {
         IExpression EqualTo(IExpression e);
-        IExpression NotEqualTo(IExpression e);
-        IExpression GreaterThan(IExpression e);
-        IExpression GreaterThanOrEqualTo(IExpression e);
-        IExpression LessThan(IExpression e);
-        IExpression LessThanOrEqualTo(IExpression e);
-        IExpression Like(IExpression e);
         IExpression And(IExpression e);
         IExpression Or(IExpression e);
     }
@@ -170,7 +141,6 @@ namespace Couchbase.Lite.Query
         private Ordering(Expr e) => Item = new OrderItem(e, false);
         public static Ordering Expression(IExpression e) => new((Expr)e);
         public Ordering Ascending() { Item = Item with { Desc = false }; return this; }
-        public Ordering Descending() { Item = Item with { Desc = true }; return this; }
     }
 
     /// <summary>The fluent chain QueryBuilder.Select(...).From(...).Where(...).OrderBy(...).Limit(...).</summary>
@@ -194,10 +164,7 @@ namespace Couchbase.Lite.Query
         }
         public BuiltQuery Where(IExpression e) { _stmt.Where = (Expr)e; return this; }
         public BuiltQuery OrderBy(params IOrdering[] o) { _stmt.OrderBy = o.Select(x => ((Ordering)x).Item).ToList(); return this; }
-        public BuiltQuery Limit(IExpression limit, IExpression? offset = null)
-        {
-            _stmt.Limit = (Expr)limit; _stmt.Offset = (Expr?)offset; return this;
-        }
+        public BuiltQuery Limit(IExpression limit) { _stmt.Limit = (Expr)limit; return this; }
 
         public Parameters Parameters { get; set; } = new();
         public IResultSet Execute() =>

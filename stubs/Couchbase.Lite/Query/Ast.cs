@@ -2,7 +2,6 @@
 // Query AST and expression evaluation with SQL++ semantics (MISSING, NULL, collation).
 using System.Globalization;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace Couchbase.Lite.Query
 {
@@ -16,7 +15,7 @@ namespace Couchbase.Lite.Query
     internal sealed record Projection(Expr? E, string? Alias, string? StarOf); // StarOf: "" = *, "x" = x.*
     internal sealed record FromItem(string Collection, string Alias);
     internal sealed record JoinItem(FromItem Source, Expr On, bool Left);
-    internal sealed record UnnestItem(Expr Source, string Alias, bool Left);
+    internal sealed record UnnestItem(Expr Source, string Alias);
     internal sealed record OrderItem(Expr E, bool Desc);
 
     internal sealed class SelectStmt
@@ -93,12 +92,6 @@ namespace Couchbase.Lite.Query
         };
 
         public IExpression EqualTo(IExpression e) => new Binary("=", this, (Expr)e);
-        public IExpression NotEqualTo(IExpression e) => new Binary("!=", this, (Expr)e);
-        public IExpression GreaterThan(IExpression e) => new Binary(">", this, (Expr)e);
-        public IExpression GreaterThanOrEqualTo(IExpression e) => new Binary(">=", this, (Expr)e);
-        public IExpression LessThan(IExpression e) => new Binary("<", this, (Expr)e);
-        public IExpression LessThanOrEqualTo(IExpression e) => new Binary("<=", this, (Expr)e);
-        public IExpression Like(IExpression e) => new LikeExpr(this, (Expr)e, false);
         public IExpression And(IExpression e) => new AndExpr(this, (Expr)e);
         public IExpression Or(IExpression e) => new OrExpr(this, (Expr)e);
     }
@@ -149,25 +142,6 @@ namespace Couchbase.Lite.Query
         };
     }
 
-    internal sealed class IndexAt : Expr
-    {
-        public readonly Expr Target, Index;
-        public IndexAt(Expr target, Expr index) { Target = target; Index = index; }
-        public override IEnumerable<Expr> Children => new[] { Target, Index };
-        public override object? Eval(Ctx c)
-        {
-            var t = Target.Eval(c); var i = Index.Eval(c);
-            if (t is List<object?> l && V.IsNum(i))
-            {
-                var n = (int)V.Num(i);
-                if (n < 0) n += l.Count;
-                return n >= 0 && n < l.Count ? l[n] : Missing.Value;
-            }
-            if (t is Dictionary<string, object?> d && i is string s) return d.TryGetValue(s, out var v) ? v : Missing.Value;
-            return t is null || i is null ? null : Missing.Value;
-        }
-    }
-
     /// <summary>META() or META(alias): an object with the document id.</summary>
     internal sealed class MetaRef : Expr
     {
@@ -176,18 +150,6 @@ namespace Couchbase.Lite.Query
         public override object? Eval(Ctx c) =>
             c.Row.Ids.TryGetValue(Alias ?? c.Env.PrimaryAlias, out var id)
                 ? new Dictionary<string, object?> { ["id"] = id } : Missing.Value;
-    }
-
-    internal sealed class Neg : Expr
-    {
-        public readonly Expr E;
-        public Neg(Expr e) => E = e;
-        public override IEnumerable<Expr> Children => new[] { E };
-        public override object? Eval(Ctx c)
-        {
-            var v = E.Eval(c);
-            return v is Missing ? v : v is long l ? -l : V.IsNum(v) ? V.Number(-V.Num(v)) : null;
-        }
     }
 
     internal sealed class Not : Expr
@@ -246,17 +208,8 @@ namespace Couchbase.Lite.Query
             var a = L.Eval(c); var b = R.Eval(c);
             if (a is Missing || b is Missing) return Missing.Value;
             if (a is null || b is null) return null;
-            switch (Op)
-            {
-                case "||": return a is string sa && b is string sb ? sa + sb : null;
-                case "+": case "-": case "*": case "/": case "%":
-                    if (!V.IsNum(a) || !V.IsNum(b)) return null;
-                    if (a is long la && b is long lb && Op != "/")
-                        return Op switch { "+" => la + lb, "-" => la - lb, "*" => la * lb, _ => lb == 0 ? null : la % lb };
-                    double x = V.Num(a), y = V.Num(b);
-                    if ((Op == "/" || Op == "%") && y == 0) return null;
-                    return V.Number(Op switch { "+" => x + y, "-" => x - y, "*" => x * y, "/" => x / y, _ => x % y });
-            }
+            if (Op == "*")
+                return !V.IsNum(a) || !V.IsNum(b) ? null : a is long la && b is long lb ? la * lb : V.Number(V.Num(a) * V.Num(b));
             // comparisons: only values of the same kind compare; others are false (NULL for = / !=
             // would also be falsy, so false is fine).
             if (V.TypeRank(a) != V.TypeRank(b)) return Op is "!=" or "<>";
@@ -268,96 +221,38 @@ namespace Couchbase.Lite.Query
                 "<" => cmp < 0,
                 "<=" => cmp <= 0,
                 ">" => cmp > 0,
-                ">=" => cmp >= 0,
-                _ => throw new CouchbaseLiteException("Unknown operator " + Op)
+                _ => cmp >= 0
             };
         }
     }
 
     internal sealed class Between : Expr
     {
-        public readonly Expr E, Lo, Hi; public readonly bool Negate;
-        public Between(Expr e, Expr lo, Expr hi, bool negate) { E = e; Lo = lo; Hi = hi; Negate = negate; }
+        public readonly Expr E, Lo, Hi;
+        public Between(Expr e, Expr lo, Expr hi) { E = e; Lo = lo; Hi = hi; }
         public override IEnumerable<Expr> Children => new[] { E, Lo, Hi };
-        public override object? Eval(Ctx c)
-        {
-            var r = new AndExpr(new Binary(">=", E, Lo), new Binary("<=", E, Hi)).Eval(c);
-            return Negate && r is bool b ? !b : r;
-        }
-    }
-
-    internal sealed class LikeExpr : Expr
-    {
-        public readonly Expr E, Pattern; public readonly bool Negate;
-        public LikeExpr(Expr e, Expr pattern, bool negate) { E = e; Pattern = pattern; Negate = negate; }
-        public override IEnumerable<Expr> Children => new[] { E, Pattern };
-        public override object? Eval(Ctx c)
-        {
-            var s = E.Eval(c); var p = Pattern.Eval(c);
-            if (s is Missing || p is Missing) return Missing.Value;
-            if (s is not string str || p is not string pat) return null;
-            var rx = "^" + Regex.Escape(pat).Replace("%", ".*").Replace("_", ".") + "$";
-            return Regex.IsMatch(str, rx, RegexOptions.Singleline) != Negate;
-        }
+        public override object? Eval(Ctx c) => new AndExpr(new Binary(">=", E, Lo), new Binary("<=", E, Hi)).Eval(c);
     }
 
     internal sealed class InExpr : Expr
     {
-        public readonly Expr E, List; public readonly bool Negate;
-        public InExpr(Expr e, Expr list, bool negate) { E = e; List = list; Negate = negate; }
+        public readonly Expr E, List;
+        public InExpr(Expr e, Expr list) { E = e; List = list; }
         public override IEnumerable<Expr> Children => new[] { E, List };
         public override object? Eval(Ctx c)
         {
             var v = E.Eval(c); var l = List.Eval(c);
             if (v is Missing || l is Missing) return Missing.Value;
             if (v is null || l is not List<object?> items) return null;
-            return items.Any(x => x is not null && V.TypeRank(x) == V.TypeRank(v) && V.Compare(x, v) == 0) != Negate;
+            return items.Any(x => x is not null && V.TypeRank(x) == V.TypeRank(v) && V.Compare(x, v) == 0);
         }
     }
 
-    internal sealed class IsCheck : Expr
-    {
-        public readonly Expr E; public readonly string Kind; public readonly bool Negate; // NULL, MISSING, VALUED
-        public IsCheck(Expr e, string kind, bool negate) { E = e; Kind = kind; Negate = negate; }
-        public override IEnumerable<Expr> Children => new[] { E };
-        public override object? Eval(Ctx c)
-        {
-            var v = E.Eval(c);
-            switch (Kind)
-            {
-                case "NULL": return v is Missing ? Missing.Value : (v is null) != Negate;
-                case "MISSING": return (v is Missing) != Negate;
-                default: return (v is not null and not Missing) != Negate;
-            }
-        }
-    }
-
-    internal sealed class CaseExpr : Expr
-    {
-        public readonly Expr? Subject; public readonly List<(Expr When, Expr Then)> Whens; public readonly Expr? Else;
-        public CaseExpr(Expr? subject, List<(Expr, Expr)> whens, Expr? @else) { Subject = subject; Whens = whens; Else = @else; }
-        public override IEnumerable<Expr> Children =>
-            Whens.SelectMany(w => new[] { w.When, w.Then }).Concat(new[] { Subject, Else }.OfType<Expr>());
-        public override object? Eval(Ctx c)
-        {
-            var s = Subject?.Eval(c);
-            foreach (var (when, then) in Whens)
-            {
-                var w = when.Eval(c);
-                var hit = Subject == null
-                    ? w is bool b && b || w is not bool && w is not null and not Missing && V.Truthy(w)
-                    : s is not null and not Missing && w is not null and not Missing && V.TypeRank(s) == V.TypeRank(w) && V.Compare(s, w) == 0;
-                if (hit) return then.Eval(c);
-            }
-            return Else == null ? null : Else.Eval(c);
-        }
-    }
-
-    /// <summary>ANY / EVERY / ANY AND EVERY var IN array SATISFIES cond END.</summary>
+    /// <summary>ANY var IN array SATISFIES cond END.</summary>
     internal sealed class Quantified : Expr
     {
-        public readonly string Kind, Var; public readonly Expr Source, Cond;
-        public Quantified(string kind, string var, Expr source, Expr cond) { Kind = kind; Var = var; Source = source; Cond = cond; }
+        public readonly string Var; public readonly Expr Source, Cond;
+        public Quantified(string var, Expr source, Expr cond) { Var = var; Source = source; Cond = cond; }
         public override IEnumerable<Expr> Children => new[] { Source, Cond };
         public override object? Eval(Ctx c)
         {
@@ -365,12 +260,7 @@ namespace Couchbase.Lite.Query
             if (src is Missing) return Missing.Value;
             if (src is not List<object?> items) return null;
             bool Sat(object? x) { var r = Cond.Eval(c.WithLocal(Var, x)); return r is bool b ? b : r is not null and not Missing && V.Truthy(r); }
-            return Kind switch
-            {
-                "ANY" => items.Any(Sat),
-                "EVERY" => items.All(Sat),
-                _ => items.Count > 0 && items.All(Sat)
-            };
+            return items.Any(Sat);
         }
     }
 
@@ -380,19 +270,6 @@ namespace Couchbase.Lite.Query
         public ArrayLit(List<Expr> items) => Items = items;
         public override IEnumerable<Expr> Children => Items;
         public override object? Eval(Ctx c) => Items.Select(i => i.Eval(c)).Select(v => v is Missing ? null : v).ToList();
-    }
-
-    internal sealed class ObjectLit : Expr
-    {
-        public readonly List<(string Key, Expr Value)> Items;
-        public ObjectLit(List<(string, Expr)> items) => Items = items;
-        public override IEnumerable<Expr> Children => Items.Select(i => i.Value);
-        public override object? Eval(Ctx c)
-        {
-            var d = new Dictionary<string, object?>();
-            foreach (var (k, e) in Items) { var v = e.Eval(c); if (v is not Missing) d[k] = v; }
-            return d;
-        }
     }
 
     /// <summary>Value helpers: numbers, truthiness and SQL++ collation.</summary>
@@ -483,15 +360,5 @@ namespace Couchbase.Lite.Query
             W(v);
             return sb.ToString();
         }
-
-        public static string? ToStr(object? v) => v switch
-        {
-            string s => s,
-            bool b => b ? "true" : "false",
-            long l => l.ToString(CultureInfo.InvariantCulture),
-            double d => d.ToString("R", CultureInfo.InvariantCulture),
-            null or Missing => null,
-            _ => Newtonsoft.Json.JsonConvert.SerializeObject(v)
-        };
     }
 }

@@ -45,24 +45,10 @@ namespace Couchbase.Lite.Query
                         var probe = new Row(new() { [a] = d.Body }, new() { [a] = d.Id });
                         if (own.All(p => True(p.Eval(C(probe))))) candidates.Add(d);
                     }
-                    // An "a.x = <left side>" conjunct turns the candidate scan into a hash lookup.
-                    Func<Row, IEnumerable<(string Id, Dictionary<string, object?> Body)>> lookup = _ => candidates;
-                    foreach (var eq in rest.OfType<Binary>().Where(b => b.Op is "=" or "=="))
-                    {
-                        var (mine, theirs) = OnlyUses(eq.L, a, aliases, false) && !Uses(eq.R, a) ? (eq.L, eq.R)
-                            : OnlyUses(eq.R, a, aliases, false) && !Uses(eq.L, a) ? (eq.R, eq.L) : (null, null);
-                        if (mine == null || theirs == null) continue;
-                        var table = candidates
-                            .Select(d => (d, k: mine.Eval(C(new Row(new() { [a] = d.Body }, new() { [a] = d.Id })))))
-                            .Where(x => x.k is not null and not Missing)
-                            .ToLookup(x => V.Key(x.k), x => x.d);
-                        lookup = r => theirs.Eval(C(r)) is var k && k is not null and not Missing ? table[V.Key(k)] : Enumerable.Empty<(string, Dictionary<string, object?>)>();
-                        break;
-                    }
                     foreach (var r in rows)
                     {
                         var hit = false;
-                        foreach (var d in lookup(r))
+                        foreach (var d in candidates)
                         {
                             var jr = r.With(a, d.Body, d.Id);
                             if (rest.All(p => True(p.Eval(C(jr))))) { next.Add(jr); hit = true; }
@@ -75,9 +61,8 @@ namespace Couchbase.Lite.Query
                     var u = (UnnestItem)j;
                     foreach (var r in rows)
                     {
-                        if (u.Source.Eval(C(r)) is List<object?> items && items.Count > 0)
+                        if (u.Source.Eval(C(r)) is List<object?> items)
                             foreach (var item in items) next.Add(r.With(u.Alias, item));
-                        else if (u.Left) next.Add(r);
                     }
                 }
                 rows = next;
@@ -173,9 +158,6 @@ namespace Couchbase.Lite.Query
 
         private static bool HasAggregate(Expr e) =>
             e is Call { IsAggregate: true } || e.Children.Any(HasAggregate);
-
-        private static bool Uses(Expr e, string alias) =>
-            e is Ident { Unqualified: false } i && i.Name == alias || e is MetaRef m && m.Alias == alias || e.Children.Any(c => Uses(c, alias));
 
         /// True when the expression reads no alias but the given one. Bare names read the FROM
         /// document, so they only count for the FROM alias itself (primary).

@@ -12,10 +12,9 @@ namespace Couchbase.Lite.Query
 
         private static readonly HashSet<string> Reserved = new()
         {
-            "SELECT", "DISTINCT", "RAW", "AS", "FROM", "JOIN", "LEFT", "OUTER", "INNER", "ON", "UNNEST", "WHERE",
-            "GROUP", "BY", "HAVING", "ORDER", "ASC", "DESC", "LIMIT", "OFFSET", "AND", "OR", "NOT", "IN", "BETWEEN",
-            "LIKE", "IS", "NULL", "MISSING", "VALUED", "TRUE", "FALSE", "CASE", "WHEN", "THEN", "ELSE", "END",
-            "ANY", "EVERY", "SATISFIES"
+            "SELECT", "DISTINCT", "RAW", "AS", "FROM", "JOIN", "LEFT", "ON", "UNNEST", "WHERE", "GROUP", "BY",
+            "HAVING", "ORDER", "ASC", "DESC", "LIMIT", "OFFSET", "AND", "OR", "NOT", "IN", "BETWEEN", "END",
+            "ANY", "SATISFIES"
         };
 
         public static SelectStmt Parse(string sql)
@@ -31,12 +30,6 @@ namespace Couchbase.Lite.Query
             while (true)
             {
                 while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
-                if (i < s.Length - 1 && s[i] == '-' && s[i + 1] == '-') { while (i < s.Length && s[i] != '\n') i++; continue; }
-                if (i < s.Length - 1 && s[i] == '/' && s[i + 1] == '*')
-                {
-                    var e = s.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    i = e < 0 ? s.Length : e + 2; continue;
-                }
                 if (i >= s.Length) { toks.Add(new Tok(T.End, "", null, i)); return toks; }
                 var c = s[i]; var start = i;
                 if (char.IsLetter(c) || c == '_')
@@ -44,19 +37,10 @@ namespace Couchbase.Lite.Query
                     while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_')) i++;
                     toks.Add(new Tok(T.Ident, s[start..i], null, start));
                 }
-                else if (char.IsDigit(c) || c == '.' && i + 1 < s.Length && char.IsDigit(s[i + 1]))
+                else if (char.IsDigit(c))
                 {
-                    while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.')) i++;
-                    if (i < s.Length && (s[i] == 'e' || s[i] == 'E'))
-                    {
-                        i++;
-                        if (i < s.Length && (s[i] == '+' || s[i] == '-')) i++;
-                        while (i < s.Length && char.IsDigit(s[i])) i++;
-                    }
-                    var text = s[start..i];
-                    object num = long.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out var l)
-                        ? l : double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
-                    toks.Add(new Tok(T.Number, text, num, start));
+                    while (i < s.Length && char.IsDigit(s[i])) i++;
+                    toks.Add(new Tok(T.Number, s[start..i], long.Parse(s[start..i], CultureInfo.InvariantCulture), start));
                 }
                 else if (c == '\'' || c == '"' || c == '`')
                 {
@@ -64,17 +48,7 @@ namespace Couchbase.Lite.Query
                     while (true)
                     {
                         if (i >= s.Length) throw new CouchbaseLiteException($"Unterminated {c}...{c} at position {start}");
-                        if (s[i] == c)
-                        {
-                            if (i + 1 < s.Length && s[i + 1] == c) { sb.Append(c); i += 2; continue; }
-                            i++; break;
-                        }
-                        if (s[i] == '\\' && c != '`' && i + 1 < s.Length)
-                        {
-                            var n = s[i + 1];
-                            sb.Append(n switch { 'n' => '\n', 't' => '\t', 'r' => '\r', _ => n });
-                            i += 2; continue;
-                        }
+                        if (s[i] == c) { i++; break; }
                         sb.Append(s[i++]);
                     }
                     toks.Add(new Tok(c == '`' ? T.QIdent : T.String, sb.ToString(), sb.ToString(), start));
@@ -89,8 +63,8 @@ namespace Couchbase.Lite.Query
                 else
                 {
                     var two = i + 1 < s.Length ? s.Substring(i, 2) : "";
-                    if (two is "||" or "==" or "!=" or "<>" or "<=" or ">=") { toks.Add(new Tok(T.Sym, two, null, i)); i += 2; }
-                    else if ("()[]{},.*+-/%=<>:;".IndexOf(c) >= 0) { toks.Add(new Tok(T.Sym, c.ToString(), null, i)); i++; }
+                    if (two is "==" or "!=" or "<>" or "<=" or ">=") { toks.Add(new Tok(T.Sym, two, null, i)); i += 2; }
+                    else if ("()[],.*-=<>".IndexOf(c) >= 0) { toks.Add(new Tok(T.Sym, c.ToString(), null, i)); i++; }
                     else throw new CouchbaseLiteException($"Unexpected character '{c}' at position {i}");
                 }
             }
@@ -134,7 +108,6 @@ namespace Couchbase.Lite.Query
                 ExpectKw("SELECT");
                 s.Distinct = AcceptKw("DISTINCT");
                 s.Raw = AcceptKw("RAW");
-                if (!s.Distinct && s.Raw) s.Distinct = AcceptKw("DISTINCT");
                 do s.Projections.Add(ProjectionItem()); while (AcceptSym(","));
                 if (s.Raw && (s.Projections.Count != 1 || s.Projections[0].E == null)) throw Error("SELECT RAW takes one expression");
 
@@ -142,23 +115,20 @@ namespace Couchbase.Lite.Query
                 s.From = Source();
                 while (true)
                 {
-                    var left = false;
-                    if (Kw("LEFT")) { _p++; left = true; AcceptKw("OUTER"); }
-                    else AcceptKw("INNER");
+                    var left = AcceptKw("LEFT");
                     if (AcceptKw("JOIN"))
                     {
                         var src = Source();
                         ExpectKw("ON");
                         s.Joins.Add(new JoinItem(src, Expression(), left));
                     }
-                    else if (AcceptKw("UNNEST"))
+                    else if (!left && AcceptKw("UNNEST"))
                     {
                         var e = Expression();
-                        AcceptKw("AS");
-                        var alias = IsName(Cur) ? Name() : Expr.ColumnName(e) ?? throw Error("UNNEST needs an alias");
-                        s.Joins.Add(new UnnestItem(e, alias, left));
+                        ExpectKw("AS");
+                        s.Joins.Add(new UnnestItem(e, Name()));
                     }
-                    else if (left) throw Error("expected JOIN or UNNEST");
+                    else if (left) throw Error("expected JOIN");
                     else break;
                 }
                 if (AcceptKw("WHERE")) s.Where = Expression();
@@ -177,7 +147,6 @@ namespace Couchbase.Lite.Query
                 }
                 if (AcceptKw("LIMIT")) s.Limit = Expression();
                 if (AcceptKw("OFFSET")) s.Offset = Expression();
-                AcceptSym(";");
                 if (Cur.Type != T.End) throw Error("unexpected text");
                 return s;
             }
@@ -185,7 +154,6 @@ namespace Couchbase.Lite.Query
             private FromItem Source()
             {
                 var name = Name();
-                if (AcceptSym(".")) name = Name(); // scope.collection: only the default collection exists
                 if (AcceptKw("AS")) return new FromItem(name, Name());
                 return new FromItem(name, IsName(Cur) ? Name() : name);
             }
@@ -226,76 +194,42 @@ namespace Couchbase.Lite.Query
 
             private Expr Comparison()
             {
-                var e = Concat();
+                var e = Product();
                 while (true)
                 {
                     if (Cur.Type == T.Sym && Cur.Text is "=" or "==" or "!=" or "<>" or "<" or "<=" or ">" or ">=")
                     {
                         var op = _t[_p++].Text;
-                        e = new Binary(op, e, Concat());
+                        e = new Binary(op, e, Product());
                         continue;
                     }
-                    var save = _p;
-                    var not = AcceptKw("NOT");
                     if (AcceptKw("BETWEEN"))
                     {
-                        var lo = Concat(); ExpectKw("AND"); var hi = Concat();
-                        e = new Between(e, lo, hi, not); continue;
+                        var lo = Product(); ExpectKw("AND"); var hi = Product();
+                        e = new Between(e, lo, hi); continue;
                     }
-                    if (AcceptKw("LIKE")) { e = new LikeExpr(e, Concat(), not); continue; }
-                    if (AcceptKw("IN")) { e = new InExpr(e, Concat(), not); continue; }
-                    if (not) { _p = save; break; }
-                    if (AcceptKw("IS"))
-                    {
-                        var neg = AcceptKw("NOT");
-                        if (AcceptKw("NULL")) e = new IsCheck(e, "NULL", neg);
-                        else if (AcceptKw("MISSING")) e = new IsCheck(e, "MISSING", neg);
-                        else if (AcceptKw("VALUED")) e = new IsCheck(e, "VALUED", neg);
-                        else throw Error("expected NULL, MISSING or VALUED");
-                        continue;
-                    }
+                    if (AcceptKw("IN")) { e = new InExpr(e, Product()); continue; }
                     break;
                 }
                 return e;
             }
 
-            private Expr Concat()
+            private Expr Product()
             {
-                var e = Additive();
-                while (AcceptSym("||")) e = new Binary("||", e, Additive());
+                var e = Postfix(Primary());
+                while (AcceptSym("*")) e = new Binary("*", e, Postfix(Primary()));
                 return e;
-            }
-
-            private Expr Additive()
-            {
-                var e = Multiplicative();
-                while (Sym("+") || Sym("-")) { var op = _t[_p++].Text; e = new Binary(op, e, Multiplicative()); }
-                return e;
-            }
-
-            private Expr Multiplicative()
-            {
-                var e = Unary();
-                while (Sym("*") || Sym("/") || Sym("%")) { var op = _t[_p++].Text; e = new Binary(op, e, Unary()); }
-                return e;
-            }
-
-            private Expr Unary()
-            {
-                if (AcceptSym("-")) return new Neg(Unary());
-                if (AcceptSym("+")) return Unary();
-                return Postfix(Primary());
             }
 
             private Expr Postfix(Expr e)
             {
-                while (true)
+                while (Sym("."))
                 {
-                    if (Sym(".") && IsName(Peek())) { _p++; e = new Field(e, Name()); }
-                    else if (Sym(".") && Peek().Type == T.Ident) { _p++; e = new Field(e, _t[_p++].Text); } // keyword used as a field name
-                    else if (AcceptSym("[")) { var i = Expression(); ExpectSym("]"); e = new IndexAt(e, i); }
-                    else return e;
+                    _p++;
+                    if (Cur.Type is not (T.Ident or T.QIdent)) throw Error("expected a name"); // a keyword may name a field
+                    e = new Field(e, _t[_p++].Text);
                 }
+                return e;
             }
 
             private Expr Primary()
@@ -304,6 +238,7 @@ namespace Couchbase.Lite.Query
                 switch (t.Type)
                 {
                     case T.Number: _p++; return new Literal(t.Value);
+                    case T.Sym when t.Text == "-" && Peek().Type == T.Number: _p += 2; return new Literal(-(long)Peek(-1).Value!);
                     case T.String: _p++; return new Literal(t.Value);
                     case T.Param: _p++; return new Param(t.Text);
                     case T.QIdent: _p++; return new Ident(t.Text);
@@ -315,28 +250,9 @@ namespace Couchbase.Lite.Query
                         if (!Sym("]")) do items.Add(Expression()); while (AcceptSym(","));
                         ExpectSym("]");
                         return new ArrayLit(items);
-                    case T.Sym when t.Text == "{":
-                        _p++;
-                        var props = new List<(string, Expr)>();
-                        if (!Sym("}"))
-                            do
-                            {
-                                if (Cur.Type is not (T.String or T.Ident or T.QIdent)) throw Error("expected an object key");
-                                var key = _t[_p++].Text; ExpectSym(":"); props.Add((key, Expression()));
-                            } while (AcceptSym(","));
-                        ExpectSym("}");
-                        return new ObjectLit(props);
                     case T.Ident:
                         var up = t.Text.ToUpperInvariant();
-                        switch (up)
-                        {
-                            case "TRUE": _p++; return new Literal(true);
-                            case "FALSE": _p++; return new Literal(false);
-                            case "NULL": _p++; return new Literal(null);
-                            case "MISSING": _p++; return new Literal(Missing.Value);
-                            case "CASE": _p++; return Case();
-                            case "ANY": case "EVERY": _p++; return Quantified(up);
-                        }
+                        if (up == "ANY") { _p++; return Quantified(); }
                         if (Reserved.Contains(up)) throw Error("unexpected keyword");
                         if (Peek().Type == T.Sym && Peek().Text == "(") return Call();
                         _p++;
@@ -354,7 +270,6 @@ namespace Couchbase.Lite.Query
                     ExpectSym(")");
                     return new MetaRef(alias);
                 }
-                var distinct = AcceptKw("DISTINCT");
                 var args = new List<Expr>();
                 var star = false;
                 if (AcceptSym("*")) star = true;
@@ -363,33 +278,19 @@ namespace Couchbase.Lite.Query
                 var upper = name.ToUpperInvariant().Replace("TO_", "TO");
                 if (star && upper != "COUNT") throw Error($"{name}(*) is not allowed");
                 if (Query.Call.Aggregates.Contains(upper) && !star && args.Count != 1) throw Error($"{name}() takes one argument");
-                return new Query.Call(upper, args, distinct, star);
+                return new Query.Call(upper, args, star);
             }
 
-            private Expr Case()
+            /// <summary>ANY var IN array SATISFIES cond END.</summary>
+            private Expr Quantified()
             {
-                Expr? subject = Kw("WHEN") ? null : Expression();
-                var whens = new List<(Expr, Expr)>();
-                while (AcceptKw("WHEN"))
-                {
-                    var w = Expression(); ExpectKw("THEN"); whens.Add((w, Expression()));
-                }
-                if (whens.Count == 0) throw Error("CASE needs WHEN");
-                Expr? @else = AcceptKw("ELSE") ? Expression() : null;
-                ExpectKw("END");
-                return new CaseExpr(subject, whens, @else);
-            }
-
-            private Expr Quantified(string kind)
-            {
-                if (kind == "ANY" && AcceptKw("AND")) { ExpectKw("EVERY"); kind = "ANY AND EVERY"; }
                 var v = Name();
                 ExpectKw("IN");
-                var src = Concat();
+                var src = Postfix(Primary());
                 ExpectKw("SATISFIES");
                 var cond = Expression();
                 ExpectKw("END");
-                return new Quantified(kind, v, src, cond);
+                return new Quantified(v, src, cond);
             }
         }
     }

@@ -1,6 +1,6 @@
 // Replacement of the Couchbase.Lite library for this project: replication of one collection with the head office's Sync Gateway (stand-in: stubs/SyncGateway).
 //
-// Protocol: plain HTTP on the host and port of the ws:// URL (ws -> http, wss -> https), under the database's path:
+// Protocol: plain HTTP on the host and port of the ws:// URL, under the database's path:
 //   GET  /{db}/_changes?since=N&client=C   -> { "results": [ { "id", "seq", "doc" } ], "last_seq": M }
 //   POST /{db}/_bulk_docs  { "client": C, "docs": [ { "id", "doc" } ] }  -> { "results": [ { "id", "seq" } ], "last_seq": M }
 // One pass: push local changes since the push checkpoint, pull remote changes since the pull
@@ -10,7 +10,6 @@
 // No ping-pong: a document saved from a pull is not pushed back (its local sequence is remembered),
 // and the gateway does not return to client C what C pushed. Checkpoints (client id, push and pull
 // sequences) are kept in memory and in {database folder}/replication_checkpoint.json.
-// Deletions are not replicated.
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -24,79 +23,46 @@ namespace Couchbase.Lite.Sync
         private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(10);
         private static readonly TimeSpan StopTimeout = TimeSpan.FromSeconds(15);
 
-        private readonly object _lock = new();
-        private readonly List<EventHandler<ReplicatorStatusChangedEventArgs>> _listeners = new();
         private readonly Collection _collection;
-        private readonly Uri _remote;              // http(s)://host:port/{db}/
-        private readonly bool _continuous;
+        private readonly Uri _remote;              // http://host:port/{db}/
         private readonly string _checkpointFile;
 
-        // Used by the replication loop only (one loop at a time).
+        // Used by the replication loop only.
         private readonly HashSet<long> _pulledLocalSequences = new();
         private Checkpoint? _checkpoint;
-        private ReplicatorStatus _status = new(ReplicatorActivityLevel.Stopped, null);
 
         private CancellationTokenSource? _cancel;
         private Task? _loop;
 
         public Replicator(ReplicatorConfiguration config)
         {
-            ArgumentNullException.ThrowIfNull(config);
-            _collection = config.Collection
-                ?? throw new ArgumentException("The configuration names no collection (AddCollection).", nameof(config));
-            if (config.Target is not URLEndpoint endpoint)
-                throw new ArgumentException("This replacement replicates with a URLEndpoint only.", nameof(config));
-
-            var http = new UriBuilder(endpoint.Url) { Scheme = endpoint.Url.Scheme == "wss" ? "https" : "http" };
-            if (endpoint.Url.IsDefaultPort) http.Port = -1;
-            http.Path = http.Path.TrimEnd('/') + "/";
-            http.Query = "";
-            _remote = http.Uri;
-            _continuous = config.Continuous;
+            _collection = config.Collection!;
+            var url = ((URLEndpoint)config.Target).Url;
+            _remote = new UriBuilder(url) { Scheme = "http", Path = url.AbsolutePath.TrimEnd('/') + "/" }.Uri;
             _checkpointFile = Path.Combine(_collection.Database.Path, "replication_checkpoint.json");
         }
 
-        /// <summary>Calls <paramref name="handler"/> on each status change, on the replicator's thread.</summary>
-        public void AddChangeListener(EventHandler<ReplicatorStatusChangedEventArgs> handler)
-        {
-            ArgumentNullException.ThrowIfNull(handler);
-            lock (_lock) _listeners.Add(handler);
-        }
-
-        /// <summary>Starts replicating in the background; returns at once. No-op while running.</summary>
+        /// <summary>Starts replicating in the background; returns at once.</summary>
         public void Start()
         {
-            lock (_lock)
-            {
-                if (_loop is { IsCompleted: false }) return;
-                _cancel = new CancellationTokenSource();
-                var token = _cancel.Token;
-                _loop = Task.Run(() => RunAsync(token));
-            }
+            _cancel = new CancellationTokenSource();
+            var token = _cancel.Token;
+            _loop = Task.Run(() => RunAsync(token));
         }
 
         /// <summary>Stops replicating and waits (a few seconds at most) for the loop to end, so that
         /// the database can be closed right after.</summary>
         public void Stop()
         {
-            Task? loop;
-            lock (_lock)
-            {
-                if (_cancel == null) return;
-                _cancel.Cancel();
-                _cancel = null;
-                loop = _loop;
-            }
-            loop?.Wait(StopTimeout);
+            _cancel?.Cancel();
+            _loop?.Wait(StopTimeout);
         }
 
         private async Task RunAsync(CancellationToken stop)
         {
             using var http = new HttpClient { Timeout = RequestTimeout };
             _checkpoint ??= LoadCheckpoint();
-            Exception? lastError = null;
             var failures = 0;
-            Notify(ReplicatorActivityLevel.Connecting, null);
 
             while (!stop.IsCancellationRequested)
             {
@@ -105,29 +71,21 @@ namespace Couchbase.Lite.Sync
                 {
                     await PassAsync(http, _checkpoint, stop);
                     failures = 0;
-                    lastError = null;
-                    Notify(ReplicatorActivityLevel.Idle, null);
-                    if (!_continuous) break;
                 }
                 catch (OperationCanceledException) when (stop.IsCancellationRequested)
                 {
                     break;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    // Unreachable gateway, HTTP error, bad answer, closed database...: report and retry.
+                    // Unreachable gateway, HTTP error, bad answer, closed database...: retry later.
                     failures++;
-                    lastError = ex;
-                    Notify(ReplicatorActivityLevel.Offline, ex);
-                    if (!_continuous) break;
                     wait = TimeSpan.FromSeconds(Math.Min(MaxRetryDelay.TotalSeconds, Math.Pow(2, failures)));
                 }
 
                 try { await Task.Delay(wait, stop); }
                 catch (OperationCanceledException) { break; }
             }
-
-            Notify(ReplicatorActivityLevel.Stopped, _continuous ? null : lastError);
         }
 
         private async Task PassAsync(HttpClient http, Checkpoint checkpoint, CancellationToken stop)
@@ -139,16 +97,15 @@ namespace Couchbase.Lite.Sync
         }
 
         /// <summary>Sends the documents changed locally since the push checkpoint, leaving out those
-        /// that were saved by a pull; returns how many were sent.</summary>
-        private async Task<int> PushAsync(HttpClient http, Checkpoint checkpoint, CancellationToken stop)
+        /// that were saved by a pull.</summary>
+        private async Task PushAsync(HttpClient http, Checkpoint checkpoint, CancellationToken stop)
         {
             var changes = _collection.ChangesSince(checkpoint.Pushed);
-            if (changes.Count == 0) return 0;
+            if (changes.Count == 0) return;
 
             var local = changes.Where(c => !_pulledLocalSequences.Contains(c.Sequence)).ToList();
             if (local.Count > 0)
             {
-                Notify(ReplicatorActivityLevel.Busy, null);
                 var docs = new JArray();
                 foreach (var (id, _, body) in local)
                     docs.Add(new JObject { ["id"] = id, ["doc"] = JObject.FromObject(body) });
@@ -160,7 +117,6 @@ namespace Couchbase.Lite.Sync
 
             checkpoint.Pushed = changes.Max(c => c.Sequence);
             _pulledLocalSequences.RemoveWhere(s => s <= checkpoint.Pushed);
-            return local.Count;
         }
 
         /// <summary>Saves the documents changed on the gateway since the pull checkpoint; returns how
@@ -170,73 +126,18 @@ namespace Couchbase.Lite.Sync
             var url = new Uri(_remote, $"_changes?since={checkpoint.Pulled}&client={Uri.EscapeDataString(checkpoint.Client)}");
             using var response = await http.GetAsync(url, stop);
             response.EnsureSuccessStatusCode();
-            var answer = ParseObject(await response.Content.ReadAsStringAsync(stop));
-            var lastSeq = answer["last_seq"]?.Value<long>()
-                ?? throw new InvalidDataException($"{url}: the answer has no last_seq");
+            var answer = Collection.ParseLine(await response.Content.ReadAsStringAsync(stop));
 
-            if (lastSeq < checkpoint.Pulled)
-            {
-                // The gateway's data was reset: pull everything again on the next pass.
-                checkpoint.Pulled = 0;
-                return 0;
-            }
-
-            var results = answer["results"] as JArray ?? new JArray();
-            if (results.Count > 0) Notify(ReplicatorActivityLevel.Busy, null);
+            var results = (JArray)answer["results"]!;
             foreach (var result in results)
             {
-                var id = result["id"]?.Value<string>();
-                if (string.IsNullOrEmpty(id) || result["doc"] is not JObject doc)
-                    throw new InvalidDataException($"{url}: a result lacks \"id\" or \"doc\"");
-                var localSequence = _collection.SaveRemote(id, (Dictionary<string, object?>)Plain(doc)!);
-                _pulledLocalSequences.Add(localSequence);
+                var body = (Dictionary<string, object?>)Values.Plain(result["doc"])!;
+                _pulledLocalSequences.Add(_collection.SaveRemote((string)result["id"]!, body));
             }
 
-            checkpoint.Pulled = lastSeq;
+            checkpoint.Pulled = (long)answer["last_seq"]!;
             return results.Count;
         }
-
-        private void Notify(ReplicatorActivityLevel activity, Exception? error)
-        {
-            // Every error is reported; otherwise only changes of activity.
-            if (error == null && _status.Error == null && _status.Activity == activity) return;
-            _status = new ReplicatorStatus(activity, error);
-
-            EventHandler<ReplicatorStatusChangedEventArgs>[] listeners;
-            lock (_lock) listeners = _listeners.ToArray();
-            var args = new ReplicatorStatusChangedEventArgs(_status);
-            foreach (var listener in listeners)
-            {
-                try { listener(this, args); }
-                catch (Exception) { /* a failing listener must not stop replication */ }
-            }
-        }
-
-        // ---- JSON ----
-
-        private static JObject ParseObject(string json)
-        {
-            using var reader = new JsonTextReader(new StringReader(json))
-            {
-                DateParseHandling = DateParseHandling.None,
-                FloatParseHandling = FloatParseHandling.Double,
-            };
-            return JObject.Load(reader);
-        }
-
-        /// <summary>JSON to plain values: Dictionary, List, string, long, double, bool, null.</summary>
-        private static object? Plain(JToken token) => token switch
-        {
-            JObject o => o.Properties().ToDictionary(p => p.Name, p => Plain(p.Value)),
-            JArray a => a.Select(Plain).ToList(),
-            JValue { Type: JTokenType.Integer, Value: long l } => l,
-            JValue { Type: JTokenType.Integer, Value: System.Numerics.BigInteger b } => (double)b,
-            JValue { Type: JTokenType.Float } v => Convert.ToDouble(v.Value),
-            JValue { Type: JTokenType.Boolean } v => (bool)v.Value!,
-            JValue { Type: JTokenType.Null or JTokenType.Undefined } => null,
-            JValue v => Convert.ToString(v.Value, System.Globalization.CultureInfo.InvariantCulture),
-            _ => token.ToString(),
-        };
 
         // ---- checkpoint ----
 
@@ -252,23 +153,15 @@ namespace Couchbase.Lite.Sync
         private Checkpoint LoadCheckpoint()
         {
             var checkpoint = new Checkpoint { Remote = _remote.ToString() };
-            try
+            if (File.Exists(_checkpointFile))
             {
-                if (File.Exists(_checkpointFile))
+                var saved = Collection.ParseLine(File.ReadAllText(_checkpointFile));
+                checkpoint.Client = (string)saved["client"]!;
+                if ((string?)saved["remote"] == checkpoint.Remote)
                 {
-                    var saved = ParseObject(File.ReadAllText(_checkpointFile));
-                    checkpoint.Client = saved["client"]?.Value<string>() ?? "";
-                    if (saved["remote"]?.Value<string>() == checkpoint.Remote)
-                    {
-                        checkpoint.Pushed = saved["pushed"]?.Value<long>() ?? 0;
-                        checkpoint.Pulled = saved["pulled"]?.Value<long>() ?? 0;
-                    }
+                    checkpoint.Pushed = (long)saved["pushed"]!;
+                    checkpoint.Pulled = (long)saved["pulled"]!;
                 }
-            }
-            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException or FormatException or InvalidCastException)
-            {
-                // Unreadable checkpoint: replicate from the start (pulls are idempotent; the gateway
-                // ignores pushed documents it already has unchanged).
             }
             if (checkpoint.Client.Length == 0) checkpoint.Client = Guid.NewGuid().ToString("N");
             return checkpoint;
@@ -284,17 +177,10 @@ namespace Couchbase.Lite.Sync
                 ["pulled"] = checkpoint.Pulled,
             }.ToString(Formatting.Indented);
             if (text == checkpoint.Saved) return;
-            try
-            {
-                var temp = _checkpointFile + ".tmp";
-                File.WriteAllText(temp, text);
-                File.Move(temp, _checkpointFile, overwrite: true);
-                checkpoint.Saved = text;
-            }
-            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
-            {
-                // The checkpoint stays in memory; the file is written again after the next pass.
-            }
+            var temp = _checkpointFile + ".tmp";
+            File.WriteAllText(temp, text);
+            File.Move(temp, _checkpointFile, overwrite: true);
+            checkpoint.Saved = text;
         }
     }
 }

@@ -9,27 +9,18 @@ namespace Couchbase.Lite.Sync
 
     public sealed class ReplicatorConfiguration
     {
-        public ReplicatorConfiguration(IEndpoint target)
-        {
-            Target = target ?? throw new ArgumentNullException(nameof(target));
-        }
+        public ReplicatorConfiguration(IEndpoint target) => Target = target;
 
         public IEndpoint Target { get; }
 
         public ReplicatorType ReplicatorType { get; set; } = ReplicatorType.PushAndPull;
 
-        /// <summary>True: keep replicating until Stop(); false: one pass, then stop.</summary>
+        /// <summary>True: keep replicating until Stop() (the only way this replacement replicates).</summary>
         public bool Continuous { get; set; }
 
         internal Collection? Collection { get; private set; }
 
         /// <summary>Adds the collection to replicate. This replacement replicates one collection.</summary>
-        public void AddCollection(Collection collection)
-        {
-            ArgumentNullException.ThrowIfNull(collection);
-            if (Collection != null && Collection != collection)
-                throw new NotSupportedException("This replacement of Couchbase.Lite replicates one collection per replicator.");
-            Collection = collection;
-        }
+        public void AddCollection(Collection collection) => Collection = collection;
     }
 }
