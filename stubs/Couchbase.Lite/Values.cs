@@ -16,7 +16,6 @@ namespace Couchbase.Lite
         public bool Contains(string key) => Data.ContainsKey(key);
 
         public string? GetString(string key) => Data.GetValueOrDefault(key) as string;
-        public long GetLong(string key) => Values.ToLong(Data.GetValueOrDefault(key));
         public int GetInt(string key) => (int)Values.ToLong(Data.GetValueOrDefault(key));
         public double GetDouble(string key) => Values.ToDouble(Data.GetValueOrDefault(key));
         public DictionaryObject? GetDictionary(string key) => Values.AsDictionaryObject(Data.GetValueOrDefault(key));
@@ -49,7 +48,6 @@ namespace Couchbase.Lite
         public int Count => Data.Count;
         public DictionaryObject? GetDictionary(int index) => Values.AsDictionaryObject(Data[index]);
 
-        public List<object?> ToList() => (List<object?>)Values.Plain(Data)!;
         public MutableArrayObject ToMutable() => new((List<object?>)Values.Plain(Data)!);
         public IEnumerator<object?> GetEnumerator() => Data.Select(Values.Expose).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
