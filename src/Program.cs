@@ -9,6 +9,7 @@ builder.Host.UseSerilog();
 if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(AppConstants.MACHINE_IP);
 
 builder.Services.RegisterServices(AppConstants.DATABASE_NAME, builder.Configuration["DatabasePath"] ?? "data");
+AppConstants.SECRET_KEY = builder.Configuration["JwtSecretKey"];
 builder.Services.AddJwtAuthentication(builder.Configuration);
 builder.Services.AddControllers().AddNewtonsoftJson();
 builder.Services.AddHostedService<CleanupService>();

@@ -42,12 +42,11 @@ namespace GalvoLin.Controllers
     }
 
     [HttpPost("orders-of-the-week")]
-    [AllowAnonymous]
     public IActionResult GetOrderOfTheWeek([FromForm] BackroomRequest request)
     {
       try
       {
-        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value??"3221";
+        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
         var DATABASE_NAME = AppConstants.DATABASE_NAME;
 
@@ -80,7 +79,6 @@ namespace GalvoLin.Controllers
 
 
     [HttpPost("single-order-details")]
-    [AllowAnonymous]
     public IActionResult GetSingleOrderDetails([FromForm] AssociateOrderRequest request)
     {
       try
@@ -104,7 +102,6 @@ namespace GalvoLin.Controllers
 
     
     [HttpPost("save-order-status")]
-    [AllowAnonymous]
     public IActionResult SaveOrderStatus([FromForm] SaveOrderStatusRequest request)
     {
       try
@@ -117,7 +114,7 @@ namespace GalvoLin.Controllers
         var pin = request.pin??string.Empty;
         var orderAction = request.order_action;
 
-        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value??"3221";
+        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
 
         var associatePin = _employeeRepo.VerifyAssociatePin(pin);
@@ -171,7 +168,6 @@ namespace GalvoLin.Controllers
     }
 
     [HttpPost("employee-worked-orders")]
-    [AllowAnonymous]
     public IActionResult EmployeeWorkedOrder([FromForm] GeneralFormRequest request)
     {
       try
@@ -193,12 +189,11 @@ namespace GalvoLin.Controllers
 
 
     [HttpPost("barcode-order-employee")]
-    [AllowAnonymous]
     public IActionResult BarcodeOrderEmployee([FromForm] ScanReceiptRequest request)
     {
       try
       {
-        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value??"3221";
+        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         var InvItemId = request.inv_item??string.Empty;
         var empId = request.emp_id??string.Empty;
         var actionType = request.action_type??string.Empty;
@@ -265,7 +260,6 @@ else
     }
 
     [HttpPost("prep-receipt")]
-    [AllowAnonymous]
     public IActionResult PrepReceipt([FromForm] GeneralFormRequest request)
     {
       try
@@ -287,12 +281,11 @@ else
 
 
     [HttpPost("prep-order")]
-    [AllowAnonymous]
     public IActionResult PrepOrder([FromForm] PrepOrderRequest request)
     {
       try
       {
-        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value??"3221";
+        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         var InvId = request.invoice_id??string.Empty;
         var InvType =  string.Empty;
         var empId = request.employee_id??string.Empty;

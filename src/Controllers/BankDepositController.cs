@@ -31,7 +31,6 @@ namespace GalvoLin.Controllers
       _collection = database.GetDefaultCollection();
     }
     [HttpPost("bank-deposits")]
-    [AllowAnonymous]
     public IActionResult GetBankDeposits([FromForm] GetBankDepositRequest request)
     {
       try
@@ -99,7 +98,6 @@ namespace GalvoLin.Controllers
         }
     }
     [HttpPost("add")]
-    [AllowAnonymous]
     public IActionResult AddDeposit([FromForm] BankDepositRequest request)
     {
       try
@@ -138,15 +136,15 @@ namespace GalvoLin.Controllers
       }
     }
     [HttpPatch("update")]
-    [AllowAnonymous]
     public IActionResult UpdateDeposit([FromForm] BankDepositRequest request)
     {
       try
       {
         string documentId = "store_deposit_" + request.id;
+        var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
 
         var documentObj = _collection.GetDocument(documentId);
-        if (documentObj == null)
+        if (documentObj == null || documentObj.GetString("store_id") != storeIDClaim)
         {
           return ResponseHelper.ErrorResponse("Document not found.");
         }

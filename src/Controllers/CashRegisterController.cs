@@ -38,14 +38,13 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("cash-register-today")]
-        [AllowAnonymous]
         public IActionResult CashRegisterToday([FromForm] SearchCashRegisterRequest request)
         {
             try
             {
                 string database_name = AppConstants.DATABASE_NAME;
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                var storeId = storeClaim?.Value ?? "3221";
+                var storeId = storeClaim?.Value;
                 var mallClaim = User.Claims.FirstOrDefault(c => c.Type == "mall_name");
                 var mallId = mallClaim?.Value;
 
@@ -94,7 +93,6 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("single-cash-register")]
-        [AllowAnonymous]
         public IActionResult SingleCashRegister([FromForm] SearchCashRegisterRequest request)
         {
             try
@@ -111,13 +109,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("open-store-drawer")]
-        [AllowAnonymous]
         public IActionResult OpenStoreDrawer([FromForm] OpenStoreDrawerRequest request)
         {
             try
             {
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                var storeId = storeClaim?.Value ?? "3221";
+                var storeId = storeClaim?.Value;
                 string storeDrawerId = UtilityHelpers.GenerateUniqueID(storeId);
                 DrawerHistoryModel storeDrawerHistory = new DrawerHistoryModel()
                 {
@@ -150,7 +147,6 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("update-todays-balance")]
-        [AllowAnonymous]
         public IActionResult UpdateTodaysBalance([FromForm] UpdateTodayBalanceRequest request)
         {
             try
@@ -200,7 +196,6 @@ namespace GalvoLin.Controllers
 
     
         [HttpPost("update-todays-end-balance")]
-        [AllowAnonymous]
         public IActionResult UpdateTodaysEndBalance([FromForm] UpdateTodayEndBalanceRequest request)
         {
             try
@@ -249,13 +244,12 @@ namespace GalvoLin.Controllers
         }
     
         [HttpPost("register-recon")]
-        [AllowAnonymous]
         public IActionResult RegisterRecon([FromForm] SearchCashRegisterRequest request)
         {
              try
             {
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                var storeId = storeClaim?.Value ?? "3221";
+                var storeId = storeClaim?.Value;
                 string registerId = request.register_id ?? string.Empty;
                 var cashRegister = _cashRegisterRepo.GetSingleCashRegister(registerId);
                 if(cashRegister == null)
@@ -299,13 +293,12 @@ namespace GalvoLin.Controllers
         }
     
         [HttpPost("update-payment-summery")]
-        [AllowAnonymous]
         public IActionResult UpdatePaymentSummery([FromForm] UpdatePaymentSummeryRequest request)
         {
             try
             {
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                var storeId = storeClaim?.Value ?? "3221";
+                var storeId = storeClaim?.Value;
                 string registerId = request.register_id ?? string.Empty;
                 var cashRegister = _cashRegisterRepo.GetSingleCashRegister(registerId);
                 if(cashRegister == null)
@@ -364,13 +357,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("close-drawer")]
-        [AllowAnonymous]
         public IActionResult CloseDrawer([FromForm] CloseDrawerRequest request)
         {
             try
             {
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                var storeId = storeClaim?.Value ?? "3221";
+                var storeId = storeClaim?.Value;
                 string registerId = request.register_id ?? string.Empty;
                 var cashRegister = _cashRegisterRepo.GetSingleCashRegister(registerId);
                 if(cashRegister == null)
@@ -401,13 +393,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("save-todays-balance")]
-        [AllowAnonymous]
         public IActionResult SaveTodaysBalance([FromForm] SaveTodaysBalanceRequest request)
         {
             try
             {
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                var storeId = storeClaim?.Value ?? "3221";
+                var storeId = storeClaim?.Value;
                 var openRegistersToday = _cashRegisterRepo.CheckRegisterOpenToday(storeId);
                 if(openRegistersToday > 0)
                 {

@@ -50,7 +50,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 var dbName = AppConstants.DATABASE_NAME;
 
@@ -199,7 +199,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 var dbName = AppConstants.DATABASE_NAME;
 
@@ -238,7 +238,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 var dbName = AppConstants.DATABASE_NAME;
 
@@ -265,7 +265,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 var dbName = AppConstants.DATABASE_NAME;
 
@@ -311,7 +311,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 var dbName = AppConstants.DATABASE_NAME;
 

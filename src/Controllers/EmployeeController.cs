@@ -35,12 +35,11 @@ namespace GalvoLin.Controllers
 
         }
         [HttpPost("check-employee-credential")]
-        [AllowAnonymous]
         public IActionResult CheckEmployeeCredential([FromForm] EmployeeVerificationRequest request)
         {
             try
             {
-                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 var dbName = AppConstants.DATABASE_NAME;
 

@@ -74,7 +74,6 @@ public class HealthSafetySurveyController : ControllerBase
 
     }
 
-    [AllowAnonymous]
     [HttpPost("get-all-survey")]
     public IActionResult GetAllSurvey([FromForm] GetSafetySurveyRequest request)
     {
@@ -85,7 +84,7 @@ public class HealthSafetySurveyController : ControllerBase
             var dateTo = request.dateTo ?? string.Empty;
 
             var database = AppConstants.DATABASE_NAME;
-            var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+            var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
             var branchName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
             var email = User.Claims.FirstOrDefault(c => c.Type == "email")?.Value;
 
@@ -140,7 +139,6 @@ public class HealthSafetySurveyController : ControllerBase
         }
     }
 
-    [AllowAnonymous]
     [HttpPost("save-survey")]
     public IActionResult SaveSurvey([FromForm] NewSurveyRequest request)
     {
@@ -148,7 +146,7 @@ public class HealthSafetySurveyController : ControllerBase
         try
         {
 
-            var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+            var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
             var branchName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
             var email = User.Claims.FirstOrDefault(c => c.Type == "email_address")?.Value;
 
@@ -194,7 +192,6 @@ public class HealthSafetySurveyController : ControllerBase
     }
 
 
-    [AllowAnonymous]
     [HttpGet("single-survey/{id}")]
     public IActionResult FetchSingleSurvey(string id)
     {
@@ -215,7 +212,6 @@ public class HealthSafetySurveyController : ControllerBase
     }
 
 
-    [AllowAnonymous]
     [HttpPost("update-survey")]
     public IActionResult UpdateSafetySurvey([FromForm] NewSurveyRequest request)
     {
@@ -223,7 +219,7 @@ public class HealthSafetySurveyController : ControllerBase
         try
         {
 
-            var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+            var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
             var survey = _safetySurveyRepo.GetSingleSurvey(request.id ?? string.Empty);
 
 
@@ -231,7 +227,7 @@ public class HealthSafetySurveyController : ControllerBase
             {
                 var surveyQuestions = JsonConvert.DeserializeObject<List<SurveyQuestion>>(request.surveyQuestions);
 
-                if (surveyQuestions != null && survey != null)
+                if (surveyQuestions != null && survey != null && survey.StoreId == storeId)
                 {
                     survey.SurveyQuestions = surveyQuestions;
                     survey.UpdatedDate = UtilityHelpers.GetDateToday();

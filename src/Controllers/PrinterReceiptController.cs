@@ -134,9 +134,10 @@ namespace GalvoLin.Controllers
             {
 
 
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var docId = "printer_receipt_" + request.id;
                 var document = _collection.GetDocument(docId);
-                if (document == null)
+                if (document == null || document.GetString("branch_id") != storeId)
                 {
                     return ResponseHelper.ErrorResponse("Document not found");
                 }

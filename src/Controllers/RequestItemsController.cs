@@ -39,12 +39,11 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("tickets")]
-        [AllowAnonymous]
         public IActionResult GetTickets([FromForm] SearchTicketRequest request)
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
 
                 string filter_branch = request.filter_branch ?? namedIdentifier;
@@ -84,12 +83,11 @@ namespace GalvoLin.Controllers
         }
 
 [HttpPost("add-ticket")]
-        [AllowAnonymous]
         public IActionResult AddTicket([FromForm] CreateTicketRequest request)
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value ?? string.Empty;
 
                 string employee_id = request.employee_id ?? string.Empty;
@@ -126,12 +124,11 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("update-ticket")]
-        [AllowAnonymous]
         public IActionResult UpdateTicket([FromForm] UpdateTicketRequest request)
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value ?? string.Empty;
 
                 string id = request.id ?? string.Empty;
@@ -174,12 +171,11 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("add-comment")]
-        [AllowAnonymous]
         public IActionResult AddComment([FromForm] AddCommentRequest request)
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value ?? "3221";
+                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
 
                 string id = request.id ?? string.Empty;
                 string description = request.description ?? string.Empty;
@@ -203,7 +199,6 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("seen-comment")]
-        [AllowAnonymous]
         public IActionResult SeenComment([FromForm] SeenCommentRequest request)
         {
             try
@@ -230,7 +225,6 @@ namespace GalvoLin.Controllers
         }
 
 [HttpPost("single-ticket")]
-        [AllowAnonymous]
         public IActionResult SingleTicket([FromForm] SeenCommentRequest request)
         {
             try

@@ -39,7 +39,7 @@ namespace GalvoLin.Controllers
             {
                 string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
-                string emp_filter = request.store_id;
+                string emp_filter = sdm_user_id;
                 string week_date = request.week_date;
 
                 if (emp_filter == null)

@@ -36,13 +36,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("search-invoice")]
-       [AllowAnonymous]
        public IActionResult SearchInvoice([FromForm] SearchTransactionRequest request)
         {
             try
             {
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                 string _storeId = storeClaim?.Value ?? "3221";
+                 string _storeId = storeClaim?.Value;
 
                  DateTime today = DateTime.Now;
                  DateTime firstDayOfCurrentMonth = new DateTime(today.Year, today.Month, 1);
@@ -72,7 +71,6 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("single-invoice")]
-       [AllowAnonymous]
        public IActionResult SingleInvoice([FromForm] GeneralFormRequest request)
         {
             try
@@ -92,7 +90,6 @@ namespace GalvoLin.Controllers
         }
 
                 [HttpPost("invoice-details")]
-       [AllowAnonymous]
        public IActionResult InvoiceDetails([FromForm] GeneralFormRequest request)
         {
             try
@@ -169,7 +166,6 @@ namespace GalvoLin.Controllers
 
         
        [HttpPost("redo-reason-list")]
-       [AllowAnonymous]
        public IActionResult GetRedoReasonList([FromForm] SearchForm request)
         {
             try
@@ -189,13 +185,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("void-invoice")]
-       [AllowAnonymous]
        public IActionResult VoidInvoice([FromForm] VoidReceiptRequest request)
         {
             try
             {
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                 string _storeId = storeClaim?.Value ?? "3221";
+                 string _storeId = storeClaim?.Value;
 
                  string _void_id = UtilityHelpers.GenerateUniqueID(_storeId);
 
@@ -244,13 +239,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("redo-invoice")]
-       [AllowAnonymous]
        public IActionResult RedoInvoice([FromForm] VoidReceiptRequest request)
         {
             try
             {
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                 string _storeId = storeClaim?.Value ?? "3221";
+                 string _storeId = storeClaim?.Value;
 
                  string _redo_id = UtilityHelpers.GenerateUniqueID(_storeId);
 
@@ -299,13 +293,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("refund-invoice")]
-       [AllowAnonymous]
        public IActionResult RefundInvoice([FromForm] VoidReceiptRequest request)
         {
             try
             {
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                 string _storeId = storeClaim?.Value ?? "3221";
+                 string _storeId = storeClaim?.Value;
 
                  string _refund_id = UtilityHelpers.GenerateUniqueID(_storeId);
 
@@ -372,13 +365,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("buyback-invoice")]
-       [AllowAnonymous]
        public IActionResult BuyBackInvoice([FromForm] VoidReceiptRequest request)
         {
             try
             {
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                 string _storeId = storeClaim?.Value ?? "3221";
+                 string _storeId = storeClaim?.Value;
 
                  string _refund_id = UtilityHelpers.GenerateUniqueID(_storeId);
 
@@ -445,7 +437,6 @@ namespace GalvoLin.Controllers
 
 
          [HttpPost("receipt-history")]
-       [AllowAnonymous]
        public IActionResult ReceiptHistory([FromForm] GeneralFormRequest request)
         {
             try
@@ -471,7 +462,6 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("save-signature")]
-       [AllowAnonymous]
        public IActionResult SaveSignature([FromForm] CustomerSignatureRequest request)
         {
             try
@@ -498,13 +488,12 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("checkout-invoice")]
-       [AllowAnonymous]
        public IActionResult CheckOutInvoice([FromForm] CheckOutReceiptRequest request)
         {
             try
             {
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
-                 string _storeId = storeClaim?.Value ?? "3221";
+                 string _storeId = storeClaim?.Value;
 
                  string _invoiceId = request.invoice_id??string.Empty;
 

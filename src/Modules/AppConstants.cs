@@ -51,7 +51,7 @@ namespace GalvoLin.Modules
         }
 
         public static string MACHINE_IP = "http://localhost:5000";
-        public static string SECRET_KEY = "REPLACE_WITH_JWT_SECRET_KEY_OF_AT_LEAST_32_CHARS";
+        public static string SECRET_KEY; // the JwtSecretKey setting (appsettings.json), read at start
         public static string DATABASE_NAME = "branchpos_client_db";
         public static int PAGE_LIMIT = 12;
         public static string POS_ID = "2";

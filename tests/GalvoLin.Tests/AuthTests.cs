@@ -27,4 +27,17 @@ public class AuthTests : IClassFixture<PosApp>
         var anonymous = await client.GetAsync("api/shared-resources/store-list");
         Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
     }
+
+    [Fact]
+    public async Task Jobs_refuse_a_caller_without_a_token()
+    {
+        var client = _app.CreateClient();
+        foreach (var path in new[] { "backroom/orders-of-the-week", "backroom/single-order-details", "backroom/save-order-status",
+            "bank-deposit/bank-deposits", "bank-deposit/add", "cash-register/update-payment-summery", "cash-register/save-todays-balance",
+            "health-safety-survey/save-survey", "health-safety-survey/update-survey", "request-items/tickets",
+            "transaction/search-invoice", "transaction/void-invoice", "transaction/refund-invoice", "transaction/checkout-invoice" })
+            Assert.Equal((path, HttpStatusCode.Unauthorized), (path, (await client.PostAsync("api/" + path, Form())).StatusCode));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.PatchAsync("api/bank-deposit/update", Form(("id", "x")))).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/health-safety-survey/single-survey/x")).StatusCode);
+    }
 }

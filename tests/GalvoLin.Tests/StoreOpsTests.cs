@@ -1,3 +1,6 @@
+using Couchbase.Lite;
+using LanlenorDbService.Modules;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -161,6 +164,23 @@ public class StoreOpsTests : IClassFixture<PosApp>
 
         var stores = (await Json(await c.GetAsync("api/printer-receipt/store-list")))["data"];
         Assert.Contains(stores, s => (string)s["code"] == "3221" && (string)s["mall"] == "Riverside Centre");
+    }
+
+    [Fact]
+    public async Task Updates_leave_another_stores_printer_receipt_and_survey_alone()
+    {
+        var c = await _app.LoggedInClient();
+        var store = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        string id = "9999" + Guid.NewGuid().ToString("N");
+        store.Save(new MutableDocument("printer_" + id).SetString("type", "printer").SetString("printer_name", "Theirs").SetString("branch_id", "9999"));
+        store.Save(new MutableDocument("printer_receipt_" + id).SetString("type", "printer_receipt").SetString("receipt_content", "Theirs").SetString("branch_id", "9999"));
+        store.Save(new MutableDocument("health_safety_" + id).SetString("type", "health_safety").SetString("id", id).SetString("store_id", "9999"));
+
+        Assert.Equal("Document not found", (string)(await Patch(c, "api/printer-setup/update", ("id", id), ("name", "Ours")))["message"]);
+        Assert.Equal("Document not found", (string)(await Patch(c, "api/printer-receipt/update", ("id", id), ("content", "Ours")))["message"]);
+        Assert.False((bool)(await Post(c, "api/health-safety-survey/update-survey", ("id", id), ("surveyQuestions", Questions("Yes"))))["success"]);
+        Assert.Equal(("Theirs", "Theirs", null), (store.GetDocument("printer_" + id).GetString("printer_name"),
+            store.GetDocument("printer_receipt_" + id).GetString("receipt_content"), store.GetDocument("health_safety_" + id).GetString("updated_date")));
     }
 
     static async Task<JToken> Sa(HttpClient c, string date) => (await Post(c, "api/sa/index", ("search_date", date)))["data"];

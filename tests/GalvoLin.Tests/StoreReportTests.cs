@@ -76,6 +76,9 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Equal(150, Change("weeksBankDeposit"), 2);
         Assert.Equal(-2.5, (double)after["weeksCashRegDiff"][day], 2);
         Assert.Equal(0, (double)after["weeksExpense"][(day + 1) % 7]);
+        // the report is the logged-in store's, whatever store the form names
+        var other = await Report(client, "weekly-payments", ("week_date", Today), ("store_id", "9999"));
+        Assert.Equal(after["weeksExpense"].ToString(), other["weeksExpense"].ToString());
     }
 
     [Fact]
