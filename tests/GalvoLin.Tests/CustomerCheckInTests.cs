@@ -20,6 +20,7 @@ public class CustomerCheckInTests : IClassFixture<PosApp>
         foreach (var f in new[] { ("first_name", first), ("last_name", last), ("contact", contact), ("phone", contact),
             ("email", first.ToLowerInvariant() + "@example.com"), ("status", "Active") })
             if (!extra.Any(e => e.Key == f.Item1)) fields.Add(f);
+        await Task.Delay(2); // a customer id is the store and the time to the millisecond: one creation per millisecond
         var docId = (string)(await Json(await client.PostAsync("api/customer/add", Form(fields.ToArray()))))["data"]!["customerId"]!;
         return docId.Substring("customer_".Length);
     }
