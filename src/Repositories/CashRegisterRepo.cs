@@ -124,11 +124,12 @@ namespace GalvoLin.Repositories
 
 
         /// <summary>
-        /// The document is saved under RegisterId exactly as given, with no prefix added.
+        /// The document is saved under the prefixed key "cash_register_" + RegisterId, where
+        /// GetSingleCashRegister and UpdateCashRegister look it up.
         /// </summary>
         public bool Insert(CashRegisterModel cash_register)
         {
-            var mutableDoc = new MutableDocument(cash_register.RegisterId);
+            var mutableDoc = new MutableDocument($"cash_register_{cash_register.RegisterId}");
             MutableDocument documentData = cash_register.ToDocument(mutableDoc);
             _collection.Save(documentData);
             return true;
@@ -340,6 +341,22 @@ namespace GalvoLin.Repositories
                             else if (invoicePayment.TransSource == "buyback")
                             {
                                 StatedAmex -= invoicePayment.TransTotalAmount ?? 0;
+                            }
+
+                        }
+                        else if (invoicePayment.PaymentType == "Discover")
+                        {
+                            if (invoicePayment.TransSource == "invoice")
+                            {
+                                StatedDiscover += invoicePayment.TransTotalAmount ?? 0;
+                            }
+                            else if (invoicePayment.TransSource == "refund")
+                            {
+                                StatedDiscover -= invoicePayment.TransTotalAmount ?? 0;
+                            }
+                            else if (invoicePayment.TransSource == "buyback")
+                            {
+                                StatedDiscover -= invoicePayment.TransTotalAmount ?? 0;
                             }
 
                         }

@@ -417,9 +417,9 @@ namespace GalvoLin.Repositories
                         var data = result.ToDictionary();
                         if (data.TryGetValue("total_bill", out var billObj) &&
                             data.TryGetValue("total_paid", out var paidObj) &&
-                            billObj is double totalBill && paidObj is double totalPaid)
+                            billObj is double or long && paidObj is double or long)
                         {
-                            totalDue = totalBill - totalPaid;
+                            totalDue = Convert.ToDouble(billObj) - Convert.ToDouble(paidObj);
                         }
                     }
                 }
@@ -458,9 +458,9 @@ namespace GalvoLin.Repositories
                         var data = result.ToDictionary();
                         if (data.TryGetValue("total_bill", out var billObj) &&
                             data.TryGetValue("total_paid", out var paidObj) &&
-                            billObj is double totalBill && paidObj is double totalPaid)
+                            billObj is double or long && paidObj is double or long)
                         {
-                            lastDue = totalBill - totalPaid;
+                            lastDue = Convert.ToDouble(billObj) - Convert.ToDouble(paidObj);
                         }
                     }
                 }
@@ -490,11 +490,12 @@ namespace GalvoLin.Repositories
                     if (result != null)
                     {
                         var data = result.ToDictionary();
-                        // Only a double sum is used; otherwise the amount stays 0.
+                        // Only a number sum is used (a whole-number sum comes back as a long);
+                        // otherwise the amount stays 0.
                         if (data.TryGetValue("total_bill", out var billObj) &&
-                            billObj is double totalBill)
+                            billObj is double or long)
                         {
-                            totalAmount = totalBill;
+                            totalAmount = Convert.ToDouble(billObj);
                         }
                     }
                 }

@@ -1392,8 +1392,8 @@ namespace GalvoLin.Repositories
                     }
                 }
             }
-            // For a single day, each category's weekly figure is spread evenly over 7 days, for
-            // example a week of 700 gives 100. The "totals" entry alone is returned undivided.
+            // For a single day, each weekly figure, the "totals" entry too, is spread evenly over
+            // 7 days, for example a week of 700 gives 100.
             if (filter == "today")
             {
 
@@ -1404,7 +1404,7 @@ namespace GalvoLin.Repositories
                     ["prod"] = (p_prod / 7).ToString(),
                     ["ref"] = (p_refer / 7).ToString(),
                     ["walk"] = (p_walk / 7).ToString(),
-                    ["totals"] = (p_total).ToString(),
+                    ["totals"] = (p_total / 7).ToString(),
                 };
             }
             // All figures go back as strings formatted with the current culture, so the decimal
@@ -1474,10 +1474,10 @@ namespace GalvoLin.Repositories
                         ? invDateObject as string ?? ""
                         : "";
             
-                    // Only values already boxed as double are taken. A sub_total stored in another
-                    // numeric form fails the "as double?" test and counts as 0.
-                    var subTotal = dict.TryGetValue("sub_total", out var subTotalObject)
-                        ? (subTotalObject as double?) ?? 0.0
+                    // A sub_total comes back as a double, or as a long when it is a whole number;
+                    // any other value counts as 0.
+                    var subTotal = dict.TryGetValue("sub_total", out var subTotalObject) && subTotalObject is double or long
+                        ? Convert.ToDouble(subTotalObject)
                         : 0.0;
 
                     // Rows whose date gives no recognised day name fall through the switch and are
@@ -1745,12 +1745,13 @@ namespace GalvoLin.Repositories
 
             var sql = $@"
                 SELECT invoice.invoice_services, invoice.date FROM {databaseName} invoice
-                WHERE invoice.date BETWEEN $dateFrom AND $dateTo 
+                WHERE invoice.date BETWEEN $dateFrom AND $dateTo AND invoice.store_id = $branchId
                 AND invoice.type = 'invoice'
             ";
 
             using var query = _collection.CreateQuery(sql);
             query.Parameters = new Parameters()
+                .SetString("branchId", branchId ?? "")
                 .SetString("dateFrom", dateFrom ?? "")
                 .SetString("dateTo", dateTo ?? "");
             var results = query.Execute();

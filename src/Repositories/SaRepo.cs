@@ -130,7 +130,7 @@ namespace GalvoLin.Repositories
                 e.employee_name, e.employee_type, b.code, b.mall
                 FROM {dbName} AS e
                 LEFT JOIN {dbName} AS b 
-                 ON b.code IN [e.branch_id, e.branch_id_2, e.branch_id_3] AND b.type = 'branch'
+                 ON b.code = e.branch_id AND b.type = 'branch'
                 WHERE e.type = 'employee'
                 AND ANY v IN [e.branch_id, e.branch_id_2, e.branch_id_3] SATISFIES v = $storeId END
                 AND e.status = 'Active'
@@ -443,7 +443,7 @@ namespace GalvoLin.Repositories
                     parameters.SetString("employeeId", employeeId);
                     q.Parameters = parameters;
 
-                    IResultSet rs = q.Execute();
+                    List<Result> rs = q.Execute().ToList();
 
                     // Check if results exist; otherwise keep 0.0
                     if (rs != null && rs.Any())
@@ -500,7 +500,7 @@ namespace GalvoLin.Repositories
                     parameters.SetString("employeeId", employeeId);
                     q.Parameters = parameters;
 
-                    IResultSet rs = q.Execute();
+                    List<Result> rs = q.Execute().ToList();
 
                     if (rs != null && rs.Any())
                     {

@@ -92,13 +92,14 @@ public class CashRegisterDayTests : IClassFixture<PosApp>
         var counts = (await Single())["data"]["cash_register_open"];
         Assert.Equal("1 2 3 4 0 0 0 0 159", string.Join(" ", new[] { "hundreds", "twenty", "five", "cone", "ctwo", "conezero", "czerotwofive", "czerozerofive", "total_balance" }.Select(k => counts[k])));
 
-        // Sales: a cash invoice of 72.24, then at checkout a Visa payment of 20, a cash refund of 10 and a cash payment of another day.
+        // Sales: a cash invoice of 72.24, then at checkout a Visa payment of 20, a Discover payment of 15, a cash refund of 10 and a cash payment of another day.
         var invoiceId = await CustomerCheckInTests.CreateInvoice(c, await CustomerCheckInTests.CreateCustomer(c, "Cash", "Day"));
         var invoice = (JObject)(await Post(c, "api/transaction/single-invoice", ("id", invoiceId)))["data"];
         var payments = (JArray)invoice["invoice_payment"];
         JObject Pay(string type, string source, double amount, string date) => new() { ["payment_type"] = type, ["trans_source"] = source,
             ["trans_total_amount"] = amount, ["trans_amount"] = amount, ["trans_date"] = date };
         payments.Add(Pay("Visa", "invoice", 20, Today));
+        payments.Add(Pay("Discover", "invoice", 15, Today));
         payments.Add(Pay("Cash", "refund", 10, Today));
         payments.Add(Pay("Cash", "invoice", 100, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd")));
         Assert.True((bool)(await Post(c, "api/transaction/checkout-invoice", ("invoice_id", invoiceId), ("drawer_status", "No"), ("receipt", invoice.ToString())))["success"]);
@@ -111,7 +112,7 @@ public class CashRegisterDayTests : IClassFixture<PosApp>
 
         var recon = (await Post(c, "api/cash-register/register-recon", ("register_id", id)))["data"];
         Assert.Equal(72.24 - 10 - 12.5, (double)recon["statedCash"], 6);
-        Assert.Equal("20 0 200 200 49.74 ok 3 open", $"{recon["statedVisa"]} {recon["statedDebit"]} {recon["openSum"]} {recon["endOfDaySum"]} " +
+        Assert.Equal("20 15 0 200 200 49.74 ok 3 open", $"{recon["statedVisa"]} {recon["statedDiscover"]} {recon["statedDebit"]} {recon["openSum"]} {recon["endOfDaySum"]} " +
             $"{recon["paymentSummery"]["cash"]} {recon["paymentSummery"]["notes"]} {recon["totalTwenties"]} {recon["statusType"]}");
 
         Assert.True((bool)(await Post(c, "api/cash-register/close-drawer", ("register_id", id), ("associate_id", "10002")))["success"]);

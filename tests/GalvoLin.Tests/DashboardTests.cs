@@ -141,10 +141,13 @@ public class DashboardTests : IClassFixture<PosApp>
         var saved = await Json(await client.PostAsync("api/sa/add-schedule", Form(("schedule", new JArray(shift).ToString()),
             ("proj_schedule", plan.ToString()), ("week_end_date", saturday.ToString("yyyy-MM-dd")))));
         Assert.Equal("Saved successfully", (string)saved["message"]!);
+        // an invoice replicated from head office with a whole-number sub_total (read back as an integer)
+        _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection().Save(new MutableDocument("invoice_hq" + saturday.Ticks)
+            .SetString("type", "invoice").SetString("store_id", StoreCode).SetString("date", saturday.ToString("yyyy-MM-dd")).SetInt("sub_total", 40));
 
         var planned = await Data(client, "get-sales-graph", ("filter", "none"), ("dateFrom", saturday.AddDays(-6).ToString("yyyy-MM-dd")),
             ("dateTo", saturday.ToString("yyyy-MM-dd")));
-        Assert.Equal(new[] { "Sun:10.5:0", "Mon:11.5:0", "Tue:12.5:0", "Wed:13.5:0", "Thu:14.5:0", "Fri:15.5:0", "Sat:16.5:0" },
+        Assert.Equal(new[] { "Sun:10.5:0", "Mon:11.5:0", "Tue:12.5:0", "Wed:13.5:0", "Thu:14.5:0", "Fri:15.5:0", "Sat:16.5:40" },
             planned.Select(r => string.Create(CultureInfo.InvariantCulture, $"{r[0]}:{(double)r[1]!}:{(double)r[2]!}")));
 
         int weekday = (int)DateTime.Today.DayOfWeek;
@@ -213,6 +216,10 @@ public class DashboardTests : IClassFixture<PosApp>
         if (hour < 14) expected[0]++; else if (hour < 19) expected[1]++; else if (hour < 21) expected[2]++;
         Assert.Equal(expected, after.Visits);
 
+        // another store's invoice, replicated from head office, is not this store's
+        var other = new MutableDocument("invoice_9001_2001").SetString("type", "invoice").SetString("store_id", "9001").SetString("date", "2001-01-15");
+        other.SetValue("invoice_services", new List<object> { new Dictionary<string, object> { ["service_id"] = "1", ["service_name"] = "Alterations", ["total_bill"] = 50.0 } });
+        _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection().Save(other);
         var none = await Data(client, "get-top-service-depart", ("filter", "none"), ("dateFrom", "2001-01-01"), ("dateTo", "2001-01-31"));
         Assert.Empty(none["serviceslist"]!);
         Assert.Equal(new[] { 0.0, 0.0, 0.0 }, (await Data(client, "get-customers-visitings", ("filter", "last_fiscal_year"))).Select(v => (double)v));

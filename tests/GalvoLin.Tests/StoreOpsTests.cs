@@ -1,3 +1,6 @@
+using Couchbase.Lite;
+using LanlenorDbService.Modules;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -189,6 +192,13 @@ public class StoreOpsTests : IClassFixture<PosApp>
         Assert.Empty(quiet["fetch_record_actual_labour"]);
         Assert.Empty(quiet["fetch_store_hours"]);
         Assert.Equal(0.0, (double)quiet["projected_sales"]["sundayForeCast"]);
+
+        // an associate of this store and of a second branch is listed once, with the home branch
+        var db = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        db.Save(new MutableDocument("branch_3222").SetString("type", "branch").SetString("code", "3222").SetString("mall", "Eastgate Mall"));
+        db.Save(new MutableDocument("employee_10005").SetString("type", "employee").SetString("employee_id", "10005").SetString("status", "Active")
+            .SetString("job_class", "Tailor").SetString("branch_id", StoreCode).SetString("branch_id_2", "3222").SetString("branch_id_3", ""));
+        Assert.Equal(new[] { "10005:Riverside Centre" }, (await Sa(c, "2026-12-09"))["associate_list"].Where(a => (string)a["employee_id"] == "10005").Select(a => $"{a["employee_id"]}:{a["mall"]}"));
     }
 
     [Fact]
