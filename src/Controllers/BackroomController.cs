@@ -127,7 +127,7 @@ namespace GalvoLin.Controllers
           return ResponseHelper.ErrorResponse("Please log in your self :");
         }
         if(orderAction == "start"){
-          bool setOrderPending = _backroomRepo.setOrderToEmployee(invoiceId,employeeId,selItem,selServiceName,selServiceQty,selOrderBill);
+          bool setOrderPending = _backroomRepo.setOrderToEmployee(invoiceId,employeeId,selItem,selServiceName,selServiceQty,selOrderBill,storeIDClaim);
           if (setOrderPending)
           {
             return ResponseHelper.OkResponse("", "Order status updated to pending");
@@ -137,7 +137,7 @@ namespace GalvoLin.Controllers
             return ResponseHelper.ErrorResponse("Failed to update order status.");
           }
         }else if(orderAction == "ready"){
-          bool setOrderReady = _backroomRepo.setOrderToComplete(invoiceId,employeeId,selItem,selServiceName,selServiceQty,selOrderBill);
+          bool setOrderReady = _backroomRepo.setOrderToComplete(invoiceId,employeeId,selItem,selServiceName,selServiceQty,selOrderBill,storeIDClaim);
           if (setOrderReady)
           {
             return ResponseHelper.OkResponse("", "Order status updated to ready");
@@ -147,7 +147,7 @@ namespace GalvoLin.Controllers
             return ResponseHelper.ErrorResponse("Failed to update order status.");
           }
         }else if(orderAction == "cancel"){
-          bool setOrderCancel = _backroomRepo.setOrderToCancel(invoiceId,employeeId,selItem,selServiceName,selServiceQty,selOrderBill);
+          bool setOrderCancel = _backroomRepo.setOrderToCancel(invoiceId,employeeId,selItem,selServiceName,selServiceQty,selOrderBill,storeIDClaim);
           if (setOrderCancel)
           {
             return ResponseHelper.OkResponse("", "Order status updated to cancel");

@@ -110,7 +110,7 @@ public class BackroomRepo
 
     // #4
     public bool setOrderToEmployee(string invoiceId, string employeeId, List<string> selectedItems,
-        List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills)
+        List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills, string branchId)
     {
         // Invoice documents are stored under the id "invoice_" followed by the invoice id; a
         // missing document returns false and nothing is saved.
@@ -157,7 +157,7 @@ public class BackroomRepo
             var process = new MutableDictionaryObject();
             process.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
             process.SetString("time", DateTime.Now.ToString("HH:mm"));
-            process.SetString("branch_id", "3221");
+            process.SetString("branch_id", branchId);
             process.SetString("employee_id", employeeId);
             process.SetString("invoice_id", invoiceId);
             process.SetString("item_id", itemId);
@@ -179,7 +179,7 @@ public class BackroomRepo
 
     // #5
     public bool setOrderToComplete(string invoiceId, string employeeId, List<string> selectedItems,
-        List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills)
+        List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills, string branchId)
     {
         var docId = $"invoice_{invoiceId}";
         var document = _collection.GetDocument(docId);
@@ -212,7 +212,7 @@ public class BackroomRepo
             var status = new MutableDictionaryObject();
             status.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
             status.SetString("time", DateTime.Now.ToString("HH:mm"));
-            status.SetString("branch_id", "3221");
+            status.SetString("branch_id", branchId);
             status.SetString("employee_id", employeeId);
             status.SetString("invoice_id", invoiceId);
             status.SetString("item_id", itemId);
@@ -232,7 +232,7 @@ public class BackroomRepo
 
     // #6
     public bool setOrderToCancel(string invoiceId, string employeeId, List<string> selectedItems,
-        List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills)
+        List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills, string branchId)
     {
         var docId = $"invoice_{invoiceId}";
         var document = _collection.GetDocument(docId);
@@ -270,7 +270,7 @@ public class BackroomRepo
             var status = new MutableDictionaryObject();
             status.SetString("date", DateTime.Now.ToString("yyyy-MM-dd"));
             status.SetString("time", DateTime.Now.ToString("HH:mm"));
-            status.SetString("branch_id", "3221");
+            status.SetString("branch_id", branchId);
             status.SetString("employee_id", employeeId);
             status.SetString("invoice_id", invoiceId);
             status.SetString("item_id", itemId);
