@@ -15,8 +15,8 @@ namespace GalvoLin.Repositories
         #region RESPONSIBILITY CENTER
 
         /// <summary>
-        /// Builds a ranked list of departments by summed item totals across all invoices in the
-        /// date range, keeping only departments whose total passes the caller's comparison against
+        /// Builds a ranked list of departments by summed item totals across the store's invoices in
+        /// the date range, keeping only departments whose total passes the caller's comparison against
         /// the caller's amount.
         /// </summary>
         public List<Dictionary<string, object>> GetTopDepartment(string branchId, string dateFrom, string dateTo, string filterCondition, string amountOrValue, string sort = "DESC")
@@ -51,6 +51,7 @@ namespace GalvoLin.Repositories
                 UNNEST ins.item_list        AS inst
                 WHERE inv.type = 'invoice'
                   AND inv.date BETWEEN $dateFrom AND $dateTo
+                  AND inv.store_id = $branchId
                 GROUP BY inst.department_id
                 HAVING SUM(inst.item_total) {filterCondition} $amount
                 ORDER BY total_amount {sort}";
@@ -59,6 +60,7 @@ namespace GalvoLin.Repositories
             var parameters = new Parameters();
             parameters.SetString("dateFrom", dateFrom);
             parameters.SetString("dateTo", dateTo);
+            parameters.SetString("branchId", branchId);
             parameters.SetDouble("amount", amount);
             query.Parameters = parameters;
             var result = query.Execute();
@@ -89,7 +91,8 @@ namespace GalvoLin.Repositories
 
         /// <summary>
         /// Lists dry-cleaning lines per invoice of the given store in the date range, together with
-        /// the dry cleaner linked to the invoice's branch.
+        /// the dry cleaner linked to the invoice's branch. Only lines whose total passes the
+        /// caller's comparison against the caller's amount are kept, ranked by that total.
         /// </summary>
         public List<Dictionary<string, object>> GetTopDryCleaners(string activeStoreId, string dateFrom, string dateTo,
             string filterCondition, string amountOrValue, string sort = "DESC")
@@ -97,6 +100,8 @@ namespace GalvoLin.Repositories
             var databaseName = AppConstants.DATABASE_NAME;
 
             var resultList = new List<Dictionary<string, object>>();
+            var op = ToComparisonOperator(filterCondition);
+            var amount = ToThresholdAmount(amountOrValue);
 
             // Both joins are LEFT joins, so an invoice whose branch has no dry-cleaner link is
             // still returned. Its dry-cleaner fields come back null and become empty strings
@@ -158,14 +163,18 @@ namespace GalvoLin.Repositories
                         if (serviceId == null) continue;
                         if (serviceId != "12") continue; // only DC
 
-                        // The total is only taken when it is a double. A total_bill of any other
-                        // type, or a missing one, drops the whole entry without adding a row.
-                        if (svcDict.TryGetValue("total_bill", out var tbObj) && tbObj is double totalBill)
+                        // The total is only taken when it is a number, whole or not. A total_bill of
+                        // any other type, or a missing one, drops the whole entry without adding a
+                        // row, and so does a total that fails the caller's comparison.
+                        if (svcDict.TryGetValue("total_bill", out var tbObj) && tbObj is double or long)
                         {
+                            var totalBill = Convert.ToDouble(tbObj);
+                            var c = totalBill.CompareTo(amount);
+                            if (!(op switch { "=" or "==" => c == 0, "!=" or "<>" => c != 0, "<" => c < 0, "<=" => c <= 0, ">" => c > 0, _ => c >= 0 })) continue;
                             var serviceName = svcDict.TryGetValue("service_name", out var snObj) && snObj is not null ? Convert.ToString(snObj) ?? string.Empty : string.Empty;
 
-                            // The counter only advances when a row is actually added, so the
-                            // numbers stay consecutive even when entries are skipped.
+                            // The counter only advances when a row is actually added; the rows are
+                            // numbered again in rank order below.
                             resultList.Add(new Dictionary<string, object>(StringComparer.Ordinal)
                             {
                                 ["ctr"] = ctr++,
@@ -181,6 +190,13 @@ namespace GalvoLin.Repositories
                     }
                 }
             }
+
+            // Highest total first unless the caller asks for "ASC"; the rank follows that order.
+            resultList = string.Equals(sort, "ASC", StringComparison.OrdinalIgnoreCase)
+                ? resultList.OrderBy(r => (double)r["total_amount"]).ToList()
+                : resultList.OrderByDescending(r => (double)r["total_amount"]).ToList();
+            ctr = 1;
+            foreach (var row in resultList) row["ctr"] = ctr++;
 
             return resultList;
         }

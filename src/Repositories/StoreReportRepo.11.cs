@@ -328,9 +328,9 @@ namespace GalvoLin.Repositories
                                             payCode == "Training" ||
                                             payCode == "Overtime")
                                         {
-                                            // Missing hours count as 0. Negative values are added
-                                            // here as they stand.
-                                            totalHours += list.ApproveHrs ?? 0;
+                                            // Missing hours count as 0, and negative ones too, as
+                                            // in TipReport's shares, so the shares add up to the tips.
+                                            totalHours += Math.Max(list.ApproveHrs ?? 0, 0);
                                         }
                                     }
                                 }

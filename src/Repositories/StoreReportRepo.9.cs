@@ -93,8 +93,9 @@ namespace GalvoLin.Repositories
 
         /// <summary>
         /// The dimension is matched exactly and case-sensitively, so "store" returns an empty list.
-        /// An unknown dimension also returns an empty list, not an error. Only Customer, Item and
-        /// Service receive the caller's sort; the other dimensions use their own fixed order.
+        /// An unknown dimension also returns an empty list, not an error. Only Customer, Item,
+        /// Service and Dry Cleaners receive the caller's sort; the other dimensions use their own
+        /// fixed order.
         /// </summary>
         public List<Dictionary<string, object>> TopPerformanceReport(string activeStoreId, string dateFrom, string dateTo, string dimension, string filterCondition, string amountOrValue, string sort)
         {
@@ -141,8 +142,7 @@ namespace GalvoLin.Repositories
             }
             if (dimension == "Dry Cleaners")
             {
-                // This call is the only one that also receives the dimension string itself.
-                return GetTopDryCleaners(activeStoreId, dateFrom, dateTo, dimension, filterCondition, amountOrValue);
+                return GetTopDryCleaners(activeStoreId, dateFrom, dateTo, filterCondition, amountOrValue, sort);
             }
 
             return new List<Dictionary<string, object>>();
@@ -440,7 +440,7 @@ namespace GalvoLin.Repositories
 
             // Each UNNEST produces one row per service and then one per item. The sum therefore
             // runs over item_total at item level. Example: one invoice with two services holding 3
-            // and 2 items contributes 5 rows. The query does not filter by store.
+            // and 2 items contributes 5 rows. Only the given store's invoices count.
             var query = $@"
                 SELECT
                     SUM(inst.item_total)        AS total_amount,
@@ -452,6 +452,7 @@ namespace GalvoLin.Repositories
                 UNNEST ins.item_list        AS inst
                 WHERE inv.type = 'invoice'
                     AND inv.date BETWEEN $dateFrom AND $dateTo
+                    AND inv.store_id = $branchId
                 GROUP BY inst.item_id
                 HAVING SUM(inst.item_total) {ToComparisonOperator(filterCondition)} $amount
                 ORDER BY total_amount {sort}";
@@ -460,6 +461,7 @@ namespace GalvoLin.Repositories
             q.Parameters = new Parameters()
                 .SetString("dateFrom", dateFrom ?? "")
                 .SetString("dateTo", dateTo ?? "")
+                .SetString("branchId", branchId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
             var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
 
@@ -495,7 +497,7 @@ namespace GalvoLin.Repositories
             sort = string.Equals(sort, "ASC", StringComparison.OrdinalIgnoreCase) ? "ASC" : "DESC";
 
             // Totals are taken from each service's total_bill, one row per service entry, grouped
-            // by service_id. The query does not filter by store.
+            // by service_id. Only the given store's invoices count.
             var query = $@"
                 SELECT
                     SUM(ins.total_bill)  AS total_amount,
@@ -504,6 +506,7 @@ namespace GalvoLin.Repositories
                 UNNEST inv.invoice_services AS ins
                 WHERE inv.type = 'invoice'
                   AND inv.date BETWEEN $dateFrom AND $dateTo
+                  AND inv.store_id = $branchId
                 GROUP BY ins.service_id
                 HAVING SUM(ins.total_bill) {ToComparisonOperator(filterCondition)} $amount
                 ORDER BY total_amount {sort}";
@@ -512,6 +515,7 @@ namespace GalvoLin.Repositories
             q.Parameters = new Parameters()
                 .SetString("dateFrom", dateFrom ?? "")
                 .SetString("dateTo", dateTo ?? "")
+                .SetString("branchId", branchId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
             var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
 

@@ -122,16 +122,16 @@ public partial class StoreReportRepo
                     // sums. A day with no row keeps 0.
                     if (apiDate == databaseDate)
                     {
-                        // A sum that is not boxed as a double, such as null when no document has
-                        // the field, counts as 0.
-                        totalCash = data["cash"] is double dCash ? dCash : 0;
-                        totalDebit = data["debit"] is double dDebit ? dDebit : 0;
-                        totalVisa = data["visa"] is double dVisa ? dVisa : 0;
-                        totalMaster = data["master"] is double dMaster ? dMaster : 0;
-                        totalAmex = data["amex"] is double dAmex ? dAmex : 0;
-                        totalGiftCard = data["gift"] is double dGift ? dGift : 0;
-                        totalTip = data["tip"] is double dTip ? dTip : 0;
-                        totalDiscovery = data["discover"] is double dDiscover ? dDiscover : 0;
+                        // A sum that is not a number, such as null when no document has the
+                        // field, counts as 0; an all-whole-number sum comes back as a long.
+                        totalCash = data["cash"] is double or long ? Convert.ToDouble(data["cash"]) : 0;
+                        totalDebit = data["debit"] is double or long ? Convert.ToDouble(data["debit"]) : 0;
+                        totalVisa = data["visa"] is double or long ? Convert.ToDouble(data["visa"]) : 0;
+                        totalMaster = data["master"] is double or long ? Convert.ToDouble(data["master"]) : 0;
+                        totalAmex = data["amex"] is double or long ? Convert.ToDouble(data["amex"]) : 0;
+                        totalGiftCard = data["gift"] is double or long ? Convert.ToDouble(data["gift"]) : 0;
+                        totalTip = data["tip"] is double or long ? Convert.ToDouble(data["tip"]) : 0;
+                        totalDiscovery = data["discover"] is double or long ? Convert.ToDouble(data["discover"]) : 0;
                     }
                 }
 
@@ -216,9 +216,9 @@ public partial class StoreReportRepo
 
                         if (apiDate == databaseDate)
                         {
-                            // A non-double or missing amount counts as 0. Because rows are grouped
+                            // A non-numeric or missing amount counts as 0. Because rows are grouped
                             // by date, at most one row matches a given day.
-                            totalExpense += data["amount"] is double dAmount ? dAmount : 0;
+                            totalExpense += data["amount"] is double or long ? Convert.ToDouble(data["amount"]) : 0;
                         }
                     }
 
@@ -290,7 +290,7 @@ public partial class StoreReportRepo
 
                         if (apiDate == databaseDate)
                         {
-                            totalDiff += data["total"] is double dTotal ? dTotal : 0;
+                            totalDiff += data["total"] is double or long ? Convert.ToDouble(data["total"]) : 0;
                         }
                     }
 
@@ -360,7 +360,7 @@ public partial class StoreReportRepo
 
                         if (apiDate == databaseDate)
                         {
-                            totalBankDeposit += data["amount"] is double dCash ? dCash : 0;
+                            totalBankDeposit += data["amount"] is double or long ? Convert.ToDouble(data["amount"]) : 0;
                         }
                     }
 
@@ -541,7 +541,7 @@ public partial class StoreReportRepo
 
                         if (apiDate == databaseDate)
                         {
-                            totalBankDeposit += data["amount"] is double dCash ? dCash : 0;
+                            totalBankDeposit += data["amount"] is double or long ? Convert.ToDouble(data["amount"]) : 0;
                             // On a match, depositDate equals the weekDates value itself.
                             depositDate = data["deposit_date"] as string ?? "";
                             // An associate_id that is not a string, such as a number or null,

@@ -1,3 +1,6 @@
+using Couchbase.Lite;
+using LanlenorDbService.Modules;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static GalvoLin.Tests.PosApp;
@@ -40,6 +43,14 @@ public class StoreReportTests : IClassFixture<PosApp>
         return ((string)answer["data"]).Substring("invoice_".Length);
     }
 
+    /// <summary>Saves a document as replication from the head office (or another store) would bring it.</summary>
+    void Save(string id, string body)
+    {
+        var doc = new MutableDocument(id);
+        foreach (var (key, value) in JObject.Parse(body)) doc.SetValue(key, value);
+        _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection().Save(doc);
+    }
+
     static IEnumerable<JToken> Rows(JToken data, string key, string id) => data["info_rs"].Where(r => (string)r[key] == id);
     static double D(JToken t) => t.Type == JTokenType.Null ? 0 : (double)t;
 
@@ -65,6 +76,9 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.True((bool)(await Json(await client.PostAsync("api/cash-register/update-payment-summery", Form(("register_id", (string)register["register_id"]),
             ("manager_id", "10001"), ("actual_cash", "120.5"), ("actual_visa", "40"), ("actual_tip", "3"), ("total_diff", "-2.5"), ("amount_deposit", "150")))))["success"]);
 
+        var other = (day + 2) % 7; // a whole-number amount reads back as a long
+        Save("store_expense_" + U, $"{{type: 'store_expense', branch_id: '{StoreCode}', amount: 20, date: '{((JObject)before["weekDates"]).Properties().ElementAt(other).Value}'}}");
+
         var (after, _) = await Week();
         double Change(string path) => D(after.SelectToken(path)[day]) - D(before.SelectToken(path)[day]);
         Assert.Equal(19.75, Change("weeksExpense"), 2);
@@ -76,6 +90,7 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Equal(150, Change("weeksBankDeposit"), 2);
         Assert.Equal(-2.5, (double)after["weeksCashRegDiff"][day], 2);
         Assert.Equal(0, (double)after["weeksExpense"][(day + 1) % 7]);
+        Assert.Equal(20, D(after["weeksExpense"][other]) - D(before["weeksExpense"][other]), 2);
     }
 
     [Fact]
@@ -111,6 +126,11 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Equal(54.5, (double)anh["totalHourstore"]);
         Assert.Equal(17 / 54.5 * (double)storeTips["tipAmount"], (double)anh["earningAmount"], 6);
         Assert.DoesNotContain(tips, t => (string)t["employeeName"] == "Priya Sharma");
+
+        // a correction entry (negative hours) counts for nothing in the store's hours either, so the shares add up to the tips
+        Save("store_hours_" + U, $"{{type: 'store_hours', branch_id: '{StoreCode}', hours_list: [" + string.Join(",", new[] { "3.0", "-1.0" }.Select(h =>
+            $"{{logged_date: '{Today}', employee_id: '10003', branch_id: '{StoreCode}', pay_code: 'Regular', approve_hrs: {h}}}")) + "]}");
+        Assert.Equal((double)storeTips["tipAmount"], (await Report(client, "tip-report", wide))["info_rs"].Sum(t => (double)t["earningAmount"]), 6);
     }
 
     [Fact]
@@ -202,8 +222,8 @@ public class StoreReportTests : IClassFixture<PosApp>
         var serviceCoupons = (await Report(client, "service-coupon-report", ("discount_id", coupon)))["info_rs"].Single();
         Assert.Equal((cus, 1), ((string)serviceCoupons["cusId"], (int)serviceCoupons["totalQty"]));
 
-        async Task<JToken> Top(string dimension, string condition = ">", string amount = "0") =>
-            (await Report(client, "top-performance-report", ("dimension", dimension), ("condition", condition), ("amount_value", amount), ("sort", "DESC")))["info_rs"];
+        async Task<JToken> Top(string dimension, string condition = ">", string amount = "0", string sort = "DESC") =>
+            (await Report(client, "top-performance-report", ("dimension", dimension), ("condition", condition), ("amount_value", amount), ("sort", sort)))["info_rs"];
         Assert.Equal(100.0, (double)(await Top("Customer")).Single(r => (string)r["customer_id"] == cus)["total_amount"]);
         Assert.Equal(50.0, (double)(await Top("Referral")).Single(r => (string)r["referral_or_corp_id"] == referrer)["total_amount"]);
         Assert.Contains(await Top("Corporate"), r => (string)r["referal_or_corp_id"] == "501" && (double)r["total_amount"] >= 50);
@@ -213,6 +233,17 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Contains(await Top("Department"), r => (string)r["department"] == "Pants & Skirts");
         Assert.DoesNotContain(await Top("Customer", "<", "100"), r => (string)r["customer_id"] == cus);
         Assert.Empty(await Top("Nobody"));
+
+        // another store's invoice counts for no dimension of this store
+        Save("invoice_9999" + U, $"{{type: 'invoice', store_id: '9999', date: '{Today}', invoice_services: [{{service_id: 'S{U}', service_name: 'Other {U}', total_bill: 500, " +
+            $"item_list: [{{item_id: 'X{U}', item_name: 'Other {U}', department_id: 'D{U}', department_name: 'Other {U}', item_total: 500}}]}}]}}");
+        foreach (var dimension in new[] { "Item", "Service", "Department" })
+            Assert.DoesNotContain(await Top(dimension), r => r.ToString().Contains("Other " + U));
+        // dry-cleaning lines, whole-number totals too, kept by the condition and amount and ranked in the asked order
+        Save("invoice_dc" + U, $"{{type: 'invoice', store_id: '{StoreCode}', date: '{Today}', invoice_services: [" +
+            string.Join(",", new[] { "2801", "2.5", "2800.5" }.Select(b => $"{{service_id: '12', service_name: 'Dry Cleaning', total_bill: {b}}}")) + "]}");
+        var dryCleaners = await Top("Dry Cleaners", ">=", "2800", "ASC");
+        Assert.Equal(new[] { (1, 2800.5), (2, 2801.0) }, dryCleaners.Select(r => ((int)r["ctr"], (double)r["total_amount"])));
         foreach (var (condition, amount, message) in new[] { ("LIKE", "0", "Unsupported comparison operator."), (">", "1,000", "Amount must be numeric.") })
         {
             var refused = await Json(await client.PostAsync("api/store-reports/top-performance-report", Form(("filter", "today"),
