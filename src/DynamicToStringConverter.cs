@@ -14,7 +14,7 @@ public class DynamicToStringConverter : JsonConverter<string>
         // after the value.
         var token = JToken.Load(reader);
 
-        if (token == null)
+        if (token == null || token.Type == JTokenType.Null)
             return null;
 
         // Objects and arrays come back as their JSON text rather than failing.

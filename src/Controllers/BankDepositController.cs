@@ -39,7 +39,7 @@ namespace GalvoLin.Controllers
         var DATABASE_NAME = AppConstants.DATABASE_NAME;
         var dateFrom = request.date_from;
         var dateTo = request.date_to;
-        var storeId = "3221";
+        var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         int current_page = request.current_page;
         int limit = AppConstants.PAGE_LIMIT;
         int offset = (current_page - 1) * limit;
@@ -52,11 +52,12 @@ namespace GalvoLin.Controllers
                   AND employee.type = 'employee'
                   WHERE dp.date BETWEEN $date_from AND $date_to 
                       AND dp.type = 'store_deposit' 
-                      AND dp.store_id = '{storeId}'"))
+                      AND dp.store_id = $store_id"))
         {
           totalCountQuery.Parameters = new Parameters()
             .SetString("date_from", dateFrom ?? string.Empty)
-            .SetString("date_to", dateTo ?? string.Empty);
+            .SetString("date_to", dateTo ?? string.Empty)
+            .SetString("store_id", storeId ?? string.Empty);
           var totalCountResult = totalCountQuery.Execute();
           var totalCount =
             Convert.ToInt32(totalCountResult.FirstOrDefault()?["total_count"]?.ToString() ?? "0");
@@ -69,13 +70,14 @@ namespace GalvoLin.Controllers
                 AND employee.type = 'employee'
                 WHERE dp.date BETWEEN $date_from AND $date_to 
                     AND dp.type = 'store_deposit' 
-                    AND dp.store_id = '{storeId}' 
+                    AND dp.store_id = $store_id 
                 ORDER BY dp.deposit_date ASC
                 LIMIT {limit} OFFSET {offset}"))
           {
             query.Parameters = new Parameters()
               .SetString("date_from", dateFrom ?? string.Empty)
-              .SetString("date_to", dateTo ?? string.Empty);
+              .SetString("date_to", dateTo ?? string.Empty)
+              .SetString("store_id", storeId ?? string.Empty);
             var results = query.Execute();
             var depositsList = results.Select(result => result.ToDictionary()).ToList();
             var dynobj = new

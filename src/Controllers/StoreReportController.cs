@@ -109,8 +109,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var dates = DateHelpers.GetTheDates("this_week", request.date_from ?? "", request.date_to ?? "");
 
@@ -155,8 +155,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var filterDateRange = DateHelpers.GetFilterDateRange(filter, _collection);
 
@@ -201,8 +201,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var dates = DateHelpers.GetTheDates("this_month", request.date_from ?? "", request.date_to ?? "");
 
@@ -260,8 +260,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var dates = DateHelpers.GetTheDates("this_month", request.date_from ?? "", request.date_to ?? "");
 
@@ -306,8 +306,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var dates = DateHelpers.GetTheDates("this_month", request.date_from ?? "", request.date_to ?? "");
 
@@ -354,8 +354,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var dates = DateHelpers.GetTheDates("this_month", request.date_from ?? "", request.date_to ?? "");
 
@@ -404,8 +404,8 @@ namespace GalvoLin.Controllers
                 }
                 else
                 {
-                    if (request.date_from == "" ||
-                        request.date_to == "")
+                    if (string.IsNullOrEmpty(request.date_from) ||
+                        string.IsNullOrEmpty(request.date_to))
                     {
                         var dates = DateHelpers.GetTheDates("this_month", request.date_from ?? "", request.date_to ?? "");
 

@@ -426,7 +426,7 @@ namespace GalvoLin.Helpers
                         // start from boundaries, end from today
                         return new Dictionary<string, string>
                         {
-                            { "start", fiscalBoundaries["start"] },
+                            { "start", fiscalBoundaries?["start"] ?? "" },
                             { "end",   DateHelpers.GetDateToday() }
                         };
                     }
@@ -468,7 +468,7 @@ namespace GalvoLin.Helpers
                         // start of the week as in “this_week”, but we end at today
                         int dotnetDayOfWeek = (int)today.DayOfWeek;  // Sunday=0
                         int pythonWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
-                        var startOfWeek = today.AddDays(-(pythonWeekday + 1));
+                        var startOfWeek = (pythonWeekday == 6) ? today : today.AddDays(-(pythonWeekday + 1));
 
                         return new Dictionary<string, string>
                         {
@@ -492,7 +492,7 @@ namespace GalvoLin.Helpers
                         string newStart = string.Empty;
                         string newEnd = todayString;
                         // Take the start of the range whose fiscal year is the current one
-                        for (int i = 0; i < fiscalYearRanges.Count; i++)
+                        for (int i = 0; i < (fiscalYearRanges?.Count ?? 0); i++)
                         {
                             // Every matching entry overwrites newStart, so the last entry for the
                             // current fiscal year wins. When nothing matches, start stays empty.
@@ -1502,7 +1502,7 @@ public static class FiscalYearResult
         {
             Start = periods.Last().Start,
             End = periods.Last().End,
-            FiscalYear = "2022"
+            FiscalYear = periods.Last().FiscalYear
         };
     }
 }

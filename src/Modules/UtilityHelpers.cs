@@ -293,9 +293,9 @@ namespace GalvoLin.Modules
 
         public static double CalculateGrossAmt(int itemQty, double price, double itemDetailCharges)
         {
-            // The quantity is applied both inside and outside the brackets, e.g. qty 2, price 10,
-            // charges 5 gives (20 + 5) * 2 = 50.
-            return ((itemQty * price) + itemDetailCharges) * itemQty;
+            // The quantity applies to the price only, e.g. qty 2, price 10, charges 5 gives
+            // (20 + 5) = 25.
+            return (itemQty * price) + itemDetailCharges;
         }
 
         /// <summary>

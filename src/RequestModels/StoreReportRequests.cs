@@ -74,7 +74,7 @@ namespace GalvoLin.RequestModels
     }
 
     // From here on, date_from and date_to have no default: these report actions fall back to this
-    // month's range only when the dates are null (the ones above compare with "").
+    // month's range only when the dates are null (the ones above also when they are "").
     public class CorporateReportFormRequest
     {
         public string id { get; set; } = string.Empty;

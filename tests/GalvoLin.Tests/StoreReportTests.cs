@@ -284,5 +284,9 @@ public class StoreReportTests : IClassFixture<PosApp>
         Assert.Empty((await Report(client, "customer-history-report", ("customer_id", "nobody" + U)))["info_rs"]);
         Assert.Empty((await Report(client, "coupon-report", ("discount_id", "none" + U)))["info_rs"]);
         Assert.Empty((await Report(client, "associate-report", ("id", "10004")))["info_rs"]);
+        // filter None with the date fields posted empty takes each report's default range
+        foreach (var r in new[] { "associate-report", "flash-report", "associate-productivity-report", "sales-summary-report",
+                     "store-items-report", "stock-report", "referral-invoices-report" })
+            Assert.StartsWith("From ", (string)(await Report(client, r, ("date_from", ""), ("date_to", "")))["daterange"]);
     }
 }

@@ -123,7 +123,8 @@ public class TransactionTests : IClassFixture<PosApp>
     public async Task Checkout_saves_the_invoice_nets_used_and_earned_needles_and_opens_the_drawer_only_when_asked()
     {
         var client = await _app.LoggedInClient();
-        var cid = await CreateCustomer(client, "Checkout", "Person", "604-555-0102", ("cust_store_credit", "10"));
+        var cid = await CreateCustomer(client, "Checkout", "Person", "604-555-0102", ("cust_store_credit", "10"),
+            ("store_credit", "[{\"amount\":null}]"));
         var first = await CreateInvoice(client, cid);
         var second = await CreateInvoice(client, cid);
 
@@ -137,6 +138,8 @@ public class TransactionTests : IClassFixture<PosApp>
 
         Assert.True((bool)(await Checkout(first, "Yes", 3, 5))["success"]!);
         Assert.Equal(12, await Needles(client, cid));   // 10 - 3 used + 5 earned
+        var credit = (await Json(await client.PostAsync("api/customer/customer_doc", Form(("customer_id", cid)))))["data"]!["store_credit"]![0]!;
+        Assert.Equal(JTokenType.Null, credit["amount"]!.Type);   // the saved customer keeps a null amount null
         Assert.Equal("Completed", (string)(await Invoice(client, first))["status"]!);
         Assert.Equal("Navy", (string)(await Invoice(client, first))["invoice_services"]![0]!["tags_list"]![0]!["category_name"]!);
         var drawer = Drawers("checkout receipt no " + first).Single();

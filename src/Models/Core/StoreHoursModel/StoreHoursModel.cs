@@ -41,10 +41,9 @@ namespace GalvoLin.Models.Core.StoreHoursModel
                     // A blank string counts as 0, not null, so it can't be told apart from an
                     // explicit zero.
                     if (string.IsNullOrWhiteSpace(s)) return 0;
-                    // Invariant parsing is tried first, so "1,5" with NumberStyles.Any reads as 15
-                    // (comma taken as thousands separator) and never reaches the current-culture
-                    // attempt.
-                    if (double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var dInv)) return dInv;
+                    // Invariant parsing is tried first, without thousands separators, so "1,5"
+                    // falls through to the current-culture attempt instead of reading as 15.
+                    if (double.TryParse(s, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var dInv)) return dInv;
                     // This runs only when invariant parsing fails, so local formats are a
                     // fallback.
                     if (double.TryParse(s, NumberStyles.Any, CultureInfo.CurrentCulture, out var d)) return d;
