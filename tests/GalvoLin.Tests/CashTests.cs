@@ -1,6 +1,4 @@
 using Couchbase.Lite;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static GalvoLin.Tests.PosApp;
@@ -40,7 +38,7 @@ public class CashTests : IClassFixture<PosApp>
         Assert.Equal(2, (int)page2["total_count"]);
         Assert.Equal(0, (int)(await Post(c, "api/bank-deposit/bank-deposits", ("date_from", "2020-01-01"), ("date_to", "2020-12-31")))["data"]["total_count"]);
 
-        var store = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        var store = _app.Documents;
         store.Save(new MutableDocument("store_deposit_9999" + id).SetString("type", "store_deposit").SetString("store_id", "9999").SetDouble("amount", 60));
         Assert.Equal("Document not found.", (string)(await Patch(c, "api/bank-deposit/update", ("id", "9999" + id), ("deposit_amount", "1")))["message"]);
         Assert.Equal(60, store.GetDocument("store_deposit_9999" + id).GetDouble("amount"));

@@ -1,8 +1,6 @@
 using System.Globalization;
 using Couchbase.Lite;
 using GalvoLin.Modules;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -134,7 +132,7 @@ public class CustomerCheckInTests : IClassFixture<PosApp>
         Assert.Equal(DateTime.Now.ToString("dd-MM-yyyy"), (string)d["lastVisit"]!);
         Assert.Equal(72.24 + 56.0, (double)d["totalSpent"]!, 2);
         // a customer whose only invoice, replicated from head office, has a whole-number total (read back as an integer)
-        var db = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        var db = _app.Documents;
         db.Save(new MutableDocument("invoice_hq" + cid).SetString("type", "invoice").SetString("cus_id", "hq" + cid).SetInt("total_bill", 30));
         Assert.Equal(30.0, (double)(await Data(client, "api/check-in/referral-or-corp", ("customer_id", "hq" + cid)))["totalSpent"]!);
         // Alterations 40.32 + 56.00, Dry Cleaning 31.92, largest first

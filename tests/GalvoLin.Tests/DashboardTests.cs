@@ -1,7 +1,5 @@
 using System.Globalization;
 using Couchbase.Lite;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static GalvoLin.Tests.PosApp;
@@ -142,7 +140,7 @@ public class DashboardTests : IClassFixture<PosApp>
             ("proj_schedule", plan.ToString()), ("week_end_date", saturday.ToString("yyyy-MM-dd")))));
         Assert.Equal("Saved successfully", (string)saved["message"]!);
         // an invoice replicated from head office with a whole-number sub_total (read back as an integer)
-        _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection().Save(new MutableDocument("invoice_hq" + saturday.Ticks)
+        _app.Documents.Save(new MutableDocument("invoice_hq" + saturday.Ticks)
             .SetString("type", "invoice").SetString("store_id", StoreCode).SetString("date", saturday.ToString("yyyy-MM-dd")).SetInt("sub_total", 40));
 
         var planned = await Data(client, "get-sales-graph", ("filter", "none"), ("dateFrom", saturday.AddDays(-6).ToString("yyyy-MM-dd")),
@@ -161,7 +159,7 @@ public class DashboardTests : IClassFixture<PosApp>
     public async Task Announcements_list_the_active_ones_for_this_store_or_all_branches_and_count_todays()
     {
         var client = await _app.LoggedInClient();
-        var collection = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        var collection = _app.Documents;
         var today = DateTime.Now.ToString("yyyy-MM-dd");
         var id = DateTime.UtcNow.Ticks.ToString();   // newest first, as the list is ordered by id
         void Announce(string suffix, string branch, string kind, string status, params string[] assigned)
@@ -219,7 +217,7 @@ public class DashboardTests : IClassFixture<PosApp>
         // another store's invoice, replicated from head office, is not this store's
         var other = new MutableDocument("invoice_9001_2001").SetString("type", "invoice").SetString("store_id", "9001").SetString("date", "2001-01-15");
         other.SetValue("invoice_services", new List<object> { new Dictionary<string, object> { ["service_id"] = "1", ["service_name"] = "Alterations", ["total_bill"] = 50.0 } });
-        _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection().Save(other);
+        _app.Documents.Save(other);
         var none = await Data(client, "get-top-service-depart", ("filter", "none"), ("dateFrom", "2001-01-01"), ("dateTo", "2001-01-31"));
         Assert.Empty(none["serviceslist"]!);
         Assert.Equal(new[] { 0.0, 0.0, 0.0 }, (await Data(client, "get-customers-visitings", ("filter", "last_fiscal_year"))).Select(v => (double)v));

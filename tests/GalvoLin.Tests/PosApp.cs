@@ -1,8 +1,10 @@
 using System.Net.Http.Headers;
 using Couchbase.Lite;
 using GalvoLin.Modules;
+using LanlenorDbService.Modules;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -59,6 +61,9 @@ public class PosApp : WebApplicationFactory<Program>
         JValue v => v.Value,
         _ => null
     };
+
+    /// <summary>The program's own database, where replication brings the head office's and other stores' documents.</summary>
+    public Collection Documents => Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("DatabasePath", DatabasePath);
 

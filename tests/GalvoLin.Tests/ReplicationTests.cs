@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using System.Net;
 using Couchbase.Lite;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static GalvoLin.Tests.PosApp;
 
@@ -37,7 +35,7 @@ public class ReplicationTests
             }
             Assert.Equal(HttpStatusCode.OK, login.StatusCode);
 
-            var collection = app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+            var collection = app.Documents;
             collection.Save(new MutableDocument("replication_probe").SetString("type", "probe"));
             for (int i = 0; i < 40 && !(File.Exists(pushed) && File.ReadAllText(pushed).Contains("replication_probe")); i++)
                 await Task.Delay(500);

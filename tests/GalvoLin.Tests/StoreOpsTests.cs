@@ -1,6 +1,4 @@
 using Couchbase.Lite;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -170,7 +168,7 @@ public class StoreOpsTests : IClassFixture<PosApp>
     public async Task Updates_leave_another_stores_printer_receipt_and_survey_alone()
     {
         var c = await _app.LoggedInClient();
-        var store = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        var store = _app.Documents;
         string id = "9999" + Guid.NewGuid().ToString("N");
         store.Save(new MutableDocument("printer_" + id).SetString("type", "printer").SetString("printer_name", "Theirs").SetString("branch_id", "9999"));
         store.Save(new MutableDocument("printer_receipt_" + id).SetString("type", "printer_receipt").SetString("receipt_content", "Theirs").SetString("branch_id", "9999"));
@@ -211,7 +209,7 @@ public class StoreOpsTests : IClassFixture<PosApp>
         Assert.Equal(0.0, (double)quiet["projected_sales"]["sundayForeCast"]);
 
         // an associate of this store and of a second branch is listed once, with the home branch
-        var db = _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+        var db = _app.Documents;
         db.Save(new MutableDocument("branch_3222").SetString("type", "branch").SetString("code", "3222").SetString("mall", "Eastgate Mall"));
         db.Save(new MutableDocument("employee_10005").SetString("type", "employee").SetString("employee_id", "10005").SetString("status", "Active")
             .SetString("job_class", "Tailor").SetString("branch_id", StoreCode).SetString("branch_id_2", "3222").SetString("branch_id_3", ""));

@@ -1,6 +1,4 @@
 using Couchbase.Lite;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static GalvoLin.Tests.PosApp;
@@ -48,7 +46,7 @@ public class StoreReportTests : IClassFixture<PosApp>
     {
         var doc = new MutableDocument(id);
         foreach (var (key, value) in JObject.Parse(body)) doc.SetValue(key, value);
-        _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection().Save(doc);
+        _app.Documents.Save(doc);
     }
 
     static IEnumerable<JToken> Rows(JToken data, string key, string id) => data["info_rs"].Where(r => (string)r[key] == id);

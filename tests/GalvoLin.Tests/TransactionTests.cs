@@ -1,8 +1,6 @@
 using Couchbase.Lite;
 using Couchbase.Lite.Query;
 using GalvoLin.Modules;
-using LanlenorDbService.Modules;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -27,7 +25,7 @@ public class TransactionTests : IClassFixture<PosApp>
     static async Task<double> Needles(HttpClient c, string cid) =>
         (double)(await Json(await c.PostAsync("api/customer/customer-needles", Form(("customer_id", cid)))))["data"]!;
 
-    Collection Db => _app.Services.GetRequiredService<DatabaseModule>().GetDatabase().GetDefaultCollection();
+    Collection Db => _app.Documents;
 
     List<Dictionary<string, object>> Rows(string where, string value)
     {
