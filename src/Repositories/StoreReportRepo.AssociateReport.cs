@@ -18,10 +18,10 @@ namespace GalvoLin.Repositories
         public List<AssociateReportModel> EmployeeAssociate(AssociateReportFormRequest request, string activeStoreId)
         {
             var db = AppConstants.DATABASE_NAME;
-            var boHubList = new List<AssociateReportModel>();
+            var associateReports = new List<AssociateReportModel>();
 
-            var date1 = request.date_from ?? string.Empty;
-            var date2 = request.date_to ?? string.Empty;
+            var dateFrom = request.date_from ?? string.Empty;
+            var dateTo = request.date_to ?? string.Empty;
             var specific = request.id ?? string.Empty;
             var filter = request.emp_filter ?? string.Empty;
 
@@ -96,24 +96,24 @@ namespace GalvoLin.Repositories
                     // employee listed under several branches yields one row per matched branch.
                     activeStoreId = employeeDict["code"] as string ?? "";
                     employeeId = employeeDict["employee_id"] as string ?? "";
-                    var totalProduction = TotalProductionCompleted(date1, date2, employeeId, activeStoreId);
-                    var avgAlteration = AvgAlteration(date1, date2, employeeId, activeStoreId);
-                    double workingHours = EmployeeWorkingHrs(date1, date2, employeeId, activeStoreId);
-                    double totalBill = TotalInvoiceCreated(date1, date2, employeeId, activeStoreId);
-                    double totalbillamt = GetTotalInvoiceAmt(date1, date2, employeeId, activeStoreId);
-                    double magic = GetComparableMagic(date1, date2, employeeId, activeStoreId);
-                    double totalProductSale = TotalAlterationProduction(date1, date2, employeeId, activeStoreId);
+                    var totalProduction = TotalProductionCompleted(dateFrom, dateTo, employeeId, activeStoreId);
+                    var avgAlteration = AvgAlteration(dateFrom, dateTo, employeeId, activeStoreId);
+                    double workingHours = EmployeeWorkingHrs(dateFrom, dateTo, employeeId, activeStoreId);
+                    double totalBill = TotalInvoiceCreated(dateFrom, dateTo, employeeId, activeStoreId);
+                    double totalbillamt = GetTotalInvoiceAmt(dateFrom, dateTo, employeeId, activeStoreId);
+                    double magic = GetComparableMagic(dateFrom, dateTo, employeeId, activeStoreId);
+                    double totalProductSale = TotalAlterationProduction(dateFrom, dateTo, employeeId, activeStoreId);
 
                     // The tw-month figures below mostly take no date range; twMonthhrs repeats the
                     // in-range working hours.
                     var twMonthAvgAlteration = AvgAlterationYear(employeeId, activeStoreId); // Double
-                    var twMonthIndividualMagic = AvgIndividualMagic(date1, date2, employeeId, activeStoreId); // Double
+                    var twMonthIndividualMagic = AvgIndividualMagic(dateFrom, dateTo, employeeId, activeStoreId); // Double
                     var twMonthAvgCompMagic = AvgComparableMagic(employeeId, activeStoreId); // Double
                     var twMonthAvgSale = AvgSalesService(employeeId, activeStoreId); // Double
                     var twMonthAvgProductSales = AvgSalesProduct(employeeId, activeStoreId);
-                    var twMonthhrs = EmployeeWorkingHrs(date1, date2, employeeId, activeStoreId); // Double
+                    var twMonthhrs = EmployeeWorkingHrs(dateFrom, dateTo, employeeId, activeStoreId); // Double
                     var twMonthSales = EmpSalesOfYear(employeeId, activeStoreId); // Double
-                    var avgProduct = AvgProduct(date1, date2, employeeId, activeStoreId);
+                    var avgProduct = AvgProduct(dateFrom, dateTo, employeeId, activeStoreId);
 
                     int yos = 0;
                     // The years-of-service rule only runs for a non-empty hire date; a value
@@ -157,19 +157,19 @@ namespace GalvoLin.Repositories
                         twMonthHoursWorked = twMonthhrs,
                         twMonthSales = twMonthSales,
                     };
-                    boHubList.Add(report);
+                    associateReports.Add(report);
                 }
             }
-            return boHubList;
+            return associateReports;
         }
-        public double TotalProductionCompleted(string date1, string date2, string employeeId,string activeStoreId)
+        public double TotalProductionCompleted(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
             double totalBill = 0.0;
             // The invoice-date window is widened to the first day of the previous month through
             // the last day of the following month, so services completed in range on invoices
             // dated just outside it are still found.
-            string dateStart=DateHelpers.GetFirstDayOfLastMonth(date1);
-            string dateEnd = DateHelpers.GetLastDayOfNextMonth(date2);
+            string dateStart=DateHelpers.GetFirstDayOfLastMonth(dateFrom);
+            string dateEnd = DateHelpers.GetLastDayOfNextMonth(dateTo);
             var db = AppConstants.DATABASE_NAME;
             // The query only selects invoices with at least one qualifying service; the loop below
             // re-checks every service, because one invoice can also carry non-qualifying services
@@ -179,7 +179,7 @@ namespace GalvoLin.Repositories
                 FROM {db} AS inv
                 WHERE inv.type = 'invoice'
                 AND ANY ins IN inv.invoice_services SATISFIES 
-                    ins.completed_date BETWEEN $date1 AND $date2
+                    ins.completed_date BETWEEN $dateFrom AND $dateTo
                     AND ins.working_status = 'ready'
                     AND ins.service_id != '11'
                     AND ins.service_id != '12'
@@ -189,8 +189,8 @@ namespace GalvoLin.Repositories
                 AND inv.date BETWEEN $dateStart AND $dateEnd
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("employeeId", employeeId)
                 .SetString("storeId", activeStoreId)
                 .SetString("dateStart", dateStart)
@@ -224,7 +224,7 @@ namespace GalvoLin.Repositories
                                             // Sums TotalBill of ready, non-excluded services
                                             // completed by this employee in range, with a missing
                                             // bill counted as 0.
-                                            if (DateHelpers.IsDateBetween(service.CompletedDate ?? "", date1, date2))
+                                            if (DateHelpers.IsDateBetween(service.CompletedDate ?? "", dateFrom, dateTo))
                                             {
                                                 totalBill += service.TotalBill ?? 0.0;
                                             }
@@ -243,7 +243,7 @@ namespace GalvoLin.Repositories
         /// Counts distinct invoice ids with at least one qualifying service; an invoice with
         /// several such services still counts once, and invoices with an empty id are not counted.
         /// </summary>
-        public long TotalInvoiceReady(string date1, string date2, string employeeId,string activeStoreId)
+        public long TotalInvoiceReady(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
             var db = AppConstants.DATABASE_NAME;
             var invoiceIds = new HashSet<string>();
@@ -252,18 +252,18 @@ namespace GalvoLin.Repositories
                 FROM {db} AS inv
                 WHERE inv.type = 'invoice'
                 AND ANY ins IN inv.invoice_services SATISFIES 
-                    ins.completed_date BETWEEN $date1 AND $date2
+                    ins.completed_date BETWEEN $dateFrom AND $dateTo
                     AND ins.working_status = 'ready'
                     AND ins.service_id != '11'
                     AND ins.service_id != '12'
                     AND ins.working_employee = $employeeId
                 END
-                AND inv.due_date BETWEEN $date1 AND $date2
+                AND inv.due_date BETWEEN $dateFrom AND $dateTo
                 AND inv.store_id = $storeId
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("employeeId", employeeId)
                 .SetString("storeId", activeStoreId);
 
@@ -288,7 +288,7 @@ namespace GalvoLin.Repositories
                                     {
                                         if ((service.WorkingStatus ?? "") == "ready")
                                         {
-                                            if (DateHelpers.IsDateBetween(service.CompletedDate ?? "", date1, date2) && !string.IsNullOrEmpty(invoice.Id)) {
+                                            if (DateHelpers.IsDateBetween(service.CompletedDate ?? "", dateFrom, dateTo) && !string.IsNullOrEmpty(invoice.Id)) {
                                                 invoiceIds.Add(invoice.Id);
                                             }
                                                 
@@ -307,10 +307,10 @@ namespace GalvoLin.Repositories
         /// Production divided by invoices made ready, e.g. 1200.0 over 8 invoices gives 150.0;
         /// returns 0 when no invoice qualifies.
         /// </summary>
-        public double AvgAlteration(string date1, string date2, string employeeId,string activeStoreId)
+        public double AvgAlteration(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
-            double totalBill = TotalProductionCompleted(date1, date2, employeeId,activeStoreId);
-            long totalReady = TotalInvoiceReady(date1, date2, employeeId, activeStoreId);
+            double totalBill = TotalProductionCompleted(dateFrom, dateTo, employeeId,activeStoreId);
+            long totalReady = TotalInvoiceReady(dateFrom, dateTo, employeeId, activeStoreId);
             if (totalReady <= 0)
                 return 0.0;
             return totalBill / (double)totalReady;
@@ -321,7 +321,7 @@ namespace GalvoLin.Repositories
         /// for the store, not necessarily the same entry, so each entry is re-filtered below by
         /// date, branch and employee.
         /// </summary>
-        public double EmployeeWorkingHrs(string date1, string date2, string employeeId,string activeStoreId)
+        public double EmployeeWorkingHrs(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
             double totalHrs = 0.0;
             var db = AppConstants.DATABASE_NAME;
@@ -329,12 +329,12 @@ namespace GalvoLin.Repositories
                 SELECT sh.*
                 FROM {db} AS sh
                 WHERE sh.type = 'store_hours'
-                  AND ANY hl IN sh.hours_list SATISFIES hl.logged_date BETWEEN $date1 AND $date2 END
+                  AND ANY hl IN sh.hours_list SATISFIES hl.logged_date BETWEEN $dateFrom AND $dateTo END
                   AND ANY hl IN sh.hours_list SATISFIES hl.branch_id = $storeId END
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId);
 
             var result = query.Execute();
@@ -355,7 +355,7 @@ namespace GalvoLin.Repositories
                             string empId = hl?.EmployeeId ?? "";
                             string payCode = hl?.PayCode ?? "";
                             double approveHrs = hl?.ApproveHrs ?? 0.0;
-                            if (DateHelpers.IsDateBetween(logDate, date1, date2)
+                            if (DateHelpers.IsDateBetween(logDate, dateFrom, dateTo)
                                 && branchId == activeStoreId
                                 && empId == employeeId)
                             {
@@ -381,7 +381,7 @@ namespace GalvoLin.Repositories
         /// Counts invoices by invoice date and creating employee, unlike the production metrics,
         /// which go by the service's working employee and completion date.
         /// </summary>
-        public long TotalInvoiceCreated(string date1, string date2, string employeeId,string activeStoreId)
+        public long TotalInvoiceCreated(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
             long total = 0;
             var db = AppConstants.DATABASE_NAME;
@@ -389,13 +389,13 @@ namespace GalvoLin.Repositories
                 SELECT COUNT(inv.id) AS id
                 FROM {db} AS inv
                 WHERE inv.type = 'invoice'
-                  AND inv.date BETWEEN $date1 AND $date2
+                  AND inv.date BETWEEN $dateFrom AND $dateTo
                   AND inv.store_id = $storeId
                   AND inv.employee_id = $employeeId
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId)
                 .SetString("employeeId", employeeId);
 
@@ -417,7 +417,7 @@ namespace GalvoLin.Repositories
             return total;
         }
 
-        public double GetTotalInvoiceAmt(string date1, string date2, string employeeId,string activeStoreId)
+        public double GetTotalInvoiceAmt(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
             double totalBill = 0.0;
             var db = AppConstants.DATABASE_NAME;
@@ -425,13 +425,13 @@ namespace GalvoLin.Repositories
                 SELECT inv.*
                 FROM {db} AS inv
                 WHERE inv.type = 'invoice'
-                  AND inv.date BETWEEN $date1 AND $date2
+                  AND inv.date BETWEEN $dateFrom AND $dateTo
                   AND inv.store_id = $storeId
                   AND inv.employee_id = $employeeId
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId)
                 .SetString("employeeId", employeeId);
 
@@ -459,7 +459,7 @@ namespace GalvoLin.Repositories
         /// <summary>
         /// Same total as GetTotalInvoiceAmt but across all employees of the store.
         /// </summary>
-        public double GetStoreTotalInvoiceAmt(string date1, string date2, string activeStoreId)
+        public double GetStoreTotalInvoiceAmt(string dateFrom, string dateTo, string activeStoreId)
         {
             double totalBill = 0.0;
             var db = AppConstants.DATABASE_NAME;
@@ -467,12 +467,12 @@ namespace GalvoLin.Repositories
                 SELECT inv.*
                 FROM {db} AS inv
                 WHERE inv.type = 'invoice'
-                  AND inv.date BETWEEN $date1 AND $date2
+                  AND inv.date BETWEEN $dateFrom AND $dateTo
                   AND inv.store_id = $storeId
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId);
 
             var result = query.Execute();
@@ -500,11 +500,11 @@ namespace GalvoLin.Repositories
         /// rest, e.g. 30 invoices take 4.0 hours, so 40.0 hours worked leaves 36.0 and 1800.0
         /// production gives 50.0.
         /// </summary>
-        public double GetComparableMagic(string date1, string date2, string employeeId,string activeStoreId)
+        public double GetComparableMagic(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
-            double productionCompleted = TotalProductionCompleted(date1, date2, employeeId,activeStoreId);
-            double invoicesCreated = Convert.ToDouble(TotalInvoiceCreated(date1, date2, employeeId,activeStoreId));
-            double workingHoursDec = EmployeeWorkingHrs(date1, date2, employeeId,activeStoreId);
+            double productionCompleted = TotalProductionCompleted(dateFrom, dateTo, employeeId,activeStoreId);
+            double invoicesCreated = Convert.ToDouble(TotalInvoiceCreated(dateFrom, dateTo, employeeId,activeStoreId));
+            double workingHoursDec = EmployeeWorkingHrs(dateFrom, dateTo, employeeId,activeStoreId);
             double hours = invoicesCreated * 8.0 / 60.0; // in hours
             double difference = workingHoursDec - hours;
 
@@ -521,7 +521,7 @@ namespace GalvoLin.Repositories
         /// Sums only services with id "11" on invoices this employee created in range, regardless
         /// of working status or completion date.
         /// </summary>
-        public double TotalAlterationProduction(string date1, string date2, string employeeId,string activeStoreId)
+        public double TotalAlterationProduction(string dateFrom, string dateTo, string employeeId,string activeStoreId)
         {
             double totalBill = 0.0;
             var db = AppConstants.DATABASE_NAME;
@@ -529,13 +529,13 @@ namespace GalvoLin.Repositories
                 SELECT inv.*
                 FROM {db} AS inv
                 WHERE inv.type = 'invoice'
-                  AND inv.date BETWEEN $date1 AND $date2
+                  AND inv.date BETWEEN $dateFrom AND $dateTo
                   AND inv.store_id = $storeId
                   AND inv.employee_id = $employeeId
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId)
                 .SetString("employeeId", employeeId);
 

@@ -114,18 +114,18 @@ namespace GalvoLin.Repositories
         /// and services that are not marked as "ready". Filters invoices by store and by an invoice date
         /// range widened by one month on each side.
         /// </summary>
-        /// <param name="date1">Start date of the filtering range.</param>
-        /// <param name="date2">End date of the filtering range.</param>
+        /// <param name="dateFrom">Start date of the filtering range.</param>
+        /// <param name="dateTo">End date of the filtering range.</param>
         /// <param name="activeStoreId">The branch/store identifier to filter invoices.</param>
         /// <returns>Total sum of all eligible invoice service bills.</returns>
-        public double TotalStoreProductionCompleted(string date1, string date2, string activeStoreId)
+        public double TotalStoreProductionCompleted(string dateFrom, string dateTo, string activeStoreId)
         {
             double totalProduction = 0;
             // The invoice date window is one month wider on each side than the completion range.
             // This catches invoices raised before or after the period whose services were
             // completed inside it.
-            string firstMonth = DateHelpers.GetFirstDayOfLastMonth(date1);
-            string lastMonth = DateHelpers.GetLastDayOfNextMonth(date2);
+            string firstMonth = DateHelpers.GetFirstDayOfLastMonth(dateFrom);
+            string lastMonth = DateHelpers.GetLastDayOfNextMonth(dateTo);
 
             string databaseName = AppConstants.DATABASE_NAME;
             // Unlike the per-employee queries, all dates here are bound as parameters. There is
@@ -135,7 +135,7 @@ namespace GalvoLin.Repositories
                 FROM {databaseName} AS inv
                 WHERE inv.type = 'invoice'
                 AND ANY ins IN inv.invoice_services SATISFIES 
-                    ins.completed_date BETWEEN $date1 AND $date2
+                    ins.completed_date BETWEEN $dateFrom AND $dateTo
                     AND ins.working_status = 'ready'
                     AND ins.service_id != '11'
                     AND ins.service_id != '12'
@@ -144,8 +144,8 @@ namespace GalvoLin.Repositories
                 AND inv.date BETWEEN $firstMonth AND $lastMonth
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId)
                 .SetString("firstMonth", firstMonth)
                 .SetString("lastMonth", lastMonth);
@@ -173,7 +173,7 @@ namespace GalvoLin.Repositories
                             if (serviceId != "11" &&
                                 serviceId != "12" &&
                                 status == "ready" &&
-                                DateHelpers.IsDateBetween(completedDate, date1, date2))
+                                DateHelpers.IsDateBetween(completedDate, dateFrom, dateTo))
                             {
                                 totalProduction += invoiceService.TotalBill ?? 0;
                             }
@@ -193,11 +193,11 @@ namespace GalvoLin.Repositories
         {
             string databaseName = AppConstants.DATABASE_NAME;
 
-            var date1 = DateHelpers.FirstDayLastYear();
-            var date2 = DateHelpers.GetDateToday();
+            var firstDayLast12Months = DateHelpers.FirstDayLastYear();
+            var dateToday = DateHelpers.GetDateToday();
 
-            var firstMonth = DateHelpers.GetFirstDayOfLastMonth(date1);
-            var lastMonth = DateHelpers.GetLastDayOfNextMonth(date2);
+            var firstMonth = DateHelpers.GetFirstDayOfLastMonth(firstDayLast12Months);
+            var lastMonth = DateHelpers.GetLastDayOfNextMonth(dateToday);
             // Invoice ids go into a set, so an invoice with several matching services is counted
             // only once.
             var uniqueInvoiceIds = new HashSet<string>();
@@ -209,7 +209,7 @@ namespace GalvoLin.Repositories
                 FROM {databaseName} AS inv
                 WHERE inv.type = 'invoice'
                   AND ANY ins IN inv.invoice_services SATISFIES 
-                        ins.completed_date BETWEEN '{date1}' AND '{date2}'
+                        ins.completed_date BETWEEN '{firstDayLast12Months}' AND '{dateToday}'
                         AND ins.working_status = 'ready'
                         AND ins.working_employee = $employeeId
                       END
@@ -240,7 +240,7 @@ namespace GalvoLin.Repositories
 
                             if (employee == employeeId &&
                                 status == "ready" &&
-                                DateHelpers.IsDateBetween(completedDate, date1, date2))
+                                DateHelpers.IsDateBetween(completedDate, firstDayLast12Months, dateToday))
                             {
                                 // Invoices with a null or empty id are never counted, even if they
                                 // have matching services.
@@ -259,14 +259,14 @@ namespace GalvoLin.Repositories
         /// <summary>
         /// Calculates the average magic for a specific employee by weighing total production, yearly invoice count, and total work hours.
         /// </summary>
-        public double AvgIndividualMagic(string date1, string date2, string employeeId, string activeStoreId)
+        public double AvgIndividualMagic(string dateFrom, string dateTo, string employeeId, string activeStoreId)
         {
             string firstDayLast12Months = DateHelpers.FirstDayLastYear();
             string dateToday = DateHelpers.GetDateToday();
 
-            // Production and hours use the caller's date1..date2. The invoice count always covers
+            // Production and hours use the caller's dateFrom..dateTo. The invoice count always covers
             // the last year from TotalInvoiceYear, whatever dates are passed in.
-            double totalProduction = TotalProductionCompleted(date1, date2, employeeId, activeStoreId);
+            double totalProduction = TotalProductionCompleted(dateFrom, dateTo, employeeId, activeStoreId);
             double yearBill = Convert.ToDouble(TotalInvoiceYear(employeeId, activeStoreId));
             double totalWorkingHours = 0;
 
@@ -305,9 +305,9 @@ namespace GalvoLin.Repositories
                             double approveHrs = hoursList?.ApproveHrs ?? 0;
 
                             // Entries are filtered by the caller's dates, not by the last-year
-                            // window used in the query. An entry inside date1..date2 is only seen
+                            // window used in the query. An entry inside dateFrom..dateTo is only seen
                             // if its document also has an entry in the last year.
-                            if (DateHelpers.IsDateBetween(loggedDate, date1, date2) &&
+                            if (DateHelpers.IsDateBetween(loggedDate, dateFrom, dateTo) &&
                                 branchId == activeStoreId &&
                                 empId == employeeId &&
                                 IsEligiblePayCode(payCode))
@@ -367,8 +367,8 @@ namespace GalvoLin.Repositories
             long totalInvoice = 0;
 
             string databaseName = AppConstants.DATABASE_NAME;
-            var date1 = DateHelpers.FirstDayLastYear();
-            var date2 = DateHelpers.GetDateToday();
+            var firstDayLast12Months = DateHelpers.FirstDayLastYear();
+            var dateToday = DateHelpers.GetDateToday();
 
             // COUNT returns a single row whose count is read from the alias "id". The filter is on
             // the invoice's creating employee, not on the employee who worked the services.
@@ -377,7 +377,7 @@ namespace GalvoLin.Repositories
                 FROM {databaseName} AS inv
                 WHERE inv.type = 'invoice'
                   AND inv.store_id = $storeId
-                  AND inv.date BETWEEN '{date1}' AND '{date2}'
+                  AND inv.date BETWEEN '{firstDayLast12Months}' AND '{dateToday}'
                   AND inv.employee_id = $employeeId
             ");
             query.Parameters = new Parameters()
@@ -530,7 +530,7 @@ namespace GalvoLin.Repositories
         /// looking only at store-hours documents with entries from the past year.
         /// It iterates through each store-hours log entry, checking if the log date falls within the given dates, if the log entry belongs to the specified store, if the employee is the one who logged the hours, and if the pay code is among accepted options. Approved hours are accumulated only for those entries that qualify. This final sum represents the employee's contribution in hours.
         /// </summary>
-        public double EmpYearWorkingHrs(string date1, string date2, string employeeId, string activeStoreId)
+        public double EmpYearWorkingHrs(string dateFrom, string dateTo, string employeeId, string activeStoreId)
         {
             string firstDayLast12Months = DateHelpers.FirstDayLastYear();
             string dateToday = DateHelpers.GetDateToday();
@@ -539,7 +539,7 @@ namespace GalvoLin.Repositories
 
             string databaseName = AppConstants.DATABASE_NAME;
             // The query keeps only documents with some entry in the last year and some entry for
-            // the store. Entries are then tested against date1..date2, so hours outside the last
+            // the store. Entries are then tested against dateFrom..dateTo, so hours outside the last
             // year are only found if their document also has an entry inside it.
             using var query = _collection.CreateQuery($@"
                 SELECT sh.*
@@ -573,7 +573,7 @@ namespace GalvoLin.Repositories
 
                             // All four conditions are checked per entry. A single store-hours
                             // document can hold entries for other dates, branches or employees.
-                            if (DateHelpers.IsDateBetween(loggedDate, date1, date2) &&
+                            if (DateHelpers.IsDateBetween(loggedDate, dateFrom, dateTo) &&
                                 branchId == activeStoreId &&
                                 empId == employeeId &&
                                 IsEligiblePayCode(payCode))
@@ -599,8 +599,8 @@ namespace GalvoLin.Repositories
             double totalBill = 0;
 
             string databaseName = AppConstants.DATABASE_NAME;
-            var date1 = DateHelpers.FirstDayLastYear();
-            var date2 = DateHelpers.GetDateToday();
+            var firstDayLast12Months = DateHelpers.FirstDayLastYear();
+            var dateToday = DateHelpers.GetDateToday();
 
             // SUM is computed by the database. A null aggregate or a value that cannot be
             // converted leaves the result at 0.
@@ -608,7 +608,7 @@ namespace GalvoLin.Repositories
                 SELECT SUM(inv.total_bill) AS total
                 FROM {databaseName} AS inv
                 WHERE inv.type = 'invoice'
-                  AND inv.date BETWEEN '{date1}' AND '{date2}'
+                  AND inv.date BETWEEN '{firstDayLast12Months}' AND '{dateToday}'
                   AND inv.store_id = $storeId
                   AND inv.employee_id = $employeeId
             ");
@@ -640,7 +640,7 @@ namespace GalvoLin.Repositories
         /// Calculates the average revenue per invoice for employee-specific services (ID 11),
         /// based on invoice data filtered by date, employee, and store ID.
         /// </summary>
-        public double AvgProduct(string date1, string date2, string employeeId, string activeStoreId)
+        public double AvgProduct(string dateFrom, string dateTo, string employeeId, string activeStoreId)
         {
             double totalBill = 0;
 
@@ -651,13 +651,13 @@ namespace GalvoLin.Repositories
                 SELECT inv.*
                 FROM {databaseName} AS inv
                 WHERE inv.type = 'invoice'
-                  AND inv.date BETWEEN $date1 AND $date2
+                  AND inv.date BETWEEN $dateFrom AND $dateTo
                   AND inv.store_id = $storeId
                   AND inv.employee_id = $employeeId
             ");
             query.Parameters = new Parameters()
-                .SetString("date1", date1)
-                .SetString("date2", date2)
+                .SetString("dateFrom", dateFrom)
+                .SetString("dateTo", dateTo)
                 .SetString("storeId", activeStoreId)
                 .SetString("employeeId", employeeId);
 
@@ -688,7 +688,7 @@ namespace GalvoLin.Repositories
             }
 
             // Final aggregation
-            long yearBill = TotalInvoiceCreated(date1, date2, employeeId, activeStoreId);
+            long yearBill = TotalInvoiceCreated(dateFrom, dateTo, employeeId, activeStoreId);
             // The divisor comes from TotalInvoiceCreated for the same range. With zero invoices
             // the result is 0 instead of a division by zero.
             return (yearBill > 0) ? totalBill / yearBill : 0;
