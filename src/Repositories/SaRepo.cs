@@ -118,7 +118,7 @@ namespace GalvoLin.Repositories
         }
 
         // Equivalent to JS: associate_list
-        public List<Dictionary<string, object?>> GetAssociateList(string date1, string date2, string activeStoreId)
+        public List<Dictionary<string, object?>> GetAssociateList(string dateFrom, string dateTo, string activeStoreId)
         {
             var associateList = new List<Dictionary<string, object?>>();
             try
@@ -146,16 +146,16 @@ namespace GalvoLin.Repositories
                     IResultSet rs = q.Execute();
                     foreach (var row in rs)
                     {
-                        Dictionary<string, object?> tr = row.ToDictionary();
+                        Dictionary<string, object?> associate = row.ToDictionary();
 
-                        if (tr.TryGetValue("employee_id", out var employeeIdObj) && employeeIdObj != null)
+                        if (associate.TryGetValue("employee_id", out var employeeIdObj) && employeeIdObj != null)
                         {
                             string employeeId = employeeIdObj.ToString() ?? "0000";
 
                             // Two extra queries run per associate, so the cost grows with the
                             // number of active associates in the store.
-                            double totalFees = GetTotalProduction(date1, date2, activeStoreId, employeeId);
-                            double workingHours = GetEmployeeWorkingHours(activeStoreId, employeeId, date1, date2);
+                            double totalFees = GetTotalProduction(dateFrom, dateTo, activeStoreId, employeeId);
+                            double workingHours = GetEmployeeWorkingHours(activeStoreId, employeeId, dateFrom, dateTo);
 
                             if (workingHours > 0)
                             {
@@ -163,11 +163,11 @@ namespace GalvoLin.Repositories
                                 // for the date range, e.g. 1200.0 in fees over 40 hours gives
                                 // 30.0. With no logged hours the stored value is left as is, which
                                 // avoids dividing by zero.
-                                tr["magic"] = totalFees / workingHours;
+                                associate["magic"] = totalFees / workingHours;
                             }
                         }
 
-                        associateList.Add(tr);
+                        associateList.Add(associate);
                     }
                 }
             }
@@ -360,11 +360,11 @@ namespace GalvoLin.Repositories
 
             try
             {
-                // The projection and store-hours document ids come from GenerateEmployeeSchedule,
+                // The projection and store-hours document ids come from GenerateScheduleId,
                 // so lookups only match documents saved by CreateSchedule when the same branch id
                 // and a date in the same week are passed; a different culture calendar or week
                 // rule gives a different id and the lookup falls back.
-                string scheduleId = GenerateEmployeeSchedule(branchId, weekEndDate);
+                string scheduleId = GenerateScheduleId(branchId, weekEndDate);
                 string projectionDocId = $"week_percentage_{scheduleId}";
 
                 var doc = _collection.GetDocument(projectionDocId);
@@ -385,7 +385,7 @@ namespace GalvoLin.Repositories
         }
 
         // Helper method for schedule tracking
-        public string GenerateEmployeeSchedule(string branchId, string weekEndDate)
+        public string GenerateScheduleId(string branchId, string weekEndDate)
         {
             // DateTime.Parse throws on an unreadable date; callers that catch exceptions turn that
             // into their fallback result.
@@ -393,11 +393,11 @@ namespace GalvoLin.Repositories
             string year = parsedDate.ToString("yy"); // e.g., "24" for 2024
 
             // Week number with Monday as the first day of the week
-            CultureInfo canadaCulture = CultureInfo.CurrentCulture;
+            CultureInfo culture = CultureInfo.CurrentCulture;
             // This uses the current culture's calendar, while the shift_week value in
             // CreateSchedule uses the invariant culture's calendar; the two agree only while both
             // calendars are Gregorian.
-            int weekNo = canadaCulture.Calendar.GetWeekOfYear(
+            int weekNo = culture.Calendar.GetWeekOfYear(
                 parsedDate,
                 CalendarWeekRule.FirstFourDayWeek,
                 DayOfWeek.Monday
@@ -413,7 +413,7 @@ namespace GalvoLin.Repositories
         }
 
         // Equivalent to JS: total_production
-        public double GetTotalProduction(string date1, string date2, string storeId, string employeeId)
+        public double GetTotalProduction(string dateFrom, string dateTo, string storeId, string employeeId)
         {
             double totalFees = 0.0;
             try
@@ -428,7 +428,7 @@ namespace GalvoLin.Repositories
                 UNNEST invoice.invoice_services AS ins
                 WHERE invoice.type = 'invoice'
                   AND invoice.store_id = $storeId
-                  AND ins.completed_date BETWEEN $date1 AND $date2
+                  AND ins.completed_date BETWEEN $dateFrom AND $dateTo
                   AND ins.working_status = 'ready'
                   AND ins.working_employee = $employeeId
                   AND ins.service_id != '11'
@@ -438,8 +438,8 @@ namespace GalvoLin.Repositories
                 {
                     var parameters = new Parameters();
                     parameters.SetString("storeId", storeId);
-                    parameters.SetString("date1", date1);
-                    parameters.SetString("date2", date2);
+                    parameters.SetString("dateFrom", dateFrom);
+                    parameters.SetString("dateTo", dateTo);
                     parameters.SetString("employeeId", employeeId);
                     q.Parameters = parameters;
 
@@ -474,7 +474,7 @@ namespace GalvoLin.Repositories
         }
 
         // Equivalent to JS: get_employee_working_hrs
-        public double GetEmployeeWorkingHours(string branchId, string employeeId, string date1, string date2)
+        public double GetEmployeeWorkingHours(string branchId, string employeeId, string dateFrom, string dateTo)
         {
             double workingHours = 0.0;
             try
@@ -487,7 +487,7 @@ namespace GalvoLin.Repositories
                 UNNEST sth.hours_list AS hl
                 WHERE sth.type = 'store_hours'
                   AND hl.branch_id = $branchId
-                  AND hl.logged_date BETWEEN $date1 AND $date2
+                  AND hl.logged_date BETWEEN $dateFrom AND $dateTo
                   AND hl.employee_id = $employeeId
                   AND hl.pay_code IN ['Regular', 'Training', 'Meeting', 'Stat Holiday Working 1.5', 'Overtime']";
 
@@ -495,8 +495,8 @@ namespace GalvoLin.Repositories
                 {
                     var parameters = new Parameters();
                     parameters.SetString("branchId", branchId);
-                    parameters.SetString("date1", date1);
-                    parameters.SetString("date2", date2);
+                    parameters.SetString("dateFrom", dateFrom);
+                    parameters.SetString("dateTo", dateTo);
                     parameters.SetString("employeeId", employeeId);
                     q.Parameters = parameters;
 
@@ -532,7 +532,7 @@ namespace GalvoLin.Repositories
         {
             try
             {
-                string scheduleId = GenerateEmployeeSchedule(branchId, weekEndDate);
+                string scheduleId = GenerateScheduleId(branchId, weekEndDate);
                 string docId = $"store_hours_{scheduleId}";
 
                 var doc = _collection.GetDocument(docId);
@@ -626,10 +626,10 @@ namespace GalvoLin.Repositories
 
             try
             {
-                string scheduleId = GenerateEmployeeSchedule(branchId, weekEndDate);
+                string scheduleId = GenerateScheduleId(branchId, weekEndDate);
                 string createdDate = DateTime.Now.ToString("yyyy-MM-dd");
 
-                // 1. Prepare Projected Sales Document
+                // Prepare Projected Sales Document
                 var projDoc = new MutableDocument($"week_percentage_{scheduleId}");
                 projDoc.SetString("week_percentage_id", scheduleId);
                 projDoc.SetString("branch_for_id", branchId);
@@ -651,7 +651,7 @@ namespace GalvoLin.Repositories
                 }
                 projDoc.SetDouble("rush_capacity", ((JsonElement)projSchedules["rushCapacity"]!).GetDouble());
 
-                // 2. Prepare Employee Schedule Document List
+                // Prepare Employee Schedule Document List
                 var scheduleDoc = new MutableDocument($"employee_schedule_{scheduleId}");
                 scheduleDoc.SetString("id", scheduleId);
                 scheduleDoc.SetString("branch_id", branchId);
