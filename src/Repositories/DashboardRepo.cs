@@ -404,15 +404,15 @@ namespace GalvoLin.Repositories
             var holidayRate = branchRates?.StatHolidayRate ?? 0;
             foreach (Dictionary<string, object?> dict in jsonResults)
             {
-                if (dict.TryGetValue("sh", out object? jsonAshObject) && jsonAshObject != null)
+                if (dict.TryGetValue("sh", out object? storeHoursObj) && storeHoursObj != null)
                 {
-                    var jsonString = JsonConvert.SerializeObject(jsonAshObject);
+                    var jsonString = JsonConvert.SerializeObject(storeHoursObj);
 
-                    var sHObj = JsonConvert.DeserializeObject<StoreHoursModel>(jsonString);
+                    var storeHours = JsonConvert.DeserializeObject<StoreHoursModel>(jsonString);
 
-                    if (sHObj != null)
+                    if (storeHours != null)
                     {
-                        var empHours = sHObj.HoursList ?? new List<HoursListModel>();
+                        var empHours = storeHours.HoursList ?? new List<HoursListModel>();
                         foreach (var hL in empHours)
                         {
                             // The query accepts a sheet if any row is in range and any row is for
@@ -435,22 +435,22 @@ namespace GalvoLin.Repositories
          
                                     // Approved hours times the base rate; a missing approved value
                                     // counts as 0 hours.
-                                    var hourly_rateance = (hL.ApproveHrs ?? 0) * emp.hourly_rate;
+                                    var basePay = (hL.ApproveHrs ?? 0) * emp.hourly_rate;
                                     if (hL.PayCode == "Overtime")
                                     {
                                         // Overtime and stat-holiday rows multiply the base pay by
                                         // the branch's rates. When the branch has no rate, the
                                         // multiplier falls back to 0 and those hours add nothing
                                         // to the cost.
-                                        labour_cost += hourly_rateance * overtimeRate;
+                                        labour_cost += basePay * overtimeRate;
                                     }
                                     else if (hL.PayCode == "Stat Holiday Working 1.5")
                                     {
-                                        labour_cost += hourly_rateance * holidayRate;
+                                        labour_cost += basePay * holidayRate;
                                     }
                                     else
                                     {
-                                        labour_cost += hourly_rateance;
+                                        labour_cost += basePay;
                                     }
                                 }
                             }
@@ -502,15 +502,15 @@ namespace GalvoLin.Repositories
 
             foreach (Dictionary<string, object?> dict in jsonResults)
             {
-                if (dict.TryGetValue("sh", out object? jsonAshObject) && jsonAshObject != null)
+                if (dict.TryGetValue("sh", out object? storeHoursObj) && storeHoursObj != null)
                 {
-                    var jsonString = JsonConvert.SerializeObject(jsonAshObject);
+                    var jsonString = JsonConvert.SerializeObject(storeHoursObj);
 
-                    var sHObj = JsonConvert.DeserializeObject<StoreHoursModel>(jsonString);
+                    var storeHours = JsonConvert.DeserializeObject<StoreHoursModel>(jsonString);
 
-                    if (sHObj != null)
+                    if (storeHours != null)
                     {
-                        var empHours = sHObj.HoursList ?? new List<HoursListModel>();
+                        var empHours = storeHours.HoursList ?? new List<HoursListModel>();
                         foreach (var hL in empHours)
                         {
                             // Same per-row filter and pay-code list as the labour cost, so hours
@@ -875,10 +875,10 @@ namespace GalvoLin.Repositories
 
                     var jsonString = JsonConvert.SerializeObject(jsonAttObject);
 
-                    var rfObject = JsonConvert.DeserializeObject<RefundReceiptModel>(jsonString);
-                    if (rfObject != null)
+                    var refundReceipt = JsonConvert.DeserializeObject<RefundReceiptModel>(jsonString);
+                    if (refundReceipt != null)
                     {
-                        refundList.Add(rfObject);
+                        refundList.Add(refundReceipt);
                     }
                 }
             }
@@ -1093,19 +1093,19 @@ namespace GalvoLin.Repositories
             double fiscalSales = 0.0;
             double lastFiscalSales = 0.0;
 
-            string cst = string.Empty;
-            string cend = string.Empty;
-            string clt = string.Empty;
+            string currentStart = string.Empty;
+            string currentEnd = string.Empty;
+            string currentName = string.Empty;
 
-            string lst = string.Empty;
-            string lend = string.Empty;
-            string llt = string.Empty;
+            string lastStart = string.Empty;
+            string lastEnd = string.Empty;
+            string lastName = string.Empty;
 
             if (current_fiscal != null)
             {
-                cst = current_fiscal["start"];
-                cend = current_fiscal["end"];
-                clt = current_fiscal["name"];
+                currentStart = current_fiscal["start"];
+                currentEnd = current_fiscal["end"];
+                currentName = current_fiscal["name"];
 
                 var inv_sql = $@"
                     SELECT SUM(invoice.sub_total) AS sub_total
@@ -1119,8 +1119,8 @@ namespace GalvoLin.Repositories
                 using var query = _collection.CreateQuery(inv_sql);
                 query.Parameters = new Parameters()
                     .SetString("branchId", branchId ?? "")
-                    .SetString("start", cst ?? "")
-                    .SetString("end", cend ?? "");
+                    .SetString("start", currentStart ?? "")
+                    .SetString("end", currentEnd ?? "");
 
                 var results = query.Execute();
 
@@ -1132,9 +1132,9 @@ namespace GalvoLin.Repositories
                 // year.
                 var last_fiscal = DateHelpers.GetLastPeriod(doc.GetInt("current_fiscal_year") - 1, current_fiscal["name"], calendar);
 
-                lst = last_fiscal["start"];
-                lend = last_fiscal["end"];
-                llt = last_fiscal["name"];
+                lastStart = last_fiscal["start"];
+                lastEnd = last_fiscal["end"];
+                lastName = last_fiscal["name"];
 
                 var inv_last_sql = $@"
                     SELECT SUM(invoice.sub_total) AS sub_total
@@ -1148,8 +1148,8 @@ namespace GalvoLin.Repositories
                 using var query2 = _collection.CreateQuery(inv_last_sql);
                 query2.Parameters = new Parameters()
                     .SetString("branchId", branchId ?? "")
-                    .SetString("start", lst ?? "")
-                    .SetString("end", lend ?? "");
+                    .SetString("start", lastStart ?? "")
+                    .SetString("end", lastEnd ?? "");
 
                 var results2 = query2.Execute();
 
@@ -1164,12 +1164,12 @@ namespace GalvoLin.Repositories
                 {
                     ["sales_ytd"] = fiscalSales,
                     ["sales_ly"] = lastFiscalSales,
-                    ["c_start"] = DateTime.TryParse(cst, out var cs) ? cs.ToString("dd-MMM-yyyy") : cst,
-                    ["c_end"] = DateTime.TryParse(cend, out var ce) ? ce.ToString("dd-MMM-yyyy") : cend,
-                    ["c_name"] = clt,
-                    ["l_start"] = DateTime.TryParse(lst, out var ls) ? ls.ToString("dd-MMM-yyyy") : lst,
-                    ["l_end"] = DateTime.TryParse(lend, out var le) ? le.ToString("dd-MMM-yyyy") : lend,
-                    ["l_name"] = llt,
+                    ["c_start"] = DateTime.TryParse(currentStart, out var cs) ? cs.ToString("dd-MMM-yyyy") : currentStart,
+                    ["c_end"] = DateTime.TryParse(currentEnd, out var ce) ? ce.ToString("dd-MMM-yyyy") : currentEnd,
+                    ["c_name"] = currentName,
+                    ["l_start"] = DateTime.TryParse(lastStart, out var ls) ? ls.ToString("dd-MMM-yyyy") : lastStart,
+                    ["l_end"] = DateTime.TryParse(lastEnd, out var le) ? le.ToString("dd-MMM-yyyy") : lastEnd,
+                    ["l_name"] = lastName,
                 };
             }
 
@@ -1913,19 +1913,19 @@ namespace GalvoLin.Repositories
             foreach (Dictionary<string, object?> dict in jsonResults)
             {
                 // Get "time_entrance" from the dictionary
-                var invSevObj = dict["time_entrance"];
+                var timeEntranceObj = dict["time_entrance"];
 
                 // Convert to a string
-                if (invSevObj != null)
+                if (timeEntranceObj != null)
                 {
-                    string? json = JsonConvert.SerializeObject(invSevObj);
+                    string? json = JsonConvert.SerializeObject(timeEntranceObj);
                     // The value is deserialised back to a string so that non-string entrance
                     // values either become text or fail JSON parsing here.
-                    var invString = JsonConvert.DeserializeObject<string>(json);
+                    var timeEntrance = JsonConvert.DeserializeObject<string>(json);
 
-                    if (invString != null)
+                    if (timeEntrance != null)
                     {
-                        timeEntrances.Add(invString);
+                        timeEntrances.Add(timeEntrance);
                     }
                 }
 
@@ -1996,7 +1996,7 @@ namespace GalvoLin.Repositories
             var results = query.Execute();
 
             var jsonResults = results.Select(result => result.ToDictionary()).ToList();
-            var listObjTResult = new List<DashNotificationCount>();
+            var notificationCounts = new List<DashNotificationCount>();
 
             if (jsonResults.Count > 0)
             {
@@ -2013,14 +2013,14 @@ namespace GalvoLin.Repositories
 
                         if (ticketResults != null)
                         {
-                            listObjTResult.Add(ticketResults);
+                            notificationCounts.Add(ticketResults);
                         }
                     }
 
                 }
 
             }
-            return listObjTResult;
+            return notificationCounts;
         }
 
     }
