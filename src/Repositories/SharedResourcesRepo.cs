@@ -106,16 +106,16 @@ namespace GalvoLin.Repositories
 
             // Deduplicate by Name and return
             var deduped = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            var result2 = new List<OptionModel>();
+            var uniqueProducts = new List<OptionModel>();
             foreach (var p in products)
             {
                 if (!string.IsNullOrEmpty(p?.Name) && deduped.Add(p.Name))
                 {
-                    result2.Add(p);
+                    uniqueProducts.Add(p);
                 }
             }
 
-            return result2;
+            return uniqueProducts;
         }
 
         public BranchModel GetSingleBranch(string storeId)
@@ -132,8 +132,7 @@ namespace GalvoLin.Repositories
             // The document is converted to JSON and back to fill BranchModel.
             var item_dictionary = document.ToDictionary();
             var jsonString = JsonConvert.SerializeObject(item_dictionary);
-            var customer = JsonConvert.DeserializeObject<BranchModel>(jsonString);
-            return customer;
+            return JsonConvert.DeserializeObject<BranchModel>(jsonString);
         }
 
         public List<Dictionary<string, object>> GetRegionList()
