@@ -396,7 +396,7 @@ namespace GalvoLin.Repositories
 
 
                 // get subtract amount to stated cash
-                var queru = _collection.CreateQuery($@"
+                var expenseQuery = _collection.CreateQuery($@"
                 SELECT SUM(expense.amount) AS total 
                 FROM {databaseName} expense
 		        WHERE expense.date =  $date
@@ -404,14 +404,14 @@ namespace GalvoLin.Repositories
                 AND expense.type = 'store_expense' 
             ");
 
-                using (var queryIterator2 = queru)
+                using (var expenseQueryIterator = expenseQuery)
                 {
-                    queryIterator2.Parameters = new Parameters()
+                    expenseQueryIterator.Parameters = new Parameters()
                         .SetString("date", date)
                         .SetString("storeId", storeId);
-                    var resulted = queryIterator2.Execute();
-                    // Check expenses after resulted to give cash amount
-                    double subtractStoreExpenses = Convert.ToDouble(resulted.FirstOrDefault()?[0]?.Value ?? 0.0);
+                    var expenseResults = expenseQueryIterator.Execute();
+                    // Check expenses in expenseResults to give cash amount
+                    double subtractStoreExpenses = Convert.ToDouble(expenseResults.FirstOrDefault()?[0]?.Value ?? 0.0);
                     // Expenses come out of cash only. The other totals are the payment sums alone.
                     StatedCash -= subtractStoreExpenses;
 

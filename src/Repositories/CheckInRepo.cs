@@ -188,10 +188,10 @@ namespace GalvoLin.Repositories
                 }
                 
                 Dictionary<string, object?> docData = branchDoc.ToDictionary();
-                string taxCriteria1 = docData.ContainsKey("default_schedule") ? docData["default_schedule"]?.ToString() ?? "failed" : "";
+                string defaultSchedule = docData.ContainsKey("default_schedule") ? docData["default_schedule"]?.ToString() ?? "failed" : "";
                 
                 
-                return taxCriteria1;
+                return defaultSchedule;
             }
             catch (Exception ex)
             {
