@@ -696,14 +696,14 @@ public class BackroomRepo
             foreach (var service in invoiceService)
             {
                 var serviceId = service.ServiceId ?? string.Empty;
-                var serviceIdTwo = item.ContainsKey("service_id") 
+                var rowServiceId = item.ContainsKey("service_id") 
                     ? item["service_id"]?.ToString() ?? ""
                     : "";
                     
                 // A row only contributes the service whose ServiceId equals the row's joined
                 // service_id, pairing each service with its own picture. A service with no joined
                 // match gets no entry.
-                if (serviceId != serviceIdTwo) continue;
+                if (serviceId != rowServiceId) continue;
                 
                 var serviceObj = new ServiceModel
                 {
@@ -746,7 +746,7 @@ public class BackroomRepo
                 // service "S12" and sales item "7", and the "x" is ignored.
                 var split = itemPrep.Split('_', StringSplitOptions.None).ToList();
                 var id = split[0];
-                var salesIdent = split[1];
+                var salesItemId = split[1];
                 var itemPreps = service.ItemList ?? new List<ItemList>();
                 // Only the service the entry names is used, and within it only item-list lines
                 // whose SalesItemId matches as text. Services and sales items keep their own
@@ -754,7 +754,7 @@ public class BackroomRepo
                 if (id != service.ServiceId) continue;
                 foreach (var prepItem in itemPreps)
                 {
-                    if (prepItem.SalesItemId.ToString() != salesIdent) continue;
+                    if (prepItem.SalesItemId.ToString() != salesItemId) continue;
                     var saveItem = new InvoiceProcess
                     {
                         Date = processDate,

@@ -188,11 +188,11 @@ namespace GalvoLin.Repositories
                         if (rfObj is IDictionary<string, object> rfDict)
                         {
                             var json = JsonConvert.SerializeObject(rfDict);
-                            var rfm = JsonConvert.DeserializeObject<RefundReceiptModel>(json);
+                            var refundReceipt = JsonConvert.DeserializeObject<RefundReceiptModel>(json);
 
-                            if (rfm?.RefundItemsList != null)
+                            if (refundReceipt?.RefundItemsList != null)
                             {
-                                foreach (var item in rfm.RefundItemsList)
+                                foreach (var item in refundReceipt.RefundItemsList)
                                 {
                                     if (item is null) continue;
 
@@ -202,7 +202,7 @@ namespace GalvoLin.Repositories
                                     // other item adds the whole receipt's TotalAfterDisc, once.
                                     if (sid != "11" && sid != "12")
                                     {
-                                        totalAmt += rfm.TotalAfterDisc ?? 0.0;
+                                        totalAmt += refundReceipt.TotalAfterDisc ?? 0.0;
                                         break;
                                     }
                                 }

@@ -74,7 +74,7 @@ namespace GalvoLin.Repositories
                     foreach (var d in rawDicts)
                     {
                         // map keys -> model properties
-                        var tx = new ReferralInvoicesReportModel
+                        var referralInvoice = new ReferralInvoicesReportModel
                         {
                             branchCode = d.TryGetValue("branch_code", out var v0) && v0 != null ? Convert.ToString(v0) ?? string.Empty : string.Empty,
                             branchName = d.TryGetValue("branch_name", out var v1) && v1 != null ? Convert.ToString(v1) ?? string.Empty : string.Empty,
@@ -90,7 +90,7 @@ namespace GalvoLin.Repositories
                             paymentMethod = d.TryGetValue("payment_method", out var v11) && v11 != null ? Convert.ToString(v11) ?? string.Empty : string.Empty
                         };
 
-                        result.Add(tx);
+                        result.Add(referralInvoice);
                     }
                 }
 
