@@ -57,7 +57,7 @@ public class BackroomRepo
             .SetString("branchId", branchId);
         var results = query.Execute();
         var resultsList = results
-            .Select(result => (Dictionary<string, object>)result.ToDictionary())
+            .Select(result => result.ToDictionary())
             .ToList();
         var invoices = new List<InvoiceModel>();
         foreach (var dict in resultsList)
@@ -99,7 +99,7 @@ public class BackroomRepo
         query.Parameters = new Parameters().SetString("invoiceId", invoiceId);
         var results = query.Execute();
         var resultsList = results
-            .Select(result => (Dictionary<string, object>)result.ToDictionary())
+            .Select(result => result.ToDictionary())
             .ToList();
 
         // Filtering by working status and request type, and folding the joined rows into one
@@ -669,7 +669,7 @@ public class BackroomRepo
         query.Parameters = new Parameters().SetString("invoiceId", invoiceId);
         var results = query.Execute();
         var resultsList = results
-            .Select(result => (Dictionary<string, object>)result.ToDictionary())
+            .Select(result => result.ToDictionary())
             .ToList();
 
         Log.Information("resultsList: " + JsonConvert.SerializeObject(resultsList, Formatting.Indented));

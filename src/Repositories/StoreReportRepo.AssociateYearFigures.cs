@@ -59,7 +59,7 @@ namespace GalvoLin.Repositories
                 .SetString("storeId", activeStoreId);
 
             var rs = query.Execute();
-            var results = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = rs.Select(r => r.ToDictionary()).ToList();
 
             foreach (var row in results)
             {
@@ -151,7 +151,7 @@ namespace GalvoLin.Repositories
                 .SetString("lastMonth", lastMonth);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(result => (Dictionary<string, object>)result.ToDictionary()).ToList();
+            var results = resultSet.Select(result => result.ToDictionary()).ToList();
 
             foreach (var result in results)
             {
@@ -221,7 +221,7 @@ namespace GalvoLin.Repositories
                 .SetString("storeId", activeStoreId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             foreach (var result in results)
             {
@@ -285,7 +285,7 @@ namespace GalvoLin.Repositories
                 .SetString("storeId", activeStoreId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             foreach (var result in results)
             {
@@ -385,7 +385,7 @@ namespace GalvoLin.Repositories
                 .SetString("employeeId", employeeId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             // With no row, a null value or a value that cannot be converted, the count is 0.
             if (results.Count > 0 && results[0].TryGetValue("id", out var idVal) && idVal != null)
@@ -432,7 +432,7 @@ namespace GalvoLin.Repositories
                 .SetString("employeeId", employeeId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             foreach (var result in results)
             {
@@ -490,7 +490,7 @@ namespace GalvoLin.Repositories
                 .SetString("employeeId", employeeId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             foreach (var result in results)
             {
@@ -552,7 +552,7 @@ namespace GalvoLin.Repositories
                 .SetString("storeId", activeStoreId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             foreach (var result in results)
             {
@@ -617,7 +617,7 @@ namespace GalvoLin.Repositories
                 .SetString("employeeId", employeeId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             // If the result row is missing, or its total is null, the method returns 0.
             if (results.Count > 0 && results[0].TryGetValue("total", out var totalVal) && totalVal != null)
@@ -662,7 +662,7 @@ namespace GalvoLin.Repositories
                 .SetString("employeeId", employeeId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             // Summation
             foreach (var result in results)
@@ -720,7 +720,7 @@ namespace GalvoLin.Repositories
                 .SetString("storeId", activeStoreId);
 
             var resultSet = query.Execute();
-            var results = resultSet.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var results = resultSet.Select(r => r.ToDictionary()).ToList();
 
             foreach (var result in results)
             {

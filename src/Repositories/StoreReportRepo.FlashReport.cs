@@ -39,7 +39,7 @@ namespace GalvoLin.Repositories
             var regionResults = regionQuery.Execute();
 
             // Convert results to list of dictionaries
-            var regionList = regionResults.Select(result => (Dictionary<string, object>)result.ToDictionary()!).ToList();
+            var regionList = regionResults.Select(result => result.ToDictionary()).ToList();
 
             // A store joined to more than one active region produces one block per region, ordered
             // by region code.
@@ -66,7 +66,7 @@ namespace GalvoLin.Repositories
                     // branch documents.
                     branchQuery.Parameters = new Parameters().SetString("regionId", regionId);
                     var branchResults = branchQuery.Execute();
-                    var branchList = branchResults.Select(result => (Dictionary<string, object>)result.ToDictionary()!).ToList();
+                    var branchList = branchResults.Select(result => result.ToDictionary()).ToList();
 
                     if (branchList.Any())
                     {
@@ -226,7 +226,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -284,7 +284,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -331,7 +331,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -382,7 +382,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -434,7 +434,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -485,7 +485,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -547,7 +547,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {
@@ -611,7 +611,7 @@ namespace GalvoLin.Repositories
             var submittedResults = submittedQuery.Execute();
 
             // Convert results to list of dictionaries
-            var submittedList = submittedResults.Select(r => (Dictionary<string, object>)r.ToDictionary()!).ToList();
+            var submittedList = submittedResults.Select(r => r.ToDictionary()).ToList();
 
             foreach (var item in submittedList)
             {

@@ -46,7 +46,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 // An empty result or a null count leaves the total at 0.
                 if (rows.Count > 0 && rows[0] is { } row && row.TryGetValue("qty", out var v) && v != null)
@@ -82,7 +82,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 // The count is aliased "id", so the row must be read by that key.
                 if (rows.Count > 0 && rows[0] is { } row && row.TryGetValue("id", out var v) && v != null)
@@ -116,7 +116,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -178,7 +178,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -236,7 +236,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -290,7 +290,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -354,7 +354,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var totalRow = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).FirstOrDefault();
+                var totalRow = rs.Select(r => r.ToDictionary()).FirstOrDefault();
 
                 // Only the first result row is read; an aggregate query returns at most one.
                 if (totalRow != null && totalRow.TryGetValue("total", out var v) && v != null)
@@ -393,7 +393,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var allData = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var allData = rs.Select(r => r.ToDictionary()).ToList();
 
                 var paycodes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
                 {
@@ -472,7 +472,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var allData = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var allData = rs.Select(r => r.ToDictionary()).ToList();
 
                 var paycodes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
                 {
@@ -557,7 +557,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -615,7 +615,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -671,7 +671,7 @@ namespace GalvoLin.Repositories
                     .SetString("storeId", activeStoreId);
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var o in rows)
                 {
@@ -717,7 +717,7 @@ namespace GalvoLin.Repositories
                     .SetString("year", getYear.ToString());
 
                 var rs = q.Execute();
-                var rows = rs.Select(r => (Dictionary<string, object>?)r.ToDictionary()).ToList();
+                var rows = rs.Select(r => r.ToDictionary()).ToList();
 
                 // An empty list is returned when no plan exists for the year; otherwise the list
                 // holds 54 values so that result[n] is week n, with result[0] fixed at 0.0.

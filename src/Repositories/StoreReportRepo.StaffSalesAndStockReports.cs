@@ -51,7 +51,7 @@ public partial class StoreReportRepo
             var rs = query_.Execute();
 
             // fast dictionary mapping to retain full invoice JSON
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             foreach (var row in rows)
             {
@@ -165,7 +165,7 @@ public partial class StoreReportRepo
             var rs = query_.Execute();
 
             // fast dictionary mapping to retain full invoice JSON
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             foreach (var row in rows)
                 {
@@ -295,7 +295,7 @@ public partial class StoreReportRepo
 
             var rs = query_.Execute();
 
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             // sum per day name
             var daySum = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
@@ -368,7 +368,7 @@ public partial class StoreReportRepo
             var rs = query_.Execute();
 
             // transform to list of dictionaries
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             // Builder: sum per hour (0..23)
             var hourSum = new Dictionary<int, double>();
@@ -471,7 +471,7 @@ public partial class StoreReportRepo
             var rs = query_.Execute();
 
             // transform query results to list of dictionaries
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             // month sums (1..12)
             var monthSum = new Dictionary<int, double>();
@@ -557,7 +557,7 @@ public partial class StoreReportRepo
             var rs = query_.Execute();
 
             // transform query results to list of dictionaries
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             // builder: year -> sum (keys are year numbers)
             // order will be determined by OrderBy yearKey when building final lists
@@ -643,7 +643,7 @@ public partial class StoreReportRepo
             var rs = query_.Execute();
 
             // fast dictionary mapping to retain full invoice JSON
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             foreach (var row in rows)
             {
@@ -731,7 +731,7 @@ public partial class StoreReportRepo
             var rs = qy.Execute();
 
             // Transform query results to list of dictionaries
-            var rows = rs.Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = rs.Select(r => r.ToDictionary()).ToList();
 
             if (rows.Count == 0)
             {

@@ -40,7 +40,7 @@ namespace GalvoLin.Repositories
                 .SetString("activeStoreId", activeStoreId ?? "");
             // Each result row is copied into a dictionary keyed by the query aliases, such as
             // "total".
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             // SUM over zero matching invoices yields a row whose total is null, not an absent row.
             // The null check therefore makes an empty period return 0.
@@ -78,7 +78,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateFrom", dateFrom ?? "")
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("activeStoreId", activeStoreId ?? "");
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             if (rows.Count > 0 && rows[0].TryGetValue("total", out var totalObj) && totalObj != null)
             {
@@ -183,7 +183,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("activeStoreId", activeStoreId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             // ctr is a 1-based rank that follows the order the query returned the rows.
             int ctr = 1;
@@ -243,7 +243,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("activeStoreId", activeStoreId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             int ctr = 1;
             foreach (var row in rows)
@@ -295,7 +295,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("activeStoreId", activeStoreId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             int ctr = 1;
             foreach (var row in rows)
@@ -350,7 +350,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("activeStoreId", activeStoreId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             int ctr = 1;
             foreach (var row in rows)
@@ -407,7 +407,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("activeStoreId", activeStoreId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             int ctr = 1;
             foreach (var row in rows)
@@ -463,7 +463,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("branchId", branchId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             int ctr = 1;
             foreach (var row in rows)
@@ -517,7 +517,7 @@ namespace GalvoLin.Repositories
                 .SetString("dateTo", dateTo ?? "")
                 .SetString("branchId", branchId ?? "")
                 .SetDouble("amount", ToThresholdAmount(amountOrValue));
-            var rows = q.Execute().Select(r => (Dictionary<string, object>)r.ToDictionary()).ToList();
+            var rows = q.Execute().Select(r => r.ToDictionary()).ToList();
 
             int ctr = 1;
             foreach (var row in rows)

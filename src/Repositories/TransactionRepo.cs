@@ -70,7 +70,7 @@ namespace GalvoLin.Repositories
                 var results = query.Execute();
                 // Each row is keyed by the alias "invoice" because of SELECT *, which is why the
                 // loop below looks up that key.
-                var queryResult = results.Select(result => (Dictionary<string, object>)result.ToDictionary()).ToList();
+                var queryResult = results.Select(result => result.ToDictionary()).ToList();
 
                 var resultAll = new List<InvoiceModel>();
                 foreach (var queryResult1 in queryResult)
