@@ -190,7 +190,7 @@ namespace GalvoLin.Repositories
                                 rushOneHours = 0,
                                 sameDayTwelveHours = 0,
                                 twelveHoursPlus = 0,
-                                onTime = total_ready_receipt > 0 ? ((double)onTimeCount / total_ready_receipt) * 100 : 0
+                                onTime = total_ready_receipt > 0 ? (onTimeCount / total_ready_receipt) * 100 : 0
                             };
                             branchItems.Add(branchItem);
                         }
@@ -240,14 +240,14 @@ namespace GalvoLin.Repositories
                         // The dictionary is round-tripped through JSON so that Newtonsoft can bind
                         // it to the typed InvoiceModel, including its nested service list.
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
                         // A result can fail to map to InvoiceModel, or carry no services. Such an
                         // invoice contributes nothing rather than throwing. Null entries in the
                         // list count as 0 through the null-conditional in the sum.
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            totalAmt += jstr.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
+                            totalAmt += invoice.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
                         }
                     }
                 }
@@ -293,11 +293,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            totalAmt += jstr.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
+                            totalAmt += invoice.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
                         }
                     }
                 }
@@ -340,11 +340,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            totalAmt += jstr.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
+                            totalAmt += invoice.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
                         }
                     }
                 }
@@ -391,11 +391,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            totalAmt += jstr.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
+                            totalAmt += invoice.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
                         }
                     }
                 }
@@ -443,11 +443,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            totalAmt += jstr.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
+                            totalAmt += invoice.InvoiceServices.Sum(s => s?.TotalBill ?? 0);
                         }
                     }
                 }
@@ -494,11 +494,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            foreach (var svc in jstr.InvoiceServices)
+                            foreach (var svc in invoice.InvoiceServices)
                             {
                                 if (svc != null)
                                 {
@@ -556,11 +556,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            foreach (var svc in jstr.InvoiceServices)
+                            foreach (var svc in invoice.InvoiceServices)
                             {
                                 if (svc != null)
                                 {
@@ -620,11 +620,11 @@ namespace GalvoLin.Repositories
                     if (invObj is IDictionary<string, object> invDict)
                     {
                         var json = JsonConvert.SerializeObject(invDict);
-                        var jstr = JsonConvert.DeserializeObject<InvoiceModel>(json);
+                        var invoice = JsonConvert.DeserializeObject<InvoiceModel>(json);
 
-                        if (jstr?.InvoiceServices != null)
+                        if (invoice?.InvoiceServices != null)
                         {
-                            foreach (var svc in jstr.InvoiceServices)
+                            foreach (var svc in invoice.InvoiceServices)
                             {
                                 if (svc != null)
                                 {
