@@ -313,7 +313,7 @@ namespace GalvoLin.Repositories
             long totalReady = TotalInvoiceReady(dateFrom, dateTo, employeeId, activeStoreId);
             if (totalReady <= 0)
                 return 0.0;
-            return totalBill / (double)totalReady;
+            return totalBill / totalReady;
         }
 
         /// <summary>

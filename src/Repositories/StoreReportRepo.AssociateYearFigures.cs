@@ -33,7 +33,7 @@ namespace GalvoLin.Repositories
             // The divisor counts invoices that have a ready service by this employee, including
             // services 11 and 12. The numerator leaves those two services out.
             var yearBill = TotalInvoiceReadyYear(employeeId, activeStoreId);
-            var totalYearBill = (double)Convert.ToDouble(yearBill);
+            var totalYearBill = Convert.ToDouble(yearBill);
 
             string databaseName = AppConstants.DATABASE_NAME;
 
@@ -759,18 +759,18 @@ namespace GalvoLin.Repositories
             // Each invoice of the year takes 8 minutes off the working hours. For example, 30
             // invoices give 30 * 8 / 60 = 4 hours, so 100 approved hours become 96 adjusted hours.
             double invoiceHours = yearBill * 8 / 60;
-            double adjustedBill = totalWorkingHours - invoiceHours;
+            double adjustedHours = totalWorkingHours - invoiceHours;
 
             double averageComparableMagic = 0;
-            // If the invoice minutes use up all the approved hours, adjustedBill is zero or
+            // If the invoice minutes use up all the approved hours, adjustedHours is zero or
             // negative and the result stays 0. This check also prevents division by zero or by a
             // negative number.
-            if (adjustedBill > 0 && yearBill > 0)
+            if (adjustedHours > 0 && yearBill > 0)
             {
                 // The result is production per adjusted hour, divided again by the invoice count.
                 // For example, 9600 production over 96 hours gives 100, and 100 over 30 invoices
                 // gives about 3.33.
-                averageComparableMagic = (totalProduction / adjustedBill) / yearBill;
+                averageComparableMagic = (totalProduction / adjustedHours) / yearBill;
             }
 
             return averageComparableMagic;
