@@ -27,8 +27,7 @@ public class CorporateRepo
         // Converting to JSON first lets the dictionary fill the model through its JSON property
         // mapping.
         var dict = document.ToDictionary();
-        var customerJsonString = JsonConvert.SerializeObject(dict);
-        var corporate = JsonConvert.DeserializeObject<CorporateModel>(customerJsonString);
-        return corporate;
+        var corporateJsonString = JsonConvert.SerializeObject(dict);
+        return JsonConvert.DeserializeObject<CorporateModel>(corporateJsonString);
     }
 }

@@ -68,8 +68,7 @@ public class CustomerRepo
         var dict = document.ToDictionary();
         // Round-trips through JSON so the stored dictionary maps onto the model's properties.
         var customerJsonString = JsonConvert.SerializeObject(dict);
-        var question1Model = JsonConvert.DeserializeObject<QuestionList>(customerJsonString);
-        return question1Model;
+        return JsonConvert.DeserializeObject<QuestionList>(customerJsonString);
     }
     
     public double NeedlePoints(string customerId)
