@@ -64,7 +64,7 @@ namespace GalvoLin.Repositories
                 IResultSet rs = q.Execute();
 
                 // Read each result into a dictionary now to avoid referencing Result outside this scope
-                var rawDicts = rs.Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                var rawDicts = rs.Select(r => r.ToDictionary())
                                 .ToList();
 
                 // An empty result simply returns the empty list. This check does not change the
@@ -124,7 +124,7 @@ namespace GalvoLin.Repositories
                     .SetString("activeStoreId", activeStoreId);
 
                 IResultSet rs = q.Execute();
-                var rawResults = rs.Select(r => (Dictionary<string, object?>)r.ToDictionary()).ToList();
+                var rawResults = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var raw in rawResults)
                 {
@@ -220,7 +220,7 @@ namespace GalvoLin.Repositories
 
                 IResultSet rs = q.Execute();
                 // Read raw results (as dictionaries) and close them before creating other queries
-                var rawResults = rs.Select(r => (Dictionary<string, object?>)r.ToDictionary()).ToList();
+                var rawResults = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var raw in rawResults)
                 {
@@ -298,7 +298,7 @@ namespace GalvoLin.Repositories
                 IResultSet rs = q.Execute();
 
                 // Read each result into a dictionary now to avoid referencing Result outside this scope
-                var rawDicts = rs.Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                var rawDicts = rs.Select(r => r.ToDictionary())
                                 .ToList();
 
                 // Only an exact empty string selects all products. Null takes the else branch and
@@ -441,7 +441,7 @@ namespace GalvoLin.Repositories
                 IResultSet rs = q.Execute();
 
                 // Read results as dictionaries once to avoid concurrent properties-enumeration
-                var rawResults = rs.Select(r => (Dictionary<string, object?>)r.ToDictionary()).ToList();
+                var rawResults = rs.Select(r => r.ToDictionary()).ToList();
 
                 foreach (var d in rawResults)
                 {

@@ -35,7 +35,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 var serviceSummaryReports = new List<ServiceSummaryReportModel>();
@@ -107,7 +107,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 // Both totals are computed once for the whole range and store, and every
@@ -222,7 +222,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultDict = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 foreach (var result in resultDict)
@@ -238,19 +238,19 @@ namespace GalvoLin.Repositories
                             // A branch with no code is looked up with an empty id, which yields
                             // zero tips and zero counts.
                             string sId = branch.Code ?? string.Empty;
-                            string storedName = branch.Mall ?? string.Empty;
+                            string storeName = branch.Mall ?? string.Empty;
                             // Each branch runs four separate queries over the same date range, so
                             // the cost grows with the number of active branches.
                             double tipAmount = StoreTotalTips(sId, startDate, endDate);
                             long totalInv = StoreTotalInv(sId, startDate, endDate);
-                            long noInv = StoreNoTips(sId, startDate, endDate);
+                            long tipCount = StoreNoTips(sId, startDate, endDate);
                             long tipsNoInv = StoreInvTips(sId, startDate, endDate);
                             double avgTip = 0.0;
                             // The average is taken per tip payment, not per invoice. A store with
                             // no tip payments reports 0 rather than dividing by zero.
-                            if (noInv > 0)
+                            if (tipCount > 0)
                             {
-                                avgTip = tipAmount / noInv;
+                                avgTip = tipAmount / tipCount;
                             }
 
                             resultList.Add(new StoreTipReportModel
@@ -260,7 +260,7 @@ namespace GalvoLin.Repositories
                                 TipAmount = tipAmount,
                                 AvgTip = avgTip,
                                 StoreId = sId,
-                                StoreName = storedName
+                                StoreName = storeName
                             });
                         }
                     }
@@ -295,7 +295,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 foreach (var result in resultList)
@@ -369,7 +369,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 if (resultList.Count > 0 &&
@@ -417,7 +417,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 if (resultList.Count > 0 &&
@@ -463,7 +463,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 if (resultList.Count > 0 &&
@@ -506,7 +506,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 List<Dictionary<string, object?>> resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 if (resultList.Count > 0 &&
@@ -567,7 +567,7 @@ namespace GalvoLin.Repositories
 
                 var results = query.Execute();
                 var resultList = results.
-                    Select(r => (Dictionary<string, object?>)r.ToDictionary())
+                    Select(r => r.ToDictionary())
                     .ToList();
 
                 foreach (var result in resultList)
