@@ -38,8 +38,7 @@ namespace GalvoLin.Repositories
         /// </summary>
         public List<InvoiceModel> GetCustomerOrders(string invoiceId, string filterType, string storeCode, string dateFrom, string dateTo)
         {
-            var data = SearchDates(storeCode, dateFrom, dateTo);
-            return data;
+            return SearchDates(storeCode, dateFrom, dateTo);
         }
 
         public List<InvoiceModel> SearchDates(string storeCode, string dateFrom, string dateTo)
@@ -50,7 +49,7 @@ namespace GalvoLin.Repositories
 
             // Dates are compared as strings by BETWEEN, so they only order correctly in a sortable
             // format such as yyyy-MM-dd, and both bounds are inclusive.
-            var query1 = $@"
+            var queryString = $@"
                 SELECT * 
                 FROM {bucketName} invoice 
                     WHERE invoice.date BETWEEN $dateFrom AND $dateTo 
@@ -59,7 +58,7 @@ namespace GalvoLin.Repositories
                     ORDER BY invoice.date DESC
             ";
 
-            using (var query = _collection.CreateQuery(query1))
+            using (var query = _collection.CreateQuery(queryString))
             {
                 var parameters = new Parameters();
                 parameters.SetString("dateFrom", dateFrom);
@@ -73,9 +72,9 @@ namespace GalvoLin.Repositories
                 var queryResult = results.Select(result => result.ToDictionary()).ToList();
 
                 var resultAll = new List<InvoiceModel>();
-                foreach (var queryResult1 in queryResult)
+                foreach (var row in queryResult)
                 {
-                    if (queryResult1.TryGetValue("invoice", out var invoice) && invoice != null)
+                    if (row.TryGetValue("invoice", out var invoice) && invoice != null)
                     {
                         // Round-tripping through JSON lets Newtonsoft apply the model's property
                         // mappings to the raw dictionary.
@@ -106,13 +105,13 @@ namespace GalvoLin.Repositories
 
             var dictionary = document.ToDictionary();
             string jsonString = JsonConvert.SerializeObject(dictionary);
-            var inventoryModel = JsonConvert.DeserializeObject<InvoiceModel>(jsonString);
-            if (inventoryModel != null)
+            var invoiceModel = JsonConvert.DeserializeObject<InvoiceModel>(jsonString);
+            if (invoiceModel != null)
             {
                 // Services are reversed in place so callers see them in the opposite order from
                 // storage.
-                inventoryModel?.InvoiceServices?.Reverse();
-                return inventoryModel;
+                invoiceModel?.InvoiceServices?.Reverse();
+                return invoiceModel;
             }
             return null;
         }
@@ -345,25 +344,25 @@ namespace GalvoLin.Repositories
 
             var dictionary = document.ToDictionary();
             string jsonString = JsonConvert.SerializeObject(dictionary);
-            var inventoryModel = JsonConvert.DeserializeObject<InvoiceModel>(jsonString);
-            if (inventoryModel != null)
+            var invoiceModel = JsonConvert.DeserializeObject<InvoiceModel>(jsonString);
+            if (invoiceModel != null)
             {
-                if (inventoryModel?.InvoiceProcess != null)
+                if (invoiceModel?.InvoiceProcess != null)
                 {
-                    foreach (InvoiceProcess process in inventoryModel.InvoiceProcess)
+                    foreach (InvoiceProcess process in invoiceModel.InvoiceProcess)
                     {
                         if (process?.EmployeeId != null)
                         {
-                            EmployeeModel name = _employeeRepo.GetSngleEmployee(process!.EmployeeId);
+                            EmployeeModel employee = _employeeRepo.GetSngleEmployee(process!.EmployeeId);
                             // Throws if the employee lookup returns null.
-                            process.EmployeeId = name.employee_firstname + " " + name.employee_name;
+                            process.EmployeeId = employee.employee_firstname + " " + employee.employee_name;
                         }
 
                     }
                 }
                 
 
-                return inventoryModel;
+                return invoiceModel;
             }
             return null;
         }
@@ -383,13 +382,13 @@ namespace GalvoLin.Repositories
 
             var dictionary = document.ToDictionary();
             string jsonString = JsonConvert.SerializeObject(dictionary);
-            var inventoryModel = JsonConvert.DeserializeObject<InvoiceModel>(jsonString);
-            if (inventoryModel != null)
+            var invoiceModel = JsonConvert.DeserializeObject<InvoiceModel>(jsonString);
+            if (invoiceModel != null)
             {
-                inventoryModel.CustomerSignature = sign;
-                inventoryModel.PickupName = pickupName;
+                invoiceModel.CustomerSignature = sign;
+                invoiceModel.PickupName = pickupName;
                 var mutableDocument = document.ToMutable();
-                mutableDocument = InvoiceModelExtensions.ToDocument(inventoryModel, mutableDocument);
+                mutableDocument = InvoiceModelExtensions.ToDocument(invoiceModel, mutableDocument);
                 _collection.Save(mutableDocument);
 
                 return true;
