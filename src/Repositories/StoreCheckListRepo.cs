@@ -45,8 +45,7 @@ namespace GalvoLin.Repositories
 
             IResultSet resultSet = queryObj.Execute();
             // COUNT always returns one row; the fallback of 0 covers an empty result set.
-            var items = resultSet.FirstOrDefault()?.GetInt("total") ?? 0;
-            return items;
+            return resultSet.FirstOrDefault()?.GetInt("total") ?? 0;
         }
     }
 }

@@ -24,8 +24,8 @@ namespace GalvoLin.Repositories
             // existing Id overwrites that document.
             string storeDrawerHistory = "store_drawer_history_" + drawer.Id;
             var mutableDoc = new MutableDocument(storeDrawerHistory);
-            var custMutableDoc = drawer.ToDocument(mutableDoc);
-            _collection.Save(custMutableDoc);
+            var drawerDoc = drawer.ToDocument(mutableDoc);
+            _collection.Save(drawerDoc);
 
             // Returns true whenever Save does not throw; a failure surfaces as an exception, never
             // as false.
