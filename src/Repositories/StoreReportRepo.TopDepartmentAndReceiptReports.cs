@@ -442,7 +442,7 @@ namespace GalvoLin.Repositories
             var resultData = result.Select(r => r.ToDictionary()).ToList();
 
             // Expand the JSON rows we get from the query way (jobjs), and make a result list out of it Models.  
-            var refundReceiptList = new List<RefundReceiptModel>();
+            var redoReceiptList = new List<RefundReceiptModel>();
 
             foreach (var rowDict in resultData)
             {
@@ -453,7 +453,7 @@ namespace GalvoLin.Repositories
                     // that model maps are carried into the report.
                     var json = JsonConvert.SerializeObject(rowDict);
                     var typed = JsonConvert.DeserializeObject<RefundReceiptModel>(json);
-                    if (typed is not null) refundReceiptList.Add(typed);
+                    if (typed is not null) redoReceiptList.Add(typed);
                 }
             }
 
@@ -461,7 +461,7 @@ namespace GalvoLin.Repositories
 
             if (filterType == "dry_clean")
             {
-                foreach (var item in refundReceiptList)
+                foreach (var item in redoReceiptList)
                 {
                     // A redo with no item list adds no rows instead of throwing.
                     var refundItemsListDry = item.RefundItemsList ?? new List<RefundItemsList>();
@@ -497,7 +497,7 @@ namespace GalvoLin.Repositories
             }
             else
             {
-                foreach (var item in refundReceiptList)
+                foreach (var item in redoReceiptList)
                 {
                     var refundItemsList = item.RefundItemsList ?? new List<RefundItemsList>();
                     foreach (var refundItem in refundItemsList)
