@@ -242,12 +242,12 @@ namespace GalvoLin.Repositories
                     if (item.TryGetValue("invoice", out var catDat) && catDat != null)
                     {
                         string serializedData = JsonConvert.SerializeObject(catDat);
-                        InvoiceModel invoiceModelCat = JsonConvert.DeserializeObject<InvoiceModel>(serializedData);
-                        if (invoiceModelCat != null)
+                        InvoiceModel invoiceModel = JsonConvert.DeserializeObject<InvoiceModel>(serializedData);
+                        if (invoiceModel != null)
                         {
                             // An invoice with no payment list contributes nothing instead of
                             // failing.
-                            List<InvoicePayment> invoicePayments = invoiceModelCat.InvoicePayment ?? [];
+                            List<InvoicePayment> invoicePayments = invoiceModel.InvoicePayment ?? [];
                             payments.AddRange(invoicePayments);
                         }
                     }

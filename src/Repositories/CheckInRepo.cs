@@ -796,7 +796,7 @@ namespace GalvoLin.Repositories
                             itemDataObject.SetString("department_name", itemData["departmentName"].ToString());
                             itemDataObject.SetString("item_id", itemData["itemId"].ToString());
                             itemDataObject.SetString("item_name", itemData["itemName"].ToString());
-                            itemDataObject.SetInt("item_qty", (int)((JsonElement)itemData["itemQty"]).GetInt16());
+                            itemDataObject.SetInt("item_qty", ((JsonElement)itemData["itemQty"]).GetInt16());
                             itemDataObject.SetDouble("price", ((JsonElement)itemData["price"]).GetDouble());
                             itemDataObject.SetString("tag3", itemData["tag3"].ToString());
                             itemDataObject.SetDouble("item_detail_charges", ((JsonElement)itemData["itemDetailCharges"]).GetDouble());

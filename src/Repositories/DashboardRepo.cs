@@ -460,16 +460,16 @@ namespace GalvoLin.Repositories
                 }
             }
 
-            double orgPercent = 0;
+            double labourPercent = 0;
             if (total_sales > 0)
             {
                 // Labour as a percentage of sub_total sales, for example 1,200 labour against
                 // 8,000 sales gives 15. With no sales the result stays 0 instead of dividing by
                 // zero.
-                orgPercent = (labour_cost / total_sales) * 100;
+                labourPercent = (labour_cost / total_sales) * 100;
             }
 
-            return orgPercent;
+            return labourPercent;
 
         }
 
@@ -539,14 +539,14 @@ namespace GalvoLin.Repositories
         public double GetStoreMagic(string branchId, string dateFrom, string dateTo)
         {
             double storeMagic = 0.0;
-            var total_in = GetTotalInvoicesAmt(branchId, dateFrom, dateTo);
-            var total_hs = GetEmployeeWorkedHrs(branchId, dateFrom, dateTo);
+            var totalSales = GetTotalInvoicesAmt(branchId, dateFrom, dateTo);
+            var totalHours = GetEmployeeWorkedHrs(branchId, dateFrom, dateTo);
 
-            if (total_hs != 0)
+            if (totalHours != 0)
             {
                 // Sales per worked hour, for example 5,000 over 250 hours gives 20. Zero hours
                 // leaves the result at 0.
-                storeMagic = total_in / total_hs;
+                storeMagic = totalSales / totalHours;
             }
 
             return storeMagic;
