@@ -125,16 +125,16 @@ public class BackroomRepo
         // A missing history or service array starts out empty, so the first assignment on an
         // invoice still saves.
         var invoiceProcess = mutableDoc.GetArray("invoice_process")?.ToMutable() ?? new MutableArrayObject();
-        var processInside = mutableDoc.GetArray("invoice_services")?.ToMutable() ?? new MutableArrayObject();
+        var invoiceServices = mutableDoc.GetArray("invoice_services")?.ToMutable() ?? new MutableArrayObject();
         
         foreach (var itemId in selectedItems)
         {
             // Every service whose id matches is updated, so a duplicated id in the array is
             // changed at every position. A selected id that matches nothing still gets a history
             // entry below.
-            for (var i = 0; i < processInside.Count; i++)
+            for (var i = 0; i < invoiceServices.Count; i++)
             {
-                var service = processInside.GetDictionary(i)?.ToMutable();
+                var service = invoiceServices.GetDictionary(i)?.ToMutable();
                 if (service == null || service.GetString("id") != itemId) continue;
 
                 service.SetString("working_employee", employeeId);
@@ -143,10 +143,10 @@ public class BackroomRepo
                 service.SetString("working_status", "pending");
                 // The dictionary was copied to a mutable one, so it has to be written back into
                 // the array for the change to stick.
-                processInside.SetDictionary(i, service);
+                invoiceServices.SetDictionary(i, service);
             }
 
-            mutableDoc.SetArray("invoice_services", processInside);
+            mutableDoc.SetArray("invoice_services", invoiceServices);
         }
         
         var processIndex = 0;
@@ -189,21 +189,21 @@ public class BackroomRepo
         }
         var mutableDoc = document.ToMutable();
         var invoiceProcess = mutableDoc.GetArray("invoice_process")?.ToMutable() ?? new MutableArrayObject();
-        var processInside = mutableDoc.GetArray("invoice_services")?.ToMutable() ?? new MutableArrayObject();
+        var invoiceServices = mutableDoc.GetArray("invoice_services")?.ToMutable() ?? new MutableArrayObject();
         
         foreach (var itemId in selectedItems)
         {
-            for (var i = 0; i < processInside.Count; i++)
+            for (var i = 0; i < invoiceServices.Count; i++)
             {
-                var service = processInside.GetDictionary(i)?.ToMutable();
+                var service = invoiceServices.GetDictionary(i)?.ToMutable();
                 if (service == null || service.GetString("id") != itemId) continue;
                 service.SetString("completed_time", DateTime.Now.ToString("HH:mm"));
                 service.SetString("completed_date", DateTime.Now.ToString("yyyy-MM-dd"));
                 service.SetString("working_status", "ready");
-                processInside.SetDictionary(i, service);
+                invoiceServices.SetDictionary(i, service);
             }
 
-            mutableDoc.SetArray("invoice_services", processInside);
+            mutableDoc.SetArray("invoice_services", invoiceServices);
         }
         
         var processIndex = 0;
@@ -242,13 +242,13 @@ public class BackroomRepo
         }
         var mutableDoc = document.ToMutable();
         var invoiceProcess = mutableDoc.GetArray("invoice_process")?.ToMutable() ?? new MutableArrayObject();
-        var processInside = mutableDoc.GetArray("invoice_services")?.ToMutable() ?? new MutableArrayObject();
+        var invoiceServices = mutableDoc.GetArray("invoice_services")?.ToMutable() ?? new MutableArrayObject();
         
         foreach (var itemId in selectedItems)
         {
-            for (var i = 0; i < processInside.Count; i++)
+            for (var i = 0; i < invoiceServices.Count; i++)
             {
-                var service = processInside.GetDictionary(i)?.ToMutable();
+                var service = invoiceServices.GetDictionary(i)?.ToMutable();
                 if (service == null || service.GetString("id") != itemId) continue;
                 // Empty strings, rather than removed keys, keep these fields present on the
                 // cancelled service.
@@ -258,10 +258,10 @@ public class BackroomRepo
                 service.SetString("start_time", "");
                 service.SetString("start_date", "");
                 service.SetString("working_status", "cancel");
-                processInside.SetDictionary(i, service);
+                invoiceServices.SetDictionary(i, service);
             }
 
-            mutableDoc.SetArray("invoice_services", processInside);
+            mutableDoc.SetArray("invoice_services", invoiceServices);
         }
         
         var processIndex = 0;
