@@ -99,8 +99,8 @@ namespace GalvoLin.Repositories
                     var totalProduction = TotalProductionCompleted(dateFrom, dateTo, employeeId, activeStoreId);
                     var avgAlteration = AvgAlteration(dateFrom, dateTo, employeeId, activeStoreId);
                     double workingHours = EmployeeWorkingHrs(dateFrom, dateTo, employeeId, activeStoreId);
-                    double totalBill = TotalInvoiceCreated(dateFrom, dateTo, employeeId, activeStoreId);
-                    double totalbillamt = GetTotalInvoiceAmt(dateFrom, dateTo, employeeId, activeStoreId);
+                    double invoiceCount = TotalInvoiceCreated(dateFrom, dateTo, employeeId, activeStoreId);
+                    double invoiceAmount = GetTotalInvoiceAmt(dateFrom, dateTo, employeeId, activeStoreId);
                     double magic = GetComparableMagic(dateFrom, dateTo, employeeId, activeStoreId);
                     double totalProductSale = TotalAlterationProduction(dateFrom, dateTo, employeeId, activeStoreId);
 
@@ -144,9 +144,9 @@ namespace GalvoLin.Repositories
                         hoursWorked = workingHours,
                         individualMagic = workingHours != 0 ? totalProduction / workingHours : 0,
                         comparableMagic = magic,
-                        invoiceEntered = totalBill,
-                        saleInvoicesEntered = totalbillamt,
-                        averageSale = totalBill != 0 ? totalbillamt / totalBill : 0,
+                        invoiceEntered = invoiceCount,
+                        saleInvoicesEntered = invoiceAmount,
+                        averageSale = invoiceCount != 0 ? invoiceAmount / invoiceCount : 0,
                         productSalesValue = totalProductSale,
                         avgProduct = avgProduct,
                         twMonthAvgAlteration = twMonthAvgAlteration,

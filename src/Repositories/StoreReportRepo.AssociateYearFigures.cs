@@ -688,10 +688,10 @@ namespace GalvoLin.Repositories
             }
 
             // Final aggregation
-            long yearBill = TotalInvoiceCreated(dateFrom, dateTo, employeeId, activeStoreId);
+            long invoiceCount = TotalInvoiceCreated(dateFrom, dateTo, employeeId, activeStoreId);
             // The divisor comes from TotalInvoiceCreated for the same range. With zero invoices
             // the result is 0 instead of a division by zero.
-            return (yearBill > 0) ? totalBill / yearBill : 0;
+            return (invoiceCount > 0) ? totalBill / invoiceCount : 0;
         }
 
         /// <summary>
