@@ -237,15 +237,15 @@ namespace GalvoLin.Repositories
             if (invoice_doc_original == null)
                 return false;
 
-            var void_mut = new MutableDocument(order_item.VoidId);
-            void_mut = VoidReceiptModelExtensions.ToDocument(order_item, void_mut);
-            _collection.Save(void_mut);
+            var receiptDoc = new MutableDocument(order_item.VoidId);
+            receiptDoc = VoidReceiptModelExtensions.ToDocument(order_item, receiptDoc);
+            _collection.Save(receiptDoc);
 
             // Writing onto the existing document keeps its id and revision, so the save updates it
             // in place.
-            void_mut = invoice_doc_original.ToMutable();
-            void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
-            _collection.Save(void_mut);
+            receiptDoc = invoice_doc_original.ToMutable();
+            receiptDoc = InvoiceModelExtensions.ToDocument(customer_receipt, receiptDoc);
+            _collection.Save(receiptDoc);
 
             return true;
         }
@@ -261,13 +261,13 @@ namespace GalvoLin.Repositories
             if (invoice_doc_original == null)
                 return false;
 
-            var void_mut = new MutableDocument(order_item.RedoId);
-            void_mut = RedoReceiptModelExtensions.ToDocument(order_item, void_mut);
-            _collection.Save(void_mut);
+            var receiptDoc = new MutableDocument(order_item.RedoId);
+            receiptDoc = RedoReceiptModelExtensions.ToDocument(order_item, receiptDoc);
+            _collection.Save(receiptDoc);
 
-            void_mut = invoice_doc_original.ToMutable();
-            void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
-            _collection.Save(void_mut);
+            receiptDoc = invoice_doc_original.ToMutable();
+            receiptDoc = InvoiceModelExtensions.ToDocument(customer_receipt, receiptDoc);
+            _collection.Save(receiptDoc);
 
             return true;
         }
@@ -287,13 +287,13 @@ namespace GalvoLin.Repositories
             }
 
 
-            var void_mut = new MutableDocument(order_item.RefundId);
-            void_mut = RefundReceiptModelExtensions.ToDocument(order_item, void_mut);
-            _collection.Save(void_mut);
+            var receiptDoc = new MutableDocument(order_item.RefundId);
+            receiptDoc = RefundReceiptModelExtensions.ToDocument(order_item, receiptDoc);
+            _collection.Save(receiptDoc);
 
-            void_mut = invoice_doc_original.ToMutable();
-            void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
-            _collection.Save(void_mut);
+            receiptDoc = invoice_doc_original.ToMutable();
+            receiptDoc = InvoiceModelExtensions.ToDocument(customer_receipt, receiptDoc);
+            _collection.Save(receiptDoc);
 
             return true;
         }
@@ -316,13 +316,13 @@ namespace GalvoLin.Repositories
             }
 
 
-            var void_mut = new MutableDocument(order_item.Id);
-            void_mut = BuyBackReceiptModelExtensions.ToDocument(order_item, void_mut);
-            _collection.Save(void_mut);
+            var receiptDoc = new MutableDocument(order_item.Id);
+            receiptDoc = BuyBackReceiptModelExtensions.ToDocument(order_item, receiptDoc);
+            _collection.Save(receiptDoc);
 
-            void_mut = invoice_doc_original.ToMutable();
-            void_mut = InvoiceModelExtensions.ToDocument(customer_receipt, void_mut);
-            _collection.Save(void_mut);
+            receiptDoc = invoice_doc_original.ToMutable();
+            receiptDoc = InvoiceModelExtensions.ToDocument(customer_receipt, receiptDoc);
+            _collection.Save(receiptDoc);
 
             return true;
         }
