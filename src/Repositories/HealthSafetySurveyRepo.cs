@@ -88,11 +88,11 @@ public List<HealthSafetyModel> HealthSafetySurveys(string startDate, string endD
             if (item.TryGetValue("m", out var mResult) && mResult != null)
             {
                 var json = JsonConvert.SerializeObject(mResult);
-                var HealthSafety = JsonConvert.DeserializeObject<HealthSafetyModel>(json);
+                var survey = JsonConvert.DeserializeObject<HealthSafetyModel>(json);
 
-                if (HealthSafety != null)
+                if (survey != null)
                 {
-                    finalResult.Add(HealthSafety); // Add the deserialized object to the list
+                    finalResult.Add(survey); // Add the deserialized object to the list
                 }
             }
         }
