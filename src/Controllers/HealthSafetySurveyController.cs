@@ -68,7 +68,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving receipt content");
+            _logger.LogError(ex, "Error retrieving receipt content");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
 
@@ -134,7 +134,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving store deposits.");
+            _logger.LogError(ex, "Error retrieving store deposits.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
     }
@@ -186,7 +186,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error while trying to save survey.");
+            _logger.LogError(ex, "Error while trying to save survey.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
     }
@@ -205,7 +205,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving safety survey.");
+            _logger.LogError(ex, "Error retrieving safety survey.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
 
@@ -244,7 +244,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving store deposits.");
+            _logger.LogError(ex, "Error retrieving store deposits.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
 

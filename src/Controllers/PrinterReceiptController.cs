@@ -56,7 +56,7 @@ namespace GalvoLin.Controllers
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error retrieving receipt content");
+                _logger.LogError(ex, "Error retrieving receipt content");
                 return ResponseHelper.ErrorResponse(ex.Message);
             }
 
@@ -83,7 +83,7 @@ namespace GalvoLin.Controllers
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error retrieving setup content");
+                _logger.LogError(ex, "Error retrieving setup content");
                 return ResponseHelper.ErrorResponse(ex.Message);
             }
 
@@ -121,7 +121,7 @@ namespace GalvoLin.Controllers
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error saving printer receipt");
+                _logger.LogError(ex, "Error saving printer receipt");
                 return ResponseHelper.ErrorResponse("Failed to save printer receipt");
             }
         }
@@ -154,7 +154,7 @@ namespace GalvoLin.Controllers
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error updating printer receipt");
+                _logger.LogError(ex, "Error updating printer receipt");
                 return ResponseHelper.ErrorResponse("Failed to update printer receipt");
             }
         }

@@ -55,7 +55,7 @@ namespace GalvoLin.Controllers
 
             } catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error retrieving setup content");
+                _logger.LogError(ex, "Error retrieving setup content");
                 return ResponseHelper.ErrorResponse(ex.Message);
             }
 
@@ -91,7 +91,7 @@ namespace GalvoLin.Controllers
 
             } catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error saving printer receipt");
+                _logger.LogError(ex, "Error saving printer receipt");
                 return ResponseHelper.ErrorResponse("Failed to save printer setup");
             }
         }
@@ -123,7 +123,7 @@ namespace GalvoLin.Controllers
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Error updating printer setup");
+                _logger.LogError(ex, "Error updating printer setup");
                 return ResponseHelper.ErrorResponse("Failed to update printer setup");
             }
         }
