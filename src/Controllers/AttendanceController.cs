@@ -23,7 +23,7 @@ namespace GalvoLin.Controllers
     public class AttendanceController : ControllerBase
     {
         private readonly Collection _collection;
-        private readonly ILogger<StoreExpenseController> _logger;
+        private readonly ILogger<AttendanceController> _logger;
         private readonly EmployeeRepo _employeeRepo;
         private readonly AttendanceRepo _attendRepo;
 
@@ -31,7 +31,7 @@ namespace GalvoLin.Controllers
             EmployeeRepo employeeRepo,
             AttendanceRepo attendRepo,
             DatabaseModule databaseModule,
-            ILogger<StoreExpenseController> logger)
+            ILogger<AttendanceController> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _employeeRepo = employeeRepo;

@@ -25,14 +25,14 @@ namespace GalvoLin.Controllers
   public class BackroomController : ControllerBase
   {
     private readonly Collection _collection;
-    private readonly ILogger<StoreExpenseController> _logger;
+    private readonly ILogger<BackroomController> _logger;
     private readonly BackroomRepo _backroomRepo;
     private readonly EmployeeRepo _employeeRepo;
     public BackroomController(
       BackroomRepo backroomRepo,
       EmployeeRepo employeeRepo,
       DatabaseModule databaseModule,
-      ILogger<StoreExpenseController> logger)
+      ILogger<BackroomController> logger)
     {
       _logger = logger ?? throw new ArgumentNullException(nameof(logger));
       _backroomRepo = backroomRepo;

@@ -22,11 +22,11 @@ namespace GalvoLin.Controllers
     public class EmployeeController : ControllerBase
     {
         private readonly Collection _collection;
-        private readonly ILogger<StoreExpenseController> _logger;
+        private readonly ILogger<EmployeeController> _logger;
         private readonly EmployeeRepo _employeeRepo;
 
 
-        public EmployeeController(EmployeeRepo employeeRepo, DatabaseModule databaseModule, ILogger<StoreExpenseController> logger)
+        public EmployeeController(EmployeeRepo employeeRepo, DatabaseModule databaseModule, ILogger<EmployeeController> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _employeeRepo = employeeRepo;

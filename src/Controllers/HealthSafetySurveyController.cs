@@ -24,11 +24,11 @@ public class HealthSafetySurveyController : ControllerBase
 {
 
     private readonly Collection _collection;
-    private readonly ILogger<StoreExpenseController> _logger;
+    private readonly ILogger<HealthSafetySurveyController> _logger;
     private readonly HealthSafetySurveyRepo _safetySurveyRepo;
     private readonly CategoryRepo _categoryRepo;
 
-    public HealthSafetySurveyController(HealthSafetySurveyRepo safetySurveyRepo, CategoryRepo categoryRepo, DatabaseModule databaseModule, ILogger<StoreExpenseController> logger)
+    public HealthSafetySurveyController(HealthSafetySurveyRepo safetySurveyRepo, CategoryRepo categoryRepo, DatabaseModule databaseModule, ILogger<HealthSafetySurveyController> logger)
     {
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         _safetySurveyRepo = safetySurveyRepo;

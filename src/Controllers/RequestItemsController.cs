@@ -22,13 +22,13 @@ namespace GalvoLin.Controllers
     public class RequestItemsController : ControllerBase
     {
         private readonly Collection _collection;
-        private readonly ILogger<StoreExpenseController> _logger;
+        private readonly ILogger<RequestItemsController> _logger;
         private readonly RequestItemsRepo _requestItemsRepo;
         private readonly CategoryRepo _categoryRepo;
         public RequestItemsController(
             RequestItemsRepo requestItemsRepo,
             LanlenorDbService.Modules.DatabaseModule databaseModule,
-            ILogger<StoreExpenseController> logger,
+            ILogger<RequestItemsController> logger,
             CategoryRepo categoryRepo)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));

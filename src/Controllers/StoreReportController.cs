@@ -21,10 +21,10 @@ namespace GalvoLin.Controllers
     public class StoreReportController : ControllerBase
     {
         private readonly Collection _collection;
-        private readonly ILogger<PrinterSetup> _logger;
+        private readonly ILogger<StoreReportController> _logger;
         private readonly StoreReportRepo _storeReportRepo;
 
-        public StoreReportController(StoreReportRepo storeReportRepo, DatabaseModule databaseModule, ILogger<PrinterSetup> logger)
+        public StoreReportController(StoreReportRepo storeReportRepo, DatabaseModule databaseModule, ILogger<StoreReportController> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             var database = databaseModule.GetDatabase();

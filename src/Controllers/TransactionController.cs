@@ -21,11 +21,11 @@ namespace GalvoLin.Controllers
     {
 
         private readonly Collection _collection;
-        private readonly ILogger<StoreExpenseController> _logger;
+        private readonly ILogger<TransactionController> _logger;
 
         private readonly TransactionRepo _transactionRepo;
 
-        public TransactionController(TransactionRepo transactionRepo, DatabaseModule databaseModule, ILogger<StoreExpenseController> logger)
+        public TransactionController(TransactionRepo transactionRepo, DatabaseModule databaseModule, ILogger<TransactionController> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
