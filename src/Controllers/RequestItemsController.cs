@@ -43,10 +43,10 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
 
-                string filter_branch = request.filter_branch ?? namedIdentifier;
+                string filter_branch = request.filter_branch ?? storeId;
                 string date1 = request.date1 ?? string.Empty;
                 string date2 = request.date2 ?? string.Empty;
                 string filter = request.filter ?? string.Empty;
@@ -87,7 +87,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value ?? string.Empty;
 
                 string employee_id = request.employee_id ?? string.Empty;
@@ -111,7 +111,7 @@ namespace GalvoLin.Controllers
                     categories = new List<CatList>();
                 }
             }
-                string response = _requestItemsRepo.Insert(categories, request_type, urgency_level, description, status, hq_status, item_name, employee_id, namedIdentifier, mall_name);
+                string response = _requestItemsRepo.Insert(categories, request_type, urgency_level, description, status, hq_status, item_name, employee_id, storeId, mall_name);
 
                 return ResponseHelper.OkResponse(response, "Added successfully");
 
@@ -128,7 +128,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 var mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value ?? string.Empty;
 
                 string id = request.id ?? string.Empty;
@@ -175,11 +175,11 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                var namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                var storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
 
                 string id = request.id ?? string.Empty;
                 string description = request.description ?? string.Empty;
-                bool response = _requestItemsRepo.SaveComment(id, description, namedIdentifier);
+                bool response = _requestItemsRepo.SaveComment(id, description, storeId);
                 if (response)
                 {
                     return ResponseHelper.OkResponse(response, "Added successfully");

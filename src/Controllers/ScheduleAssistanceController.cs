@@ -36,10 +36,10 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string? namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string? storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string? mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string database_name = AppConstants.DATABASE_NAME;
-                var branch_details = _saRepo.GetBranchDetails(namedIdentifier ?? "0000");
+                var branch_details = _saRepo.GetBranchDetails(storeId ?? "0000");
 
                 double regular_hrs = Convert.ToDouble(branch_details["regular_hrs"] ?? 0);
                 double daily_hrs = Convert.ToDouble(branch_details["daily_hrs"] ?? 0);
@@ -54,19 +54,19 @@ namespace GalvoLin.Controllers
                 // Fetch week dates
                 var selected_week_dates = _saRepo.FetchWeekDates(request.search_date);
                 // Fetch associate and shift schedules
-                var associate_list = _saRepo.GetAssociateList(selected_week_dates["sunday"], selected_week_dates["saturday"], namedIdentifier ?? "0000");
+                var associate_list = _saRepo.GetAssociateList(selected_week_dates["sunday"], selected_week_dates["saturday"], storeId ?? "0000");
                 
-                var shift_list = _saRepo.FetchShiftTiming(selected_week_dates["sunday"], selected_week_dates["saturday"], namedIdentifier ?? "0000");
+                var shift_list = _saRepo.FetchShiftTiming(selected_week_dates["sunday"], selected_week_dates["saturday"], storeId ?? "0000");
 
-                var projected_sales = _saRepo.GetProjectedSales(selected_week_dates["saturday"], namedIdentifier ?? "0000");
+                var projected_sales = _saRepo.GetProjectedSales(selected_week_dates["saturday"], storeId ?? "0000");
 
-                var fetch_record_week_actual = _saRepo.FetchRecordWeekActual(selected_week_dates["sunday"], selected_week_dates["saturday"], namedIdentifier ?? "0000");
+                var fetch_record_week_actual = _saRepo.FetchRecordWeekActual(selected_week_dates["sunday"], selected_week_dates["saturday"], storeId ?? "0000");
 
-                var fetch_record_actual_labour = _saRepo.FetchRecordActualLabour(selected_week_dates["sunday"], selected_week_dates["saturday"], overtime_rate, stat_holiday_rate, namedIdentifier ?? "0000");
+                var fetch_record_actual_labour = _saRepo.FetchRecordActualLabour(selected_week_dates["sunday"], selected_week_dates["saturday"], overtime_rate, stat_holiday_rate, storeId ?? "0000");
                 
-                var fetch_store_hours = _saRepo.FetchStoreHours(selected_week_dates["saturday"], namedIdentifier ?? "0000");
+                var fetch_store_hours = _saRepo.FetchStoreHours(selected_week_dates["saturday"], storeId ?? "0000");
                 
-                 var fetch_record_week_rack = _saRepo.FetchRecordWeekRack(selected_week_dates["sunday"], selected_week_dates["next_sunday"], namedIdentifier ?? "0000");
+                 var fetch_record_week_rack = _saRepo.FetchRecordWeekRack(selected_week_dates["sunday"], selected_week_dates["next_sunday"], storeId ?? "0000");
 
 
                 
@@ -80,7 +80,7 @@ namespace GalvoLin.Controllers
                 previous_week_date = previous_week_date,
                 next_week_date = next_week_date,
                 date = selected_week_dates,
-                branch_name = namedIdentifier,
+                branch_name = storeId,
                 associate_list = associate_list,
                 shift_list = shift_list,
                 projected_sales = projected_sales,
@@ -106,10 +106,10 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string? namedIdentifier = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string? storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string? mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string database_name = AppConstants.DATABASE_NAME;
-                string response = _saRepo.CreateSchedule(request.schedule, request.proj_schedule, request.week_end_date, namedIdentifier ?? "0000");
+                string response = _saRepo.CreateSchedule(request.schedule, request.proj_schedule, request.week_end_date, storeId ?? "0000");
                 if (response == "failed"){
                     return ResponseHelper.OkResponse(response, "Failed to save schedule");
                 }
