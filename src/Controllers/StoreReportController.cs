@@ -318,10 +318,10 @@ namespace GalvoLin.Controllers
 
                 string start = request.date_from ?? string.Empty;
                 string end = request.date_to ?? string.Empty;
-                string store_id = request.associate_id ?? string.Empty;
+                string associate_id = request.associate_id ?? string.Empty;
 
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
-                var info = _storeReportRepo.StoreItems(sdm_user_id ?? string.Empty, start, end, store_id);
+                var info = _storeReportRepo.StoreItems(sdm_user_id ?? string.Empty, start, end, associate_id);
 
                 var paymentlistResponse = new
                 {
@@ -1367,11 +1367,11 @@ namespace GalvoLin.Controllers
                 var start = request.date_from ?? string.Empty;
                 var end = request.date_to ?? string.Empty;
                 var condition = request.filter ?? string.Empty;
-                var discount_id = request.customer_id ?? string.Empty;
-                var discount_name = request.customer_name ?? string.Empty;
+                var customer_id = request.customer_id ?? string.Empty;
+                var customer_name = request.customer_name ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.CustomerHistoryDetails(discount_id, start, end);
+                var info = _storeReportRepo.CustomerHistoryDetails(customer_id, start, end);
 
                 var paymentlistResponse = new
                 {
