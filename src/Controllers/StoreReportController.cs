@@ -37,14 +37,14 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
-                string emp_filter = sdm_user_id;
+                string emp_filter = store_id;
                 string week_date = request.week_date;
 
                 if (emp_filter == null)
                 {
-                    emp_filter = sdm_user_id ?? string.Empty;
+                    emp_filter = store_id ?? string.Empty;
                 }
 
                 if (week_date == null)
@@ -97,7 +97,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -121,7 +121,7 @@ namespace GalvoLin.Controllers
 
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(request.date_from ?? "") + " - To - " + DateHelpers.FormatDateWithDay(request.date_to ?? "");
 
-                var info = _storeReportRepo.EmployeeAssociate(request, sdm_user_id ?? string.Empty);
+                var info = _storeReportRepo.EmployeeAssociate(request, store_id ?? string.Empty);
 
                 var paymentlistResponse = new
                 {
@@ -143,7 +143,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -167,7 +167,7 @@ namespace GalvoLin.Controllers
 
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(request.date_from ?? "") + " - To - " + DateHelpers.FormatDateWithDay(request.date_to ?? "");
 
-                var info = _storeReportRepo.RegionBranches(request, sdm_user_id ?? string.Empty);
+                var info = _storeReportRepo.RegionBranches(request, store_id ?? string.Empty);
 
                 var paymentlistResponse = new
                 {
@@ -189,7 +189,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -221,11 +221,11 @@ namespace GalvoLin.Controllers
 
                 if (request.working_status == "ready")
                 {
-                    info = _storeReportRepo.StaffDetailedReady(sdm_user_id ?? string.Empty, working_status, start, end, associate_id);
+                    info = _storeReportRepo.StaffDetailedReady(store_id ?? string.Empty, working_status, start, end, associate_id);
                 }
                 else
                 {
-                    info = _storeReportRepo.StaffDetailedRack(sdm_user_id ?? string.Empty, working_status, start, end, associate_id);
+                    info = _storeReportRepo.StaffDetailedRack(store_id ?? string.Empty, working_status, start, end, associate_id);
                 }
 
                 var paymentlistResponse = new
@@ -248,7 +248,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -271,13 +271,13 @@ namespace GalvoLin.Controllers
                 }
 
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(request.date_from ?? "") + " - To - " + DateHelpers.FormatDateWithDay(request.date_to ?? "");
-                var results = _storeReportRepo.SalesSummaryReport(request, user_id ?? string.Empty);
+                var results = _storeReportRepo.SalesSummaryReport(request, store_id ?? string.Empty);
 
                 var paymentlistResponse = new
                 {
                     daterange = DateRange,
                     rs = results,
-                    store_id = user_id
+                    store_id = store_id
                 };
 
                 return ResponseHelper.OkResponse(paymentlistResponse, "");
@@ -294,7 +294,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -321,7 +321,7 @@ namespace GalvoLin.Controllers
                 string associate_id = request.associate_id ?? string.Empty;
 
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
-                var info = _storeReportRepo.StoreItems(sdm_user_id ?? string.Empty, start, end, associate_id);
+                var info = _storeReportRepo.StoreItems(store_id ?? string.Empty, start, end, associate_id);
 
                 var paymentlistResponse = new
                 {
@@ -342,7 +342,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -371,7 +371,7 @@ namespace GalvoLin.Controllers
                 var filter_branch = request.filter_branch ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.StockReport(user_id ?? string.Empty, start, end, report_type);
+                var info = _storeReportRepo.StockReport(store_id ?? string.Empty, start, end, report_type);
 
                 var paymentlistResponse = new
                 {
@@ -393,7 +393,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
                 if (request.filter != "None")
@@ -423,7 +423,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.ReferralInvoicesReport(sdm_user_id ?? string.Empty, start, end, referralor_corp_id);
+                var info = _storeReportRepo.ReferralInvoicesReport(store_id ?? string.Empty, start, end, referralor_corp_id);
 
                 var paymentlistResponse = new
                 {
@@ -445,7 +445,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -475,7 +475,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.CorporateReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.CorporateReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -497,7 +497,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
                 if (request.filter != "None")
@@ -527,7 +527,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.DrycleanInvoiceReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.DrycleanInvoiceReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -549,7 +549,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -581,7 +581,7 @@ namespace GalvoLin.Controllers
                 var product_id = request.product_id ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.ProductInvoicesReport(sdm_user_id ?? string.Empty, start, end, product_id);
+                var info = _storeReportRepo.ProductInvoicesReport(store_id ?? string.Empty, start, end, product_id);
 
                 var paymentlistResponse = new
                 {
@@ -603,7 +603,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -632,7 +632,7 @@ namespace GalvoLin.Controllers
                 var branch_filter = request.store_id ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.TimeSheetList(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.TimeSheetList(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -653,7 +653,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -685,7 +685,7 @@ namespace GalvoLin.Controllers
                 var filter_branch = request.filter_branch ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.CouponReport(sdm_user_id ?? string.Empty, start, end, discount_id);
+                var info = _storeReportRepo.CouponReport(store_id ?? string.Empty, start, end, discount_id);
 
                 var paymentlistResponse = new
                 {
@@ -707,7 +707,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -739,7 +739,7 @@ namespace GalvoLin.Controllers
                 var filter_branch = request.filter_branch ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.ServiceCouponReport(sdm_user_id ?? string.Empty, start, end, discount_id);
+                var info = _storeReportRepo.ServiceCouponReport(store_id ?? string.Empty, start, end, discount_id);
 
                 var paymentlistResponse = new
                 {
@@ -761,7 +761,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -792,7 +792,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.CustomerRelatedReport(sdm_user_id ?? string.Empty, start, end, filter_region);
+                var info = _storeReportRepo.CustomerRelatedReport(store_id ?? string.Empty, start, end, filter_region);
 
                 var paymentlistResponse = new
                 {
@@ -814,7 +814,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -845,7 +845,7 @@ namespace GalvoLin.Controllers
                 var corporate_type = request.corporate_type ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.CustomerCorporateReport(sdm_user_id ?? string.Empty, start, end, corporate_type);
+                var info = _storeReportRepo.CustomerCorporateReport(store_id ?? string.Empty, start, end, corporate_type);
 
                 var paymentlistResponse = new
                 {
@@ -867,7 +867,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -898,7 +898,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.CustomerReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.CustomerReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -920,7 +920,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -956,7 +956,7 @@ namespace GalvoLin.Controllers
                 var amount_value = request.amount_value ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.TopPerformanceReport(sdm_user_id ?? string.Empty, start, end, dimension, calculation, amount_value, sort);
+                var info = _storeReportRepo.TopPerformanceReport(store_id ?? string.Empty, start, end, dimension, calculation, amount_value, sort);
 
                 var paymentlistResponse = new
                 {
@@ -978,7 +978,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1008,7 +1008,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.RefundReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.RefundReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -1030,7 +1030,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1060,7 +1060,7 @@ namespace GalvoLin.Controllers
                 var emp_filter = request.emp_filter ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.BuybackReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.BuybackReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -1082,7 +1082,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1113,7 +1113,7 @@ namespace GalvoLin.Controllers
                 var store_type = request.store_type ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.RedoReport(sdm_user_id ?? string.Empty, start, end, redo_type);
+                var info = _storeReportRepo.RedoReport(store_id ?? string.Empty, start, end, redo_type);
 
                 var paymentlistResponse = new
                 {
@@ -1135,7 +1135,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1165,7 +1165,7 @@ namespace GalvoLin.Controllers
                 var type = request.report_type ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.TransactionReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.TransactionReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -1187,7 +1187,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1217,7 +1217,7 @@ namespace GalvoLin.Controllers
                 var store_type = request.store_type ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.ServiceSummaryReport(sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.ServiceSummaryReport(store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -1239,7 +1239,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1269,7 +1269,7 @@ namespace GalvoLin.Controllers
                 var store_type = request.store_type ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.TipReport(sdm_user_id ?? string.Empty, mall_name ?? string.Empty, start, end);
+                var info = _storeReportRepo.TipReport(store_id ?? string.Empty, mall_name ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -1291,7 +1291,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
@@ -1320,7 +1320,7 @@ namespace GalvoLin.Controllers
                 var store_type = request.store_type ?? string.Empty;
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
 
-                var info = _storeReportRepo.StoreOverallTotalTips(store_type, sdm_user_id ?? string.Empty, start, end);
+                var info = _storeReportRepo.StoreOverallTotalTips(store_type, store_id ?? string.Empty, start, end);
 
                 var paymentlistResponse = new
                 {
@@ -1342,7 +1342,7 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                string sdm_user_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
+                string store_id = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string mall_name = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string filter = request.filter ?? string.Empty;
 
