@@ -123,13 +123,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.EmployeeAssociate(request, store_id ?? string.Empty);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     info_rs = info,
                     daterange = DateRange
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -169,13 +169,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.RegionBranches(request, store_id ?? string.Empty);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -228,13 +228,13 @@ namespace GalvoLin.Controllers
                     info = _storeReportRepo.StaffDetailedRack(store_id ?? string.Empty, working_status, start, end, associate_id);
                 }
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -273,14 +273,14 @@ namespace GalvoLin.Controllers
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(request.date_from ?? "") + " - To - " + DateHelpers.FormatDateWithDay(request.date_to ?? "");
                 var results = _storeReportRepo.SalesSummaryReport(request, store_id ?? string.Empty);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     rs = results,
                     store_id = store_id
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -323,12 +323,12 @@ namespace GalvoLin.Controllers
                 string DateRange = "From " + DateHelpers.FormatDateWithDay(start) + " - To - " + DateHelpers.FormatDateWithDay(end);
                 var info = _storeReportRepo.StoreItems(store_id ?? string.Empty, start, end, associate_id);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -373,13 +373,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.StockReport(store_id ?? string.Empty, start, end, report_type);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -425,13 +425,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.ReferralInvoicesReport(store_id ?? string.Empty, start, end, referralor_corp_id);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -477,13 +477,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.CorporateReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -529,13 +529,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.DrycleanInvoiceReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -583,13 +583,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.ProductInvoicesReport(store_id ?? string.Empty, start, end, product_id);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -634,12 +634,12 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.TimeSheetList(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -687,13 +687,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.CouponReport(store_id ?? string.Empty, start, end, discount_id);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -741,13 +741,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.ServiceCouponReport(store_id ?? string.Empty, start, end, discount_id);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -794,13 +794,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.CustomerRelatedReport(store_id ?? string.Empty, start, end, filter_region);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -847,13 +847,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.CustomerCorporateReport(store_id ?? string.Empty, start, end, corporate_type);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -900,13 +900,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.CustomerReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -958,13 +958,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.TopPerformanceReport(store_id ?? string.Empty, start, end, dimension, calculation, amount_value, sort);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1010,13 +1010,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.RefundReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1062,13 +1062,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.BuybackReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1115,13 +1115,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.RedoReport(store_id ?? string.Empty, start, end, redo_type);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1167,13 +1167,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.TransactionReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1219,13 +1219,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.ServiceSummaryReport(store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1271,13 +1271,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.TipReport(store_id ?? string.Empty, mall_name ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1322,13 +1322,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.StoreOverallTotalTips(store_type, store_id ?? string.Empty, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
@@ -1373,13 +1373,13 @@ namespace GalvoLin.Controllers
 
                 var info = _storeReportRepo.CustomerHistoryDetails(customer_id, start, end);
 
-                var paymentlistResponse = new
+                var response = new
                 {
                     daterange = DateRange,
                     info_rs = info
                 };
 
-                return ResponseHelper.OkResponse(paymentlistResponse, "");
+                return ResponseHelper.OkResponse(response, "");
             }
             catch (Exception ex)
             {
