@@ -250,17 +250,17 @@ namespace GalvoLin.Controllers
 
                  string inv_status = request.inv_status;
 
-                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel();
+                 var redo_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
-                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel>(request.order_items);
-                    if(voidModel != null)
+                    var redoModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel>(request.order_items);
+                    if(redoModel != null)
                     {
-                        voidModel.RedoId = _redo_id;
-                        voidModel.Id = _redo_id;
-                        void_receipt = voidModel;
+                        redoModel.RedoId = _redo_id;
+                        redoModel.Id = _redo_id;
+                        redo_receipt = redoModel;
                     }
                  }
 
@@ -274,11 +274,11 @@ namespace GalvoLin.Controllers
                     }
                  }
                 
-                bool void_status =  _transactionRepo.RedoReceipt(void_receipt, customer_invoice);
+                bool redo_status =  _transactionRepo.RedoReceipt(redo_receipt, customer_invoice);
 
-                if(void_status )
+                if(redo_status )
                 {
-                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with redo successfully");
+                    return ResponseHelper.OkResponse(redo_receipt, "Invoice marked with redo successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Invoice cannot marked with redo");
                 }
@@ -304,18 +304,18 @@ namespace GalvoLin.Controllers
 
                  string inv_status = request.inv_status;
 
-                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel();
+                 var refund_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
                  GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel drawer_history = null;
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
-                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel>(request.order_items);
-                    if(voidModel != null)
+                    var refundModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel>(request.order_items);
+                    if(refundModel != null)
                     {
-                        voidModel.RefundId = _refund_id;
-                        voidModel.Id = _refund_id;
-                        void_receipt = voidModel;
+                        refundModel.RefundId = _refund_id;
+                        refundModel.Id = _refund_id;
+                        refund_receipt = refundModel;
                     }
                  }
 
@@ -335,22 +335,22 @@ namespace GalvoLin.Controllers
 
                      drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
                             Id = _drawer_history_id,
-                            EmployeeId =  void_receipt.EmployeeId,
+                            EmployeeId =  refund_receipt.EmployeeId,
                             BranchId = _storeId,
                             Date = UtilityHelpers.GetDateToday(),
                             Time = UtilityHelpers.GetCurrentTime(),
-                            Reason = void_receipt.Description,
+                            Reason = refund_receipt.Description,
                             Source ="refund",
                             UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
                             Type = "store_drawer_history"
                       };
                  }
                 
-                bool void_status =  _transactionRepo.RefundReceipt(void_receipt, customer_invoice, drawer_history);
+                bool refund_status =  _transactionRepo.RefundReceipt(refund_receipt, customer_invoice, drawer_history);
 
-                if(void_status )
+                if(refund_status )
                 {
-                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with refund successfully");
+                    return ResponseHelper.OkResponse(refund_receipt, "Invoice marked with refund successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Invoice cannot marked with refund");
                 }
@@ -372,21 +372,21 @@ namespace GalvoLin.Controllers
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
                  string _storeId = storeClaim?.Value;
 
-                 string _refund_id = UtilityHelpers.GenerateUniqueID(_storeId);
+                 string _buyback_id = UtilityHelpers.GenerateUniqueID(_storeId);
 
                  string inv_status = request.inv_status;
 
-                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel();
+                 var buyback_receipt = new GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
                  GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel drawer_history = null;
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
-                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel>(request.order_items);
-                    if(voidModel != null)
+                    var buybackModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel>(request.order_items);
+                    if(buybackModel != null)
                     {
-                        voidModel.Id = _refund_id;
-                        void_receipt = voidModel;
+                        buybackModel.Id = _buyback_id;
+                        buyback_receipt = buybackModel;
                     }
                  }
 
@@ -406,22 +406,22 @@ namespace GalvoLin.Controllers
 
                      drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
                             Id = _drawer_history_id,
-                            EmployeeId =  void_receipt.EmployeeId,
+                            EmployeeId =  buyback_receipt.EmployeeId,
                             BranchId = _storeId,
                             Date = UtilityHelpers.GetDateToday(),
                             Time = UtilityHelpers.GetCurrentTime(),
-                            Reason = void_receipt.Reason,
+                            Reason = buyback_receipt.Reason,
                             Source ="buyback",
                             UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
                             Type = "store_drawer_history"
                       };
                  }
                 
-                bool void_status =  _transactionRepo.BuyBackReceipt(void_receipt, customer_invoice, drawer_history);
+                bool buyback_status =  _transactionRepo.BuyBackReceipt(buyback_receipt, customer_invoice, drawer_history);
 
-                if(void_status )
+                if(buyback_status )
                 {
-                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with Buyback successfully");
+                    return ResponseHelper.OkResponse(buyback_receipt, "Invoice marked with Buyback successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Invoice cannot marked with Buyback");
                 }
