@@ -31,8 +31,8 @@ namespace GalvoLin.Controllers
 
             _transactionRepo = transactionRepo;
 
-            Database _database = databaseModule.GetDatabase();
-            _collection = _database.GetDefaultCollection();
+            Database database = databaseModule.GetDatabase();
+            _collection = database.GetDefaultCollection();
         }
 
         [HttpPost("search-invoice")]
@@ -57,9 +57,7 @@ namespace GalvoLin.Controllers
 
                  var invoices = _transactionRepo.GetCustomerOrders(invoiceid, filterType, storeCode, dateFrom, dateTo);
 
-
-                 var data = invoices;
-                 var response = new { date_from = dateFrom, date_to = dateTo, invoices = data };
+                 var response = new { date_from = dateFrom, date_to = dateTo, invoices = invoices };
 
                  return ResponseHelper.OkResponse(response, "");
             }
@@ -78,9 +76,9 @@ namespace GalvoLin.Controllers
 
                 string invoiceid = request.id ?? string.Empty;
 
-                var invoices = _transactionRepo.GetSingleInvoice(invoiceid);
+                var invoice = _transactionRepo.GetSingleInvoice(invoiceid);
 
-                return ResponseHelper.OkResponse(invoices, "");
+                return ResponseHelper.OkResponse(invoice, "");
             }
             catch (Exception ex)
             {
@@ -472,9 +470,9 @@ namespace GalvoLin.Controllers
                  string customerPickUpName = request.customer_pickup_name??string.Empty;
                  
 
-                 bool rs =  _transactionRepo.SaveCustomerSignature(invoiceId, customerSignature, customerPickUpName);
+                 bool saved =  _transactionRepo.SaveCustomerSignature(invoiceId, customerSignature, customerPickUpName);
 
-                if (rs == true){
+                if (saved){
                     return ResponseHelper.OkResponse("", "Customer signature saved successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Failed to save customer signature");
