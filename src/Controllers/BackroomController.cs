@@ -55,10 +55,8 @@ namespace GalvoLin.Controllers
             DateTime currentDate = DateTime.Now;
             request.week_date = currentDate.ToString("yyyy-MM-dd");
         }
-        (int weekNo, string formattedStartDate) = UtilityHelpers.WeekNoTransition("previous", request.week_date);
-        string prevWeekDate = formattedStartDate;
-        (int nweekNo, string nformattedStartDate) = UtilityHelpers.WeekNoTransition("next", request.week_date);
-        string nextWeekDate = nformattedStartDate;
+        (int prevWeekNo, string prevWeekDate) = UtilityHelpers.WeekNoTransition("previous", request.week_date);
+        (int nextWeekNo, string nextWeekDate) = UtilityHelpers.WeekNoTransition("next", request.week_date);
         var weekDate = DateHelpers.FetchTheWeekDates(request.week_date);
         var ordersoftheweek = _backroomRepo.GetOrdersOfTheWeek(request.week_date,storeIDClaim,request.status ?? "rack");
 
@@ -117,11 +115,11 @@ namespace GalvoLin.Controllers
         var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
 
-        var associatePin = _employeeRepo.VerifyAssociatePin(pin);
-        if(associatePin == null){
+        var associate = _employeeRepo.VerifyAssociatePin(pin);
+        if(associate == null){
           return ResponseHelper.ErrorResponse("Invalid associate pin");
         }
-        var employeeId = associatePin.employee_id;
+        var employeeId = associate.employee_id;
         var emp_timeIn = _employeeRepo.CheckBranchEmployeeTimeIn(storeIDClaim,employeeId);
         if(emp_timeIn == "Notcheckin"){
           return ResponseHelper.ErrorResponse("Please log in your self :");
@@ -199,11 +197,11 @@ namespace GalvoLin.Controllers
         var actionType = request.action_type??string.Empty;
         var invType =  string.Empty;
 
-        var associatePin = _employeeRepo.VerifyAssociatePin(empId);
-        if(associatePin == null){
+        var associate = _employeeRepo.VerifyAssociatePin(empId);
+        if(associate == null){
           return ResponseHelper.ErrorResponse("Invalid associate pin");
         }
-        var employeeId = associatePin.employee_id;
+        var employeeId = associate.employee_id;
         var emp_timeIn = _employeeRepo.CheckBranchEmployeeTimeIn(storeIDClaim,employeeId);
         if(emp_timeIn == "Notcheckin"){
           return ResponseHelper.ErrorResponse("Please log in your self :");
@@ -293,11 +291,11 @@ else
         var selItem = UtilityHelpers.ParseJsonList<string>(request.item_id);
         
         
-        var associatePin = _employeeRepo.VerifyAssociatePin(empId);
-        if(associatePin == null){
+        var associate = _employeeRepo.VerifyAssociatePin(empId);
+        if(associate == null){
           return ResponseHelper.ErrorResponse("Invalid associate pin");
         }
-        var employeeId = associatePin.employee_id;
+        var employeeId = associate.employee_id;
         var emp_timeIn = _employeeRepo.CheckBranchEmployeeTimeIn(storeIDClaim,employeeId);
         if(emp_timeIn == "Notcheckin"){
           return ResponseHelper.ErrorResponse("Please log in your self :");
