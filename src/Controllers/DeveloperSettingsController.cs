@@ -33,19 +33,19 @@ namespace GalvoLin.Controllers
         {
             try
             {
-                // 1. Get the Common AppData path
+                // Get the Common AppData path
                 string commonPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 string configDirPath = Path.Combine(commonPath, "LanlenorConfig");
                 string filePath = Path.Combine(configDirPath, "pos_config.json");
 
                 string pos_id = "", store_id = "", gateway_ip = "", language = "";
 
-                // 2. Check if the file exists
+                // Check if the file exists
                 if (System.IO.File.Exists(filePath))
                 {
                     string json = System.IO.File.ReadAllText(filePath);
                     
-                    // 3. Deserialize to your class
+                    // Deserialize to AppConfig
                     var appConfig = JsonConvert.DeserializeObject<AppConfig>(json);
 
                     if (appConfig != null && 
@@ -86,16 +86,16 @@ namespace GalvoLin.Controllers
                     return ResponseHelper.ErrorResponse("Invalid payload.");
                 }
 
-                // 1. Get the Common AppData path
+                // Get the Common AppData path
                 string commonPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 
-                // 2. Set the full path for your config file
+                // Set the full path for the config file
                 string configDirPath = Path.Combine(commonPath, "LanlenorConfig");
                 string filePath = Path.Combine(configDirPath, "pos_config.json");
 
                 Directory.CreateDirectory(configDirPath);
 
-                // 3. Load existing config (if any) to preserve unmodified fields
+                // Load existing config (if any) to preserve unmodified fields
                 AppConfig appConfig;
                 if (System.IO.File.Exists(filePath))
                 {
@@ -107,7 +107,7 @@ namespace GalvoLin.Controllers
                     appConfig = new AppConfig();
                 }
 
-                // 4. Apply partial updates — only overwrite fields that were provided
+                // Apply partial updates — only overwrite fields that were provided
                 if (!string.IsNullOrWhiteSpace(request.pos_id))
                     appConfig.PosId = request.pos_id;
                 
@@ -120,7 +120,7 @@ namespace GalvoLin.Controllers
                 if (!string.IsNullOrWhiteSpace(request.language))
                     appConfig.Language = request.language;
 
-                // 5. Serialize cleanly
+                // Serialize cleanly
                 var settings = new JsonSerializerSettings
                 {
                     Formatting = Formatting.Indented
@@ -128,7 +128,7 @@ namespace GalvoLin.Controllers
                 
                 string json = JsonConvert.SerializeObject(appConfig, settings);
 
-                // 6. Write to a temp file, then copy it over the config file
+                // Write to a temp file, then copy it over the config file
                 string tempFilePath = filePath + ".tmp";
                 System.IO.File.WriteAllText(tempFilePath, json, System.Text.Encoding.UTF8);
                 System.IO.File.Copy(tempFilePath, filePath, true);
