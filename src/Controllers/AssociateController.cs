@@ -76,9 +76,9 @@ namespace GalvoLin.Controllers
                 .Limit(Expression.Int(50)); // Show results 1 to 50 only
 
 
-                var _ress = query.Execute();
+                var resultSet = query.Execute();
 
-                List<Dictionary<string, object>?> results = _ress
+                List<Dictionary<string, object>?> results = resultSet
                 .Select(result => result.ToDictionary() as Dictionary<string, object>)
                 .ToList();
 

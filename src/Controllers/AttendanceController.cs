@@ -71,8 +71,8 @@ namespace GalvoLin.Controllers
                     parameters.SetString("store_id", store_id ?? "");
                     query.Parameters = parameters;
 
-                    var _ress = query.Execute();
-                    var results = _ress.Select(result => result.ToDictionary()).ToList();
+                    var resultSet = query.Execute();
+                    var results = resultSet.Select(result => result.ToDictionary()).ToList();
                     var response = new { results = results, attendance_date = date_from };
                     return ResponseHelper.OkResponse(response, "");
                 }

@@ -57,14 +57,14 @@ namespace GalvoLin.Controllers
                     return ResponseHelper.BadRequestResponse("Invalid store code. Allowed store: " + AppConstants.STORE_ID);
                 }
 
-                string _collectionName = AppConstants.DATABASE_NAME;
+                string databaseName = AppConstants.DATABASE_NAME;
 
                 // Encode password
                 string password = PasswordEncryption.EncryptData(request.password);
 
                 var query = _collection.CreateQuery(@$"
                 SELECT b.* 
-                FROM {_collectionName} AS b
+                FROM {databaseName} AS b
                 WHERE b.type = 'branch'
                 AND b.code = $store_id 
                 AND b.branch_password = $password");
@@ -76,9 +76,9 @@ namespace GalvoLin.Controllers
                     parameters.SetString("password", password ?? "");
                     query.Parameters = parameters;
 
-                    var _ress = query.Execute();
+                    var resultSet = query.Execute();
 
-                    var results = _ress.Select(result => result.ToDictionary()).ToList();
+                    var results = resultSet.Select(result => result.ToDictionary()).ToList();
 
                     if (!results.Any())
                     {
