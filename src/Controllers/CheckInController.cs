@@ -94,14 +94,14 @@ namespace GalvoLin.Controllers
                 string? storeId = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
                 string? mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string dbName = AppConstants.DATABASE_NAME;
-                string cId = string.IsNullOrEmpty(request.customer_id) ? "" : request.customer_id;
+                string customerId = string.IsNullOrEmpty(request.customer_id) ? "" : request.customer_id;
 
-                var customer = _checkRepo.GetSingleCustomer(cId);
-                var invoiceCount = _checkRepo.GetInvoiceCountForCustomer(cId);
-                var lastVisit = _checkRepo.LastVisitDate(cId);
-                var ytdVisits = _checkRepo.GetYTDVisits(cId);
-                var totalSpent = _checkRepo.GetTotalServiceAmount(cId);
-                var services = _checkRepo.GetTopUsedCustomerServices(cId);
+                var customer = _checkRepo.GetSingleCustomer(customerId);
+                var invoiceCount = _checkRepo.GetInvoiceCountForCustomer(customerId);
+                var lastVisit = _checkRepo.LastVisitDate(customerId);
+                var ytdVisits = _checkRepo.GetYTDVisits(customerId);
+                var totalSpent = _checkRepo.GetTotalServiceAmount(customerId);
+                var services = _checkRepo.GetTopUsedCustomerServices(customerId);
 
                 var data = new
                 {
@@ -133,9 +133,9 @@ namespace GalvoLin.Controllers
                 string? mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
                 string dbName = AppConstants.DATABASE_NAME;
 
-                var customer = _checkRepo.createReceipt(request.receipt, storeId ?? "0000", mallName ?? "");
+                var receiptId = _checkRepo.createReceipt(request.receipt, storeId ?? "0000", mallName ?? "");
 
-                return ResponseHelper.OkResponse(customer, "Receipt created successfully");
+                return ResponseHelper.OkResponse(receiptId, "Receipt created successfully");
             }
             catch (Exception ex)
             {
