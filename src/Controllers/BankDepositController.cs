@@ -79,7 +79,7 @@ namespace GalvoLin.Controllers
               .SetString("store_id", storeId ?? string.Empty);
             var results = query.Execute();
             var depositsList = results.Select(result => result.ToDictionary()).ToList();
-            var dynobj = new
+            var response = new
             {
               deposits = depositsList,
               limit,
@@ -89,7 +89,7 @@ namespace GalvoLin.Controllers
               dateTo
             };
 
-            return ResponseHelper.OkResponse(dynobj, "");
+            return ResponseHelper.OkResponse(response, "");
           }
         }
       }

@@ -46,7 +46,7 @@ namespace GalvoLin.Controllers
                 var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
                 var storeId = storeClaim?.Value;
                 var mallClaim = User.Claims.FirstOrDefault(c => c.Type == "mall_name");
-                var mallId = mallClaim?.Value;
+                var mallName = mallClaim?.Value;
 
                 string branch = request.branch ?? storeId;
                 int currentPage = request.current_page.GetValueOrDefault();

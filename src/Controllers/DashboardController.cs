@@ -245,13 +245,13 @@ namespace GalvoLin.Controllers
                 var announcementlist = _dashboardRepo.GetAllAnnoucementsLimited(storeId);
                 var totalannoucement = _dashboardRepo.CountAllAnnouncementsToday(storeId);
 
-                var getallvalues = new
+                var response = new
                 {
                     annoucement_list = announcementlist,
                     annoucement_count = totalannoucement
                 };
 
-                return ResponseHelper.OkResponse(getallvalues);
+                return ResponseHelper.OkResponse(response);
             }
             catch (Exception ex)
             {
@@ -291,13 +291,13 @@ namespace GalvoLin.Controllers
 
                 var servicesList = _dashboardRepo.GetServices(storeId, dateFrom, dateTo);
                 var departmetList = _dashboardRepo.GetDepartments(storeId, dateFrom, dateTo);
-                var gettypelist = new
+                var response = new
                 {
                     serviceslist = servicesList,
                     departmentslist = departmetList
                 };
 
-                return ResponseHelper.OkResponse(gettypelist);
+                return ResponseHelper.OkResponse(response);
             }
             catch (Exception ex)
             {

@@ -231,8 +231,8 @@ namespace GalvoLin.Controllers
             {
 
                 string id = request.id ?? string.Empty;
-                TicketModel ticketList = _requestItemsRepo.SingleComment(id);
-                return ResponseHelper.OkResponse(ticketList, "");
+                TicketModel ticket = _requestItemsRepo.SingleComment(id);
+                return ResponseHelper.OkResponse(ticket, "");
             }
             catch (Exception ex)
             {
