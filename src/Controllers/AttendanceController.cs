@@ -108,10 +108,10 @@ namespace GalvoLin.Controllers
                 {
                     // check time out data exist already
 
-                    bool check_info = _attendRepo.CheckAssociateTimeOut(store_id, associate_info.employee_id,DateTime.Now.ToString("yyyy-MM-dd"));
-                    Serilog.Log.Information("attInfo Info Retrieved: {@attInfo}", check_info);
+                    bool notTimedInToday = _attendRepo.CheckAssociateTimeOut(store_id, associate_info.employee_id,DateTime.Now.ToString("yyyy-MM-dd"));
+                    Serilog.Log.Information("attInfo Info Retrieved: {@attInfo}", notTimedInToday);
                     
-                    if (check_info)
+                    if (notTimedInToday)
                     {
                         // create document
                         MutableDocument document = new MutableDocument(documentId);

@@ -107,13 +107,13 @@ namespace GalvoLin.Controllers
         var storeIDClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id")?.Value;
         var mallName = User.Claims.FirstOrDefault(c => c.Type == "mall_name")?.Value;
 
-        string randomNumber = DateTime.Now.ToString("yyMMddHHmmssfff");
-        string uniqueRandomNumber = storeIDClaim+randomNumber;
+        string timestamp = DateTime.Now.ToString("yyMMddHHmmssfff");
+        string depositId = storeIDClaim+timestamp;
 
-        string documentId = "store_deposit_" + uniqueRandomNumber;
+        string documentId = "store_deposit_" + depositId;
         var saveDoc = new MutableDocument(documentId);
         saveDoc.SetString("type", "store_deposit");
-        saveDoc.SetString("id", uniqueRandomNumber);
+        saveDoc.SetString("id", depositId);
         saveDoc.SetString("employee_id", request.associate_id);
         saveDoc.SetString("deposited_store_id", request.store_code);
         saveDoc.SetString("store_id", storeIDClaim);
