@@ -78,8 +78,8 @@ namespace GalvoLin.Controllers
 
                 var resultSet = query.Execute();
 
-                List<Dictionary<string, object>?> results = resultSet
-                .Select(result => result.ToDictionary() as Dictionary<string, object>)
+                var results = resultSet
+                .Select(result => result.ToDictionary())
                 .ToList();
 
                 return ResponseHelper.OkResponse(results, "");
