@@ -95,33 +95,33 @@ namespace GalvoLin.Controllers
 
                 string invoiceid = request.id ?? string.Empty;
 
-                var generate_invoice = _transactionRepo.GetInvoiceDetails(invoiceid);
+                var invoice_details = _transactionRepo.GetInvoiceDetails(invoiceid);
 
-                  var scheduleId   = generate_invoice?.Schedule?.Id;
-                  var scheduleName = generate_invoice?.Schedule?.ScheduleName;
-                  var customerName = generate_invoice?.Invoice?.Customer;
-                  var customerTel = generate_invoice?.Invoice?.CustomerTel;
-                  var referalOrCorp = generate_invoice?.Invoice?.ReferalOrCorp;
-                  var accountType = generate_invoice?.Invoice?.AccountType;
-                  var referalOrCorpId = generate_invoice?.Invoice?.ReferalOrCorpId;
-                  var description = generate_invoice?.Invoice?.Description;
-                  var defectReason = generate_invoice?.Invoice?.DefectReason;
-                  var dueTime = generate_invoice?.Invoice?.DueTime;
-                  var dueDate = generate_invoice?.Invoice?.DueDate;
-                  var discountMethod = generate_invoice?.Invoice?.DiscountMethod;
-                  var discount  =  generate_invoice?.Invoice?.Discount;
-                  var totalQty = generate_invoice?.Invoice?.TotalQty;
-                  var totalBill = generate_invoice?.Invoice?.TotalBill;
-                  var totalAfterDisc = generate_invoice?.Invoice?.TotalAfterDisc;
-                  var totalDiscount = generate_invoice?.Invoice?.TotalDiscount;
-                  var taxCode = generate_invoice?.Invoice?.TaxCode;
-                  var canadaExempt = generate_invoice?.Invoice?.CanadaExempt;
-                  var provinceExempt = generate_invoice?.Invoice?.ProvinceExempt;
-                  var invoiceServices = generate_invoice?.Invoice?.InvoiceServices;
-                  var pickupName = generate_invoice?.Invoice?.PickupName;
-                  var customerSignature  =  generate_invoice?.Invoice?.CustomerSignature;
-                  var invoice   = generate_invoice?.Invoice;
-                  var fitNames  =  generate_invoice?.FitNames;
+                  var scheduleId   = invoice_details?.Schedule?.Id;
+                  var scheduleName = invoice_details?.Schedule?.ScheduleName;
+                  var customerName = invoice_details?.Invoice?.Customer;
+                  var customerTel = invoice_details?.Invoice?.CustomerTel;
+                  var referalOrCorp = invoice_details?.Invoice?.ReferalOrCorp;
+                  var accountType = invoice_details?.Invoice?.AccountType;
+                  var referalOrCorpId = invoice_details?.Invoice?.ReferalOrCorpId;
+                  var description = invoice_details?.Invoice?.Description;
+                  var defectReason = invoice_details?.Invoice?.DefectReason;
+                  var dueTime = invoice_details?.Invoice?.DueTime;
+                  var dueDate = invoice_details?.Invoice?.DueDate;
+                  var discountMethod = invoice_details?.Invoice?.DiscountMethod;
+                  var discount  =  invoice_details?.Invoice?.Discount;
+                  var totalQty = invoice_details?.Invoice?.TotalQty;
+                  var totalBill = invoice_details?.Invoice?.TotalBill;
+                  var totalAfterDisc = invoice_details?.Invoice?.TotalAfterDisc;
+                  var totalDiscount = invoice_details?.Invoice?.TotalDiscount;
+                  var taxCode = invoice_details?.Invoice?.TaxCode;
+                  var canadaExempt = invoice_details?.Invoice?.CanadaExempt;
+                  var provinceExempt = invoice_details?.Invoice?.ProvinceExempt;
+                  var invoiceServices = invoice_details?.Invoice?.InvoiceServices;
+                  var pickupName = invoice_details?.Invoice?.PickupName;
+                  var customerSignature  =  invoice_details?.Invoice?.CustomerSignature;
+                  var invoice   = invoice_details?.Invoice;
+                  var fitNames  =  invoice_details?.FitNames;
     
     
                  var data = new
