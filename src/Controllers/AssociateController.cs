@@ -76,10 +76,10 @@ namespace GalvoLin.Controllers
                 .Limit(Expression.Int(50)); // Show results 1 to 50 only
 
 
-                var _ress = query.Execute();
+                var resultSet = query.Execute();
 
-                List<Dictionary<string, object>?> results = _ress
-                .Select(result => result.ToDictionary() as Dictionary<string, object>)
+                var results = resultSet
+                .Select(result => result.ToDictionary())
                 .ToList();
 
                 return ResponseHelper.OkResponse(results, "");

@@ -23,7 +23,7 @@ namespace GalvoLin.Controllers
     public class AttendanceController : ControllerBase
     {
         private readonly Collection _collection;
-        private readonly ILogger<StoreExpenseController> _logger;
+        private readonly ILogger<AttendanceController> _logger;
         private readonly EmployeeRepo _employeeRepo;
         private readonly AttendanceRepo _attendRepo;
 
@@ -31,7 +31,7 @@ namespace GalvoLin.Controllers
             EmployeeRepo employeeRepo,
             AttendanceRepo attendRepo,
             DatabaseModule databaseModule,
-            ILogger<StoreExpenseController> logger)
+            ILogger<AttendanceController> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _employeeRepo = employeeRepo;
@@ -71,8 +71,8 @@ namespace GalvoLin.Controllers
                     parameters.SetString("store_id", store_id ?? "");
                     query.Parameters = parameters;
 
-                    var _ress = query.Execute();
-                    var results = _ress.Select(result => result.ToDictionary()).ToList();
+                    var resultSet = query.Execute();
+                    var results = resultSet.Select(result => result.ToDictionary()).ToList();
                     var response = new { results = results, attendance_date = date_from };
                     return ResponseHelper.OkResponse(response, "");
                 }
@@ -108,10 +108,10 @@ namespace GalvoLin.Controllers
                 {
                     // check time out data exist already
 
-                    bool check_info = _attendRepo.CheckAssociateTimeOut(store_id, associate_info.employee_id,DateTime.Now.ToString("yyyy-MM-dd"));
-                    Serilog.Log.Information("attInfo Info Retrieved: {@attInfo}", check_info);
+                    bool notTimedInToday = _attendRepo.CheckAssociateTimeOut(store_id, associate_info.employee_id,DateTime.Now.ToString("yyyy-MM-dd"));
+                    Serilog.Log.Information("attInfo Info Retrieved: {@attInfo}", notTimedInToday);
                     
-                    if (check_info)
+                    if (notTimedInToday)
                     {
                         // create document
                         MutableDocument document = new MutableDocument(documentId);

@@ -24,11 +24,11 @@ public class HealthSafetySurveyController : ControllerBase
 {
 
     private readonly Collection _collection;
-    private readonly ILogger<StoreExpenseController> _logger;
+    private readonly ILogger<HealthSafetySurveyController> _logger;
     private readonly HealthSafetySurveyRepo _safetySurveyRepo;
     private readonly CategoryRepo _categoryRepo;
 
-    public HealthSafetySurveyController(HealthSafetySurveyRepo safetySurveyRepo, CategoryRepo categoryRepo, DatabaseModule databaseModule, ILogger<StoreExpenseController> logger)
+    public HealthSafetySurveyController(HealthSafetySurveyRepo safetySurveyRepo, CategoryRepo categoryRepo, DatabaseModule databaseModule, ILogger<HealthSafetySurveyController> logger)
     {
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         _safetySurveyRepo = safetySurveyRepo;
@@ -68,7 +68,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving receipt content");
+            _logger.LogError(ex, "Error retrieving receipt content");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
 
@@ -134,7 +134,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving store deposits.");
+            _logger.LogError(ex, "Error retrieving store deposits.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
     }
@@ -186,7 +186,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error while trying to save survey.");
+            _logger.LogError(ex, "Error while trying to save survey.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
     }
@@ -205,7 +205,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving safety survey.");
+            _logger.LogError(ex, "Error retrieving safety survey.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
 
@@ -244,7 +244,7 @@ public class HealthSafetySurveyController : ControllerBase
         }
         catch (Exception ex)
         {
-            LoggerExtensions.LogError(_logger, ex, "Error retrieving store deposits.");
+            _logger.LogError(ex, "Error retrieving store deposits.");
             return ResponseHelper.ErrorResponse(ex.Message);
         }
 

@@ -21,18 +21,18 @@ namespace GalvoLin.Controllers
     {
 
         private readonly Collection _collection;
-        private readonly ILogger<StoreExpenseController> _logger;
+        private readonly ILogger<TransactionController> _logger;
 
         private readonly TransactionRepo _transactionRepo;
 
-        public TransactionController(TransactionRepo transactionRepo, DatabaseModule databaseModule, ILogger<StoreExpenseController> logger)
+        public TransactionController(TransactionRepo transactionRepo, DatabaseModule databaseModule, ILogger<TransactionController> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
             _transactionRepo = transactionRepo;
 
-            Database _database = databaseModule.GetDatabase();
-            _collection = _database.GetDefaultCollection();
+            Database database = databaseModule.GetDatabase();
+            _collection = database.GetDefaultCollection();
         }
 
         [HttpPost("search-invoice")]
@@ -57,9 +57,7 @@ namespace GalvoLin.Controllers
 
                  var invoices = _transactionRepo.GetCustomerOrders(invoiceid, filterType, storeCode, dateFrom, dateTo);
 
-
-                 var data = invoices;
-                 var response = new { date_from = dateFrom, date_to = dateTo, invoices = data };
+                 var response = new { date_from = dateFrom, date_to = dateTo, invoices = invoices };
 
                  return ResponseHelper.OkResponse(response, "");
             }
@@ -78,9 +76,9 @@ namespace GalvoLin.Controllers
 
                 string invoiceid = request.id ?? string.Empty;
 
-                var invoices = _transactionRepo.GetSingleInvoice(invoiceid);
+                var invoice = _transactionRepo.GetSingleInvoice(invoiceid);
 
-                return ResponseHelper.OkResponse(invoices, "");
+                return ResponseHelper.OkResponse(invoice, "");
             }
             catch (Exception ex)
             {
@@ -97,33 +95,33 @@ namespace GalvoLin.Controllers
 
                 string invoiceid = request.id ?? string.Empty;
 
-                var generate_invoice = _transactionRepo.GetInvoiceDetails(invoiceid);
+                var invoice_details = _transactionRepo.GetInvoiceDetails(invoiceid);
 
-                  var scheduleId   = generate_invoice?.Schedule?.Id;
-                  var scheduleName = generate_invoice?.Schedule?.ScheduleName;
-                  var customerName = generate_invoice?.Invoice?.Customer;
-                  var customerTel = generate_invoice?.Invoice?.CustomerTel;
-                  var referalOrCorp = generate_invoice?.Invoice?.ReferalOrCorp;
-                  var accountType = generate_invoice?.Invoice?.AccountType;
-                  var referalOrCorpId = generate_invoice?.Invoice?.ReferalOrCorpId;
-                  var description = generate_invoice?.Invoice?.Description;
-                  var defectReason = generate_invoice?.Invoice?.DefectReason;
-                  var dueTime = generate_invoice?.Invoice?.DueTime;
-                  var dueDate = generate_invoice?.Invoice?.DueDate;
-                  var discountMethod = generate_invoice?.Invoice?.DiscountMethod;
-                  var discount  =  generate_invoice?.Invoice?.Discount;
-                  var totalQty = generate_invoice?.Invoice?.TotalQty;
-                  var totalBill = generate_invoice?.Invoice?.TotalBill;
-                  var totalAfterDisc = generate_invoice?.Invoice?.TotalAfterDisc;
-                  var totalDiscount = generate_invoice?.Invoice?.TotalDiscount;
-                  var taxCode = generate_invoice?.Invoice?.TaxCode;
-                  var canadaExempt = generate_invoice?.Invoice?.CanadaExempt;
-                  var provinceExempt = generate_invoice?.Invoice?.ProvinceExempt;
-                  var invoiceServices = generate_invoice?.Invoice?.InvoiceServices;
-                  var pickupName = generate_invoice?.Invoice?.PickupName;
-                  var customerSignature  =  generate_invoice?.Invoice?.CustomerSignature;
-                  var invoice   = generate_invoice?.Invoice;
-                  var fitNames  =  generate_invoice?.FitNames;
+                  var scheduleId   = invoice_details?.Schedule?.Id;
+                  var scheduleName = invoice_details?.Schedule?.ScheduleName;
+                  var customerName = invoice_details?.Invoice?.Customer;
+                  var customerTel = invoice_details?.Invoice?.CustomerTel;
+                  var referalOrCorp = invoice_details?.Invoice?.ReferalOrCorp;
+                  var accountType = invoice_details?.Invoice?.AccountType;
+                  var referalOrCorpId = invoice_details?.Invoice?.ReferalOrCorpId;
+                  var description = invoice_details?.Invoice?.Description;
+                  var defectReason = invoice_details?.Invoice?.DefectReason;
+                  var dueTime = invoice_details?.Invoice?.DueTime;
+                  var dueDate = invoice_details?.Invoice?.DueDate;
+                  var discountMethod = invoice_details?.Invoice?.DiscountMethod;
+                  var discount  =  invoice_details?.Invoice?.Discount;
+                  var totalQty = invoice_details?.Invoice?.TotalQty;
+                  var totalBill = invoice_details?.Invoice?.TotalBill;
+                  var totalAfterDisc = invoice_details?.Invoice?.TotalAfterDisc;
+                  var totalDiscount = invoice_details?.Invoice?.TotalDiscount;
+                  var taxCode = invoice_details?.Invoice?.TaxCode;
+                  var canadaExempt = invoice_details?.Invoice?.CanadaExempt;
+                  var provinceExempt = invoice_details?.Invoice?.ProvinceExempt;
+                  var invoiceServices = invoice_details?.Invoice?.InvoiceServices;
+                  var pickupName = invoice_details?.Invoice?.PickupName;
+                  var customerSignature  =  invoice_details?.Invoice?.CustomerSignature;
+                  var invoice   = invoice_details?.Invoice;
+                  var fitNames  =  invoice_details?.FitNames;
     
     
                  var data = new
@@ -250,17 +248,17 @@ namespace GalvoLin.Controllers
 
                  string inv_status = request.inv_status;
 
-                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel();
+                 var redo_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
-                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel>(request.order_items);
-                    if(voidModel != null)
+                    var redoModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RedoReceiptModel>(request.order_items);
+                    if(redoModel != null)
                     {
-                        voidModel.RedoId = _redo_id;
-                        voidModel.Id = _redo_id;
-                        void_receipt = voidModel;
+                        redoModel.RedoId = _redo_id;
+                        redoModel.Id = _redo_id;
+                        redo_receipt = redoModel;
                     }
                  }
 
@@ -274,11 +272,11 @@ namespace GalvoLin.Controllers
                     }
                  }
                 
-                bool void_status =  _transactionRepo.RedoReceipt(void_receipt, customer_invoice);
+                bool redo_status =  _transactionRepo.RedoReceipt(redo_receipt, customer_invoice);
 
-                if(void_status )
+                if(redo_status )
                 {
-                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with redo successfully");
+                    return ResponseHelper.OkResponse(redo_receipt, "Invoice marked with redo successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Invoice cannot marked with redo");
                 }
@@ -304,18 +302,18 @@ namespace GalvoLin.Controllers
 
                  string inv_status = request.inv_status;
 
-                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel();
+                 var refund_receipt = new GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
                  GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel drawer_history = null;
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
-                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel>(request.order_items);
-                    if(voidModel != null)
+                    var refundModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.RefundReceiptModel>(request.order_items);
+                    if(refundModel != null)
                     {
-                        voidModel.RefundId = _refund_id;
-                        voidModel.Id = _refund_id;
-                        void_receipt = voidModel;
+                        refundModel.RefundId = _refund_id;
+                        refundModel.Id = _refund_id;
+                        refund_receipt = refundModel;
                     }
                  }
 
@@ -335,22 +333,22 @@ namespace GalvoLin.Controllers
 
                      drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
                             Id = _drawer_history_id,
-                            EmployeeId =  void_receipt.EmployeeId,
+                            EmployeeId =  refund_receipt.EmployeeId,
                             BranchId = _storeId,
                             Date = UtilityHelpers.GetDateToday(),
                             Time = UtilityHelpers.GetCurrentTime(),
-                            Reason = void_receipt.Description,
+                            Reason = refund_receipt.Description,
                             Source ="refund",
                             UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
                             Type = "store_drawer_history"
                       };
                  }
                 
-                bool void_status =  _transactionRepo.RefundReceipt(void_receipt, customer_invoice, drawer_history);
+                bool refund_status =  _transactionRepo.RefundReceipt(refund_receipt, customer_invoice, drawer_history);
 
-                if(void_status )
+                if(refund_status )
                 {
-                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with refund successfully");
+                    return ResponseHelper.OkResponse(refund_receipt, "Invoice marked with refund successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Invoice cannot marked with refund");
                 }
@@ -372,21 +370,21 @@ namespace GalvoLin.Controllers
                  var storeClaim = User.Claims.FirstOrDefault(c => c.Type == "store_id");
                  string _storeId = storeClaim?.Value;
 
-                 string _refund_id = UtilityHelpers.GenerateUniqueID(_storeId);
+                 string _buyback_id = UtilityHelpers.GenerateUniqueID(_storeId);
 
                  string inv_status = request.inv_status;
 
-                 var void_receipt = new GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel();
+                 var buyback_receipt = new GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel();
                  var customer_invoice = new GalvoLin.Models.Core.InvoiceModel.InvoiceModel();
                  GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel drawer_history = null;
 
                  if(!string.IsNullOrEmpty(request.order_items))
                  {
-                    var voidModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel>(request.order_items);
-                    if(voidModel != null)
+                    var buybackModel = JsonConvert.DeserializeObject<GalvoLin.Models.Core.VoidReceiptModel.BuybackReceiptModel>(request.order_items);
+                    if(buybackModel != null)
                     {
-                        voidModel.Id = _refund_id;
-                        void_receipt = voidModel;
+                        buybackModel.Id = _buyback_id;
+                        buyback_receipt = buybackModel;
                     }
                  }
 
@@ -406,22 +404,22 @@ namespace GalvoLin.Controllers
 
                      drawer_history =  new GalvoLin.Models.Core.DrawerModel.DrawerHistoryModel{
                             Id = _drawer_history_id,
-                            EmployeeId =  void_receipt.EmployeeId,
+                            EmployeeId =  buyback_receipt.EmployeeId,
                             BranchId = _storeId,
                             Date = UtilityHelpers.GetDateToday(),
                             Time = UtilityHelpers.GetCurrentTime(),
-                            Reason = void_receipt.Reason,
+                            Reason = buyback_receipt.Reason,
                             Source ="buyback",
                             UpdatedDate = UtilityHelpers.GetDateTimeCurrent(),
                             Type = "store_drawer_history"
                       };
                  }
                 
-                bool void_status =  _transactionRepo.BuyBackReceipt(void_receipt, customer_invoice, drawer_history);
+                bool buyback_status =  _transactionRepo.BuyBackReceipt(buyback_receipt, customer_invoice, drawer_history);
 
-                if(void_status )
+                if(buyback_status )
                 {
-                    return ResponseHelper.OkResponse(void_receipt, "Invoice marked with Buyback successfully");
+                    return ResponseHelper.OkResponse(buyback_receipt, "Invoice marked with Buyback successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Invoice cannot marked with Buyback");
                 }
@@ -472,9 +470,9 @@ namespace GalvoLin.Controllers
                  string customerPickUpName = request.customer_pickup_name??string.Empty;
                  
 
-                 bool rs =  _transactionRepo.SaveCustomerSignature(invoiceId, customerSignature, customerPickUpName);
+                 bool saved =  _transactionRepo.SaveCustomerSignature(invoiceId, customerSignature, customerPickUpName);
 
-                if (rs == true){
+                if (saved){
                     return ResponseHelper.OkResponse("", "Customer signature saved successfully");
                 }else{
                     return ResponseHelper.ErrorResponse("Failed to save customer signature");
