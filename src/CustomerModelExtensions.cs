@@ -3,11 +3,11 @@ using Couchbase.Lite;
 using GalvoLin.Modules;
 using Couchbase.Lite.Query;
 /// <summary>
-/// Copies a QuestionList onto a caller-supplied document and returns that same document.
+/// Copies a CustomerModel onto a caller-supplied document and returns that same document.
 /// </summary>
 public static class CustomerModelExtensions
 {
-    public static MutableDocument ToDocument(this GalvoLin.Models.Core.CustomerModel.QuestionList instance, MutableDocument d)
+    public static MutableDocument ToDocument(this GalvoLin.Models.Core.CustomerModel.CustomerModel instance, MutableDocument d)
         {
             d.SetString("type", instance.Type);
             d.SetString("branch_id", instance.BranchId);

@@ -23,7 +23,7 @@ public class CustomerRepo
     /// </summary>
     public bool CalculateNeedles(string type, string cusId, double usedNeedle, double totalNeedle )
     {
-        QuestionList cust = GetCustomerProfile(cusId);
+        CustomerModel cust = GetCustomerProfile(cusId);
         // Returns false without writing when no customer document exists for the id.
         if(cust == null) {
             return false;
@@ -41,7 +41,7 @@ public class CustomerRepo
         bool isUpdated = UpdateCustomer(cust);
         return isUpdated;
     }
-    public bool UpdateCustomer (QuestionList customer)
+    public bool UpdateCustomer (CustomerModel customer)
     {
           
         // Only updates an existing document; a customer with no stored record returns false rather
@@ -57,7 +57,7 @@ public class CustomerRepo
         return true;
     }
     
-    public QuestionList? GetCustomerProfile(string? customerId)
+    public CustomerModel? GetCustomerProfile(string? customerId)
     {
         var documentId = "customer_" + customerId;
         var document = _collection.GetDocument(documentId);
@@ -68,7 +68,7 @@ public class CustomerRepo
         var dict = document.ToDictionary();
         // Round-trips through JSON so the stored dictionary maps onto the model's properties.
         var customerJsonString = JsonConvert.SerializeObject(dict);
-        var question1Model = JsonConvert.DeserializeObject<QuestionList>(customerJsonString);
+        var question1Model = JsonConvert.DeserializeObject<CustomerModel>(customerJsonString);
         return question1Model;
     }
     

@@ -10,7 +10,7 @@ namespace GalvoLin.Repositories
     public class StoreDrawerRepo
     {
         private readonly Collection _collection;
-        public QuestionList Customer { get; set; }
+        public CustomerModel Customer { get; set; }
 
         public StoreDrawerRepo(DatabaseModule databaseModule)
         {

@@ -159,7 +159,7 @@ namespace GalvoLin.Repositories
             List<SewInName> fitName = GetFitName(invoiceId);
 
             // Stays an empty profile when the invoice has no customer id.
-            QuestionList customer = new QuestionList();
+            CustomerModel customer = new CustomerModel();
 
             if (invoiceModel != null && invoiceModel.CusId != null)
             {

@@ -10,7 +10,7 @@ namespace GalvoLin.Models.Core.CustomerModel
     /// Every text field may be null; measurements are nullable doubles, so an absent value stays
     /// distinct from zero.
     /// </summary>
-    public class QuestionList
+    public class CustomerModel
     {
         [JsonProperty("type")]
         public string? Type { get; set; }
