@@ -56,31 +56,31 @@ namespace GalvoLin.Models
             mutableDictionary.SetString("schedule_name", ScheduleName);
             mutableDictionary.SetString("created_branch_id", CreatedBranchId);
 
-            var branch = new MutableArrayObject();
-            foreach (var branch1 in ScheduleBranches ?? new List<ScheduleBranch>())
+            var branchArray = new MutableArrayObject();
+            foreach (var scheduleBranch in ScheduleBranches ?? new List<ScheduleBranch>())
             {
-                branch.AddDictionary(branch1.ToMutableDictionary());
+                branchArray.AddDictionary(scheduleBranch.ToMutableDictionary());
             }
 
-            mutableDictionary.SetArray("schedule_branches", branch);
+            mutableDictionary.SetArray("schedule_branches", branchArray);
 
-            var ScheduleConditions1 = new MutableArrayObject();
-            foreach (var ScheduleConditions2 in ScheduleConditions ?? new List<dynamic>())
+            var conditionArray = new MutableArrayObject();
+            foreach (var condition in ScheduleConditions ?? new List<dynamic>())
             {
                 // AddValue accepts only types Couchbase Lite can store, so a condition of another
                 // type throws here.
-                ScheduleConditions1.AddValue(ScheduleConditions2);
+                conditionArray.AddValue(condition);
             }
 
-            mutableDictionary.SetArray("schedule_conditions", ScheduleConditions1);
+            mutableDictionary.SetArray("schedule_conditions", conditionArray);
 
-            var schedule_pricelist = new MutableArrayObject();
-            foreach (var schedule_pricelist1 in SchedulePricelist ?? new List<SchedulePricelist>())
+            var pricelistArray = new MutableArrayObject();
+            foreach (var pricelistEntry in SchedulePricelist ?? new List<SchedulePricelist>())
             {
-                schedule_pricelist.AddDictionary(schedule_pricelist1.ToMutableDictionary());
+                pricelistArray.AddDictionary(pricelistEntry.ToMutableDictionary());
             }
 
-            mutableDictionary.SetArray("schedule_pricelist", schedule_pricelist);
+            mutableDictionary.SetArray("schedule_pricelist", pricelistArray);
 
             return mutableDictionary;
          }
@@ -136,37 +136,37 @@ namespace GalvoLin.Models
 
         public MutableDictionaryObject ToMutableDictionary()
         {
-            var MutableDictionaryObject = new MutableDictionaryObject();
+            var dictionary = new MutableDictionaryObject();
 
-            MutableDictionaryObject.SetString("departmentId", DepartmentId);
-            MutableDictionaryObject.SetString("departmentName", DepartmentName);
-            MutableDictionaryObject.SetString("deptPicture", DeptPicture);
+            dictionary.SetString("departmentId", DepartmentId);
+            dictionary.SetString("departmentName", DepartmentName);
+            dictionary.SetString("deptPicture", DeptPicture);
             // A null priority is stored as 0, so null and 0 look the same after a save and reload.
-            MutableDictionaryObject.SetInt("deptPriority", DeptPriority ?? 0);
-            MutableDictionaryObject.SetString("itemId", ItemId);
-            MutableDictionaryObject.SetString("itemName", ItemName);
+            dictionary.SetInt("deptPriority", DeptPriority ?? 0);
+            dictionary.SetString("itemId", ItemId);
+            dictionary.SetString("itemName", ItemName);
             // A null price is saved as 0, so an unpriced item reads back as free.
-            MutableDictionaryObject.SetDouble("itemPrice", ItemPrice ?? 0);
-            MutableDictionaryObject.SetString("itemType", ItemType);
+            dictionary.SetDouble("itemPrice", ItemPrice ?? 0);
+            dictionary.SetString("itemType", ItemType);
 
             var popupListArray = new MutableArrayObject();
-            foreach (var PopupList1 in PopupList ?? new List<dynamic>())
+            foreach (var popup in PopupList ?? new List<dynamic>())
             {
                 // Popup entries are copied as they are and must already be types Couchbase Lite
                 // can store.
-                popupListArray.AddValue(PopupList1);
+                popupListArray.AddValue(popup);
             }
 
-            MutableDictionaryObject.SetArray("popupList", popupListArray);
+            dictionary.SetArray("popupList", popupListArray);
 
-            MutableDictionaryObject.SetString("rack", Rack);
-            MutableDictionaryObject.SetString("serviceId", ServiceId);
-            MutableDictionaryObject.SetString("serviceName", ServiceName);
-            MutableDictionaryObject.SetString("servicePicture", ServicePicture);
-            MutableDictionaryObject.SetInt("servicePriority", ServicePriority ?? 0);
-            MutableDictionaryObject.SetString("serviceType", ServiceType);
-            MutableDictionaryObject.SetString("taxes", Taxes);
-            return MutableDictionaryObject;
+            dictionary.SetString("rack", Rack);
+            dictionary.SetString("serviceId", ServiceId);
+            dictionary.SetString("serviceName", ServiceName);
+            dictionary.SetString("servicePicture", ServicePicture);
+            dictionary.SetInt("servicePriority", ServicePriority ?? 0);
+            dictionary.SetString("serviceType", ServiceType);
+            dictionary.SetString("taxes", Taxes);
+            return dictionary;
         }
 
 
@@ -196,16 +196,16 @@ namespace GalvoLin.Models
 
         public MutableDictionaryObject ToMutableDictionary()
         {
-            var MutableDictionaryObject = new MutableDictionaryObject();
+            var dictionary = new MutableDictionaryObject();
 
-            MutableDictionaryObject.SetString("branch_id", BranchId);
-            MutableDictionaryObject.SetString("created_date", CreatedDate);
-            MutableDictionaryObject.SetString("status", Status);
+            dictionary.SetString("branch_id", BranchId);
+            dictionary.SetString("created_date", CreatedDate);
+            dictionary.SetString("status", Status);
             // Null is stored as 0, which reads back as not default.
-            MutableDictionaryObject.SetInt("set_default", SetDefault ?? 0);
-            MutableDictionaryObject.SetString("created_branch_id", CreatedBranchId);
+            dictionary.SetInt("set_default", SetDefault ?? 0);
+            dictionary.SetString("created_branch_id", CreatedBranchId);
 
-            return MutableDictionaryObject;
+            return dictionary;
         }
     }
 
