@@ -45,21 +45,21 @@ namespace GalvoLin.Models.Core.InvoiceModel
 
         public MutableDictionaryObject ToMutableDictionary()
         {
-            var x = new MutableDictionaryObject();
-            x.SetString("branch_id", BranchId);
-            x.SetString("category_name", CategoryName);
-            x.SetString("category_type", CategoryType);
-            x.SetString("created_date", CreatedDate);
-            x.SetString("description", Description);
-            x.SetString("id", Id);
-            x.SetString("status", Status);
-            x.SetString("type", Type);
-            x.SetString("updated_date", UpdatedDate);
+            var dictionary = new MutableDictionaryObject();
+            dictionary.SetString("branch_id", BranchId);
+            dictionary.SetString("category_name", CategoryName);
+            dictionary.SetString("category_type", CategoryType);
+            dictionary.SetString("created_date", CreatedDate);
+            dictionary.SetString("description", Description);
+            dictionary.SetString("id", Id);
+            dictionary.SetString("status", Status);
+            dictionary.SetString("type", Type);
+            dictionary.SetString("updated_date", UpdatedDate);
             // The null fallback keeps an explicit null list from failing here; it stores as an
             // empty array instead.
-            x.SetArray("category_list", (CategoryList ?? Enumerable.Empty<CategoryList>()).ToMutableArray());
+            dictionary.SetArray("category_list", (CategoryList ?? Enumerable.Empty<CategoryList>()).ToMutableArray());
 
-            return x;
+            return dictionary;
         }
     }
 }
