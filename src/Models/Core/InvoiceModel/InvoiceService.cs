@@ -170,11 +170,10 @@ public class InvoiceService : IConvertibleToDictionary
         dictionary.SetString("service_type", ServiceType);
         dictionary.SetDouble("discount", Discount.GetValueOrDefault());
         dictionary.SetString("internal_status", InternalStatus);
-        // The null coalescing keeps ToMutableArray from being called on null; the cast to
-        // ArrayObject depends on that helper returning an array type that can be stored.
+        // The null coalescing keeps ToMutableArray from being called on null.
         dictionary.SetArray(
             "tags_list",
-            (ArrayObject)(TagsList ?? Enumerable.Empty<CategoryModel>()).ToMutableArray());
+            (TagsList ?? Enumerable.Empty<CategoryModel>()).ToMutableArray());
         dictionary.SetString("express_notification", ExpressNotification);
         dictionary.SetString("description", Description);
         dictionary.SetString("due_time", DueTime);
@@ -187,14 +186,14 @@ public class InvoiceService : IConvertibleToDictionary
         // stores an empty array rather than a null.
         dictionary.SetArray(
             "item_list",
-            (ArrayObject)(ItemList ?? Enumerable.Empty<ItemList>()).ToMutableArray());
+            (ItemList ?? Enumerable.Empty<ItemList>()).ToMutableArray());
         dictionary.SetDouble("upcharge_charges_per", UpchargeChargesPer.GetValueOrDefault());
         dictionary.SetString("service_id", ServiceId);
         dictionary.SetString("discount_method", DiscountMethod);
         dictionary.SetString("check_status", CheckStatus);
         dictionary.SetArray(
             "service_discount",
-            (ArrayObject)(ServiceDiscount ?? Enumerable.Empty<ServiceDiscount>()).ToMutableArray());
+            (ServiceDiscount ?? Enumerable.Empty<ServiceDiscount>()).ToMutableArray());
         return dictionary;
     }
 }
