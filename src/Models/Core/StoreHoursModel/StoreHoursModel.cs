@@ -157,8 +157,7 @@ namespace GalvoLin.Models.Core.StoreHoursModel
                 var hourlist = new MutableArrayObject();
                 foreach (HoursListModel m in instance.HoursList)
                 {
-                    var child = m.ToMutableDictionary();
-                    hourlist.AddDictionary(child);
+                    hourlist.AddDictionary(m.ToMutableDictionary());
                 }
                 d.SetArray("hours_list", hourlist);
             }
