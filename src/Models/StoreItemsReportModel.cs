@@ -1,8 +1,7 @@
 namespace GalvoLin.Models;
 
 /// <summary>
-/// The class name differs from its file name. Both itemQty and qty are kept because the source
-/// sends both.
+/// Both itemQty and qty are kept because the source sends both.
 /// </summary>
 public class StoreItemsReportModel
 {
