@@ -10,7 +10,7 @@ namespace GalvoLin.Models.Core.InvoiceModel;
 public class InvoiceDiscount : IConvertibleToDictionary
 {
     [JsonProperty("discount")]
-    public double? discount { get; set; }
+    public double? Discount { get; set; }
 
     [JsonProperty("discount_id")]
     public string? DiscountId { get; set; }
@@ -26,7 +26,7 @@ public class InvoiceDiscount : IConvertibleToDictionary
         var dictionary = new MutableDictionaryObject();
         // A null discount is stored as 0, so after a round trip "no discount" and "zero discount"
         // cannot be told apart.
-        dictionary.SetDouble("discount", discount.GetValueOrDefault());
+        dictionary.SetDouble("discount", Discount.GetValueOrDefault());
         dictionary.SetString("discount_id", DiscountId);
         dictionary.SetString("discount_name", DiscountName);
         dictionary.SetString("discount_method", DiscountMethod);
