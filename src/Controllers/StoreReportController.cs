@@ -757,7 +757,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("customer-related-report")]
-        public IActionResult CustomerRelatedReport([FromForm] CustomerRelatedReport request)
+        public IActionResult CustomerRelatedReport([FromForm] CustomerRelatedReportFormRequest request)
         {
             try
             {
@@ -810,7 +810,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("customer-corporate-report")]
-        public IActionResult CustomerCorporateReport([FromForm] CustomerCorporateReport request)
+        public IActionResult CustomerCorporateReport([FromForm] CustomerCorporateReportFormRequest request)
         {
             try
             {
@@ -863,7 +863,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("customer-report")]
-        public IActionResult CustomerReport([FromForm] CustomerReport request)
+        public IActionResult CustomerReport([FromForm] CustomerReportFormRequest request)
         {
             try
             {
@@ -916,7 +916,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("top-performance-report")]
-        public IActionResult TopPerformanceReport([FromForm] TopPerformanceReport request)
+        public IActionResult TopPerformanceReport([FromForm] TopPerformanceReportFormRequest request)
         {
             try
             {
@@ -974,7 +974,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("refund-report")]
-        public IActionResult RefundReport([FromForm] RefundReport request)
+        public IActionResult RefundReport([FromForm] RefundReportFormRequest request)
         {
             try
             {
@@ -1026,7 +1026,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("buyback-report")]
-        public IActionResult BuyBackReport([FromForm] BuyBackReport request)
+        public IActionResult BuyBackReport([FromForm] BuyBackReportFormRequest request)
         {
             try
             {

@@ -129,7 +129,7 @@ namespace GalvoLin.RequestModels
         public string store_type { get; set; } = string.Empty;
     }
 
-    public class CustomerRelatedReport
+    public class CustomerRelatedReportFormRequest
     {
         public string id { get; set; } = string.Empty;
         public string discount_id { get; set; } = string.Empty;
@@ -140,7 +140,7 @@ namespace GalvoLin.RequestModels
         public string emp_filter { get; set; } = string.Empty;
     }
 
-    public class CustomerCorporateReport
+    public class CustomerCorporateReportFormRequest
     {
         public string id { get; set; } = string.Empty;
         public string corporate_type { get; set; } = string.Empty;
@@ -151,7 +151,7 @@ namespace GalvoLin.RequestModels
         public string emp_filter { get; set; } = string.Empty;
     }
 
-    public class CustomerReport
+    public class CustomerReportFormRequest
     {
         public string id { get; set; } = string.Empty;
         public string date_from { get; set; }
@@ -162,7 +162,7 @@ namespace GalvoLin.RequestModels
         public string store_type { get; set; } = string.Empty;
     }
 
-    public class TopPerformanceReport
+    public class TopPerformanceReportFormRequest
     {
         public string id { get; set; } = string.Empty;
         public string date_from { get; set; }
@@ -181,7 +181,7 @@ namespace GalvoLin.RequestModels
         public string amount_value { get; set; } = string.Empty;
     }
 
-    public class RefundReport
+    public class RefundReportFormRequest
     {
         public string id { get; set; } = string.Empty;
         public string date_from { get; set; }
@@ -191,7 +191,7 @@ namespace GalvoLin.RequestModels
         public string emp_filter { get; set; } = string.Empty;
     }
 
-    public class BuyBackReport
+    public class BuyBackReportFormRequest
     {
         public string id { get; set; } = string.Empty;
         public string date_from { get; set; }
