@@ -45,7 +45,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("list")]
-        public IActionResult GetList([FromForm] GetRequest request)
+        public IActionResult GetList([FromForm] GetAttendanceRequest request)
         {
             try
             {
@@ -85,7 +85,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPost("add")]
-        public IActionResult Add([FromForm] SaveRequest request)
+        public IActionResult Add([FromForm] SaveAttendanceRequest request)
         {
             try
             {
@@ -157,7 +157,7 @@ namespace GalvoLin.Controllers
         }
 
         [HttpPatch("update")]
-        public IActionResult Update([FromForm] SaveRequest request)
+        public IActionResult Update([FromForm] SaveAttendanceRequest request)
         {
             try
             {

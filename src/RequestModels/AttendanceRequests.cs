@@ -1,11 +1,11 @@
 namespace GalvoLin.RequestModels
 {
-    public class GetRequest
+    public class GetAttendanceRequest
     {
         public string date_from { get; set; } = string.Empty;
     }
 
-    public class SaveRequest
+    public class SaveAttendanceRequest
     {
         public string id { get; set; } = string.Empty;
         public string associate_id { get; set; } = string.Empty;
