@@ -115,7 +115,7 @@ namespace GalvoLin.Models
     /// Three parallel lists; each index is meant to describe one deposit, so the lists must be the
     /// same length and in the same order.
     /// </summary>
-    public class GetWeeksDeposit
+    public class WeeksDepositModel
     {
         public System.Collections.Generic.List<double> deposit_amount { get; set; }
         public System.Collections.Generic.List<string> deposit_associate { get; set; }

@@ -483,7 +483,7 @@ public partial class StoreReportRepo
     /// Returns three parallel lists (date, associate, amount), each with one entry per weekDates
     /// entry. A day without a deposit gets "", "" and 0.
     /// </summary>
-    public GetWeeksDeposit GetWeeksDeposit(Dictionary<string, string> weekDates, string storeId)
+    public WeeksDepositModel GetWeeksDeposit(Dictionary<string, string> weekDates, string storeId)
     {
         string databaseName = AppConstants.DATABASE_NAME;
 
@@ -555,7 +555,7 @@ public partial class StoreReportRepo
                     depositAmountList.Add(totalBankDeposit);
                 }
 
-                return new GetWeeksDeposit
+                return new WeeksDepositModel
                 {
                     deposit_date = depositDateList,
                     deposit_associate = depositAssociateList,
@@ -566,7 +566,7 @@ public partial class StoreReportRepo
             {
                 // With no deposits in the week, seven empty entries are returned per list whatever
                 // the size of weekDates.
-                return new GetWeeksDeposit
+                return new WeeksDepositModel
                 {
                     deposit_date = new List<string> { "", "", "", "", "", "", "" },
                     deposit_associate = new List<string> { "", "", "", "", "", "", "" },
