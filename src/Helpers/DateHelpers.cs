@@ -15,17 +15,17 @@ namespace GalvoLin.Helpers
         /// </returns>
         public static Dictionary<string, string> FetchTheWeekDates(string weekDate)
         {
-            // Step 1: Parse the input date
+            // Parse the input date
             DateTime d = DateTime.Parse(weekDate);
 
-            // Step 2: Determine if it's a Sunday, and adjust if necessary
+            // Determine if it's a Sunday, and adjust if necessary
             if (d.DayOfWeek == DayOfWeek.Sunday)
             {
                 // Move to the next day (Monday) if d is Sunday
                 d = d.AddDays(1);
             }
 
-            // Step 3: Compute the ISO week number and ISO week year for the adjusted date
+            // Compute the ISO week number and ISO week year for the adjusted date
             int isoYear = ISOWeek.GetYear(d);
             // A Sunday input was moved to Monday above, so its ISO week is the one that begins the
             // next day. The "sunday" entry therefore equals the input itself: 2025-01-05 (Sunday)
@@ -33,10 +33,10 @@ namespace GalvoLin.Helpers
             // that weeks crossing New Year resolve correctly: 2024-12-30 falls in ISO 2025 week 1.
             int isoWeek = ISOWeek.GetWeekOfYear(d);
 
-            // Step 4: DateTime corresponding to Monday of this ISO week
+            // DateTime corresponding to Monday of this ISO week
             DateTime monday = ISOWeek.ToDateTime(isoYear, isoWeek, DayOfWeek.Monday);
 
-            // Step 5: Compute the days from the Sunday before Monday up to the following Sunday
+            // Compute the days from the Sunday before Monday up to the following Sunday
             var sunday = monday.AddDays(-1);
             // There are eight entries, not seven. "next_sunday" is always "sunday" plus 7 days, so
             // callers get both ends of a Sunday-to-Sunday span.
@@ -63,15 +63,15 @@ namespace GalvoLin.Helpers
         /// <returns>First day of the previous month as a string (yyyy-MM-dd).</returns>
         public static string GetFirstDayOfLastMonth(string dateString)
         {
-            // 1. Parse the input date
+            // Parse the input date
             DateTime parsedDate = DateTime.Parse(dateString);
 
-            // 2. Create a DateTime for the first day of the CURRENT month
+            // Create a DateTime for the first day of the CURRENT month
             DateTime firstDayOfCurrentMonth = new DateTime(parsedDate.Year, parsedDate.Month, 1);
-            // 3. Subtract one month to get the previous month's first day
+            // Subtract one month to get the previous month's first day
             var firstDayOfLastMonth = firstDayOfCurrentMonth.AddMonths(-1);
 
-            // 4. Format as yyyy-MM-dd
+            // Format as yyyy-MM-dd
             return firstDayOfLastMonth.ToString("yyyy-MM-dd");
         }
 
@@ -160,16 +160,16 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "last_week")
                 {
-                    // 1) Move today back by 7 days
+                    // Move today back by 7 days
                     var lastWeekDate = today.AddDays(-7);
 
-                    // 2) Find the Sunday of that week
+                    // Find the Sunday of that week
                     var dow = (int)lastWeekDate.DayOfWeek; // Sunday=0 ... Saturday=6
                     // The same Sunday rule is applied to the date seven days back, so the range is
                     // the full Sunday-to-Saturday week before the current one.
                     var lastSunday = lastWeekDate.AddDays(-dow); // Move back to last Sunday
 
-                    // 3) The Saturday
+                    // The Saturday
                     var lastSaturday = lastSunday.AddDays(6);
 
                     date1 = lastSunday.ToString(fmt);
@@ -177,13 +177,13 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "last_month")
                 {
-                    // 1) Move back 1 month from today
+                    // Move back 1 month from today
                     var lastMonthDate = today.AddMonths(-1);
 
-                    // 2) The first day of that month
+                    // The first day of that month
                     var firstOfLastMonth = new DateTime(lastMonthDate.Year, lastMonthDate.Month, 1);
 
-                    // 3) The last day of that month
+                    // The last day of that month
                     //    => first_of_month.AddMonths(1).AddDays(-1)
                     var lastOfLastMonth = firstOfLastMonth.AddMonths(1).AddDays(-1);
 
@@ -194,15 +194,15 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "next_week")
                 {
-                    // 1) Move forward 7 days
+                    // Move forward 7 days
                     var nextWeekDate = today.AddDays(7);
 
-                    // 2) Sunday of that week
+                    // Sunday of that week
                     var dow = (int)nextWeekDate.DayOfWeek; // Sunday=0 ... Saturday=6
                     // The same Sunday rule is applied to the date seven days ahead.
                     var nextSunday = nextWeekDate.AddDays(-dow);
 
-                    // 3) The Saturday = nextSunday + 6
+                    // The Saturday = nextSunday + 6
                     var nextSaturday = nextSunday.AddDays(6);
 
                     date1 = nextSunday.ToString(fmt);
@@ -210,17 +210,17 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "next_month")
                 {
-                    // 1) Move forward 1 month
+                    // Move forward 1 month
                     var nextMonthTemp = today.AddMonths(1);
 
-                    // 2) First day of that next month
+                    // First day of that next month
                     var firstOfNextMonth = new DateTime(
                         nextMonthTemp.Year,
                         nextMonthTemp.Month,
                         1
                     );
 
-                    // 3) Last day of that next month
+                    // Last day of that next month
                     //    => firstOfNextMonth.AddMonths(1).AddDays(-1)
                     var lastOfNextMonth = firstOfNextMonth.AddMonths(1).AddDays(-1);
 
@@ -229,13 +229,13 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "last_three")
                 {
-                    // 1) First day of the current month
+                    // First day of the current month
                     var firstOfCurrentMonth = new DateTime(today.Year, today.Month, 1);
 
-                    // 2) Subtract 3 months from firstOfCurrentMonth
+                    // Subtract 3 months from firstOfCurrentMonth
                     var lastThreeStart = firstOfCurrentMonth.AddMonths(-3);
 
-                    // 3) For the end, subtract 1 day from the first day of the current month
+                    // For the end, subtract 1 day from the first day of the current month
                     //    => that is the last day of the previous month
                     var theEnd = firstOfCurrentMonth.AddDays(-1);
 
@@ -264,13 +264,13 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "this_last_month")
                 {
-                    // 1) Move back 1 month from today
+                    // Move back 1 month from today
                     var localToday = today.AddMonths(-1);
 
-                    // 2) First day of that month
+                    // First day of that month
                     var firstOfLastMonth = new DateTime(localToday.Year, localToday.Month, 1);
 
-                    // 3) Last day of the current month:
+                    // Last day of the current month:
                     // => new DateTime(today.Year, today.Month, 1) then AddMonths(1).AddDays(-1)
                     var currentMonthFirst = new DateTime(today.Year, today.Month, 1);
                     var lastOfCurrentMonth = currentMonthFirst.AddMonths(1).AddDays(-1);
@@ -727,7 +727,7 @@ namespace GalvoLin.Helpers
         string date,
         ArrayObject periods)
     {
-        // 1) Attempt to parse the input date
+        // Attempt to parse the input date
         if (!DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture,
                                     DateTimeStyles.None, out var parsedDate))
         {
@@ -739,7 +739,7 @@ namespace GalvoLin.Helpers
         if (periods == null)
             return null;
 
-        // 2) For each period, see if `parsedDate` is within [start, end]
+        // For each period, see if `parsedDate` is within [start, end]
         for (int i = 0; i < periods.Count; i++)
         {
             // The first period in array order that contains the date and has the matching fiscal
@@ -773,7 +773,7 @@ namespace GalvoLin.Helpers
             }
         }
 
-        // 3) If we never found a match, return null
+        // If we never found a match, return null
         return null;
     }
 
@@ -1006,7 +1006,7 @@ namespace GalvoLin.Helpers
         string fiscalYearStartDate,
         string fiscalYearEndDate)
     {
-        // 1) Parse strings into DateTime
+        // Parse strings into DateTime
         int fiscalYear = 0;
         // Null unless all three strings are exactly yyyy-MM-dd.
         if (DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture,
@@ -1017,13 +1017,13 @@ namespace GalvoLin.Helpers
                                    DateTimeStyles.None, out var fiscalYearEnd))
         {
 
-            // 3) Validate that fiscalYearEnd is not before fiscalYearStart
+            // Validate that fiscalYearEnd is not before fiscalYearStart
             if (fiscalYearEnd < fiscalYearStart)
             {
                 throw new Exception("Fiscal year end date must be after the start date.");
             }
 
-            // 4) Determine the fiscal year for the given date
+            // Determine the fiscal year for the given date
 
             {
                 // The bounds are shifted by one year at most, so a date more than a year outside
@@ -1057,13 +1057,13 @@ namespace GalvoLin.Helpers
             return null;
         }
 
-        // 5) Calculate the number of days between the date and the fiscal year start
+        // Calculate the number of days between the date and the fiscal year start
         var totalDays = (parsedDate - fiscalYearStart).Days;
 
-        // 6) Determine the Sunday-start week number via Ceiling
+        // Determine the Sunday-start week number via Ceiling
         int weekNumberSunday = (int)Math.Ceiling((totalDays + 1) / 7.0);
 
-        // 7) Return dictionary of results
+        // Return dictionary of results
         return new Dictionary<string, string>
 {
     { "week_number", weekNumberSunday.ToString() },
@@ -1089,7 +1089,7 @@ namespace GalvoLin.Helpers
         // type.
         var culture = CultureInfo.InvariantCulture;
 
-        // 1) Parse the two date strings into DateTime
+        // Parse the two date strings into DateTime
         if (!DateTime.TryParseExact(fiscalStartDate, "yyyy-MM-dd", culture, DateTimeStyles.None, out DateTime fiscalStart))
             throw new ArgumentException($"fiscalStartDate must be in {"yyyy-MM-dd"} format. Received '{fiscalStartDate}'.", nameof(fiscalStartDate));
         if (!DateTime.TryParseExact(fiscalEndDate, "yyyy-MM-dd", culture, DateTimeStyles.None, out DateTime fiscalEnd))
@@ -1099,10 +1099,10 @@ namespace GalvoLin.Helpers
         if (fiscalStart > fiscalEnd)
             throw new ArgumentException("fiscalStartDate must be on or before fiscalEndDate.");
 
-        // 2) We'll store the results here
+        // We'll store the results here
         var output = new List<Dictionary<string, string>>();
 
-        // 3) Loop week by week until the fiscal end date is passed.
+        // Loop week by week until the fiscal end date is passed.
         //    We track weekStartDate incrementally to avoid drifting.
         var weekStartDate = fiscalStart;
         int weekNo = 1;
