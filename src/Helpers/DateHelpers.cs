@@ -141,11 +141,11 @@ namespace GalvoLin.Helpers
                     // 2025-01-05 to 2025-01-11.
                     int dotnetDayOfWeek = (int)today.DayOfWeek; // Sunday=0 ... Saturday=6
 
-                    DateTime monday = today.AddDays(-dotnetDayOfWeek); // Move back to this week's Sunday
-                    DateTime sunday = monday.AddDays(6);               // Saturday = Sunday + 6
+                    DateTime sunday = today.AddDays(-dotnetDayOfWeek); // Move back to this week's Sunday
+                    DateTime saturday = sunday.AddDays(6);             // Saturday = Sunday + 6
 
-                    date1 = monday.ToString(fmt);
-                    date2 = sunday.ToString(fmt);
+                    date1 = sunday.ToString(fmt);
+                    date2 = saturday.ToString(fmt);
                 }
                 else if (filter == "this_month")
                 {
@@ -211,12 +211,12 @@ namespace GalvoLin.Helpers
                 else if (filter == "next_month")
                 {
                     // Move forward 1 month
-                    var nextMonthTemp = today.AddMonths(1);
+                    var nextMonthDate = today.AddMonths(1);
 
                     // First day of that next month
                     var firstOfNextMonth = new DateTime(
-                        nextMonthTemp.Year,
-                        nextMonthTemp.Month,
+                        nextMonthDate.Year,
+                        nextMonthDate.Month,
                         1
                     );
 
@@ -237,12 +237,12 @@ namespace GalvoLin.Helpers
 
                     // For the end, subtract 1 day from the first day of the current month
                     //    => that is the last day of the previous month
-                    var theEnd = firstOfCurrentMonth.AddDays(-1);
+                    var lastThreeEnd = firstOfCurrentMonth.AddDays(-1);
 
                     // Three whole months ending before the current month. Today 2025-05-14 gives
                     // 2025-02-01 to 2025-04-30.
                     date1 = lastThreeStart.ToString(fmt);
-                    date2 = theEnd.ToString(fmt);
+                    date2 = lastThreeEnd.ToString(fmt);
                 }
                 else if (filter == "this_year")
                 {
@@ -298,12 +298,12 @@ namespace GalvoLin.Helpers
             else
             {
                 // Default: first day of current month → last day of current month
-                var firstOfMonth2 = new DateTime(today.Year, today.Month, 1);
+                var firstOfMonth = new DateTime(today.Year, today.Month, 1);
                 // Fallback when no filter and no complete custom range: the whole current month.
-                var lastOfMonth2 = firstOfMonth2.AddMonths(1).AddDays(-1);
+                var lastOfMonth = firstOfMonth.AddMonths(1).AddDays(-1);
 
-                filterDates["date1"] = firstOfMonth2.ToString(fmt);
-                filterDates["date2"] = lastOfMonth2.ToString(fmt);
+                filterDates["date1"] = firstOfMonth.ToString(fmt);
+                filterDates["date2"] = lastOfMonth.ToString(fmt);
             }
 
             return filterDates;
@@ -366,11 +366,11 @@ namespace GalvoLin.Helpers
                         //   Sunday=0 → 6, Monday=1 → 0, Tuesday=2 → 1, ...
                         int dotnetDayOfWeek = (int)today.DayOfWeek; // 0..6
                         // Monday-based index, 0 (Monday) to 6 (Sunday).
-                        int pythonWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
+                        int mondayBasedWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
 
                         // On Sunday the week starts today; otherwise move back to the previous Sunday
                         DateTime startOfWeek;
-                        if (pythonWeekday == 6)
+                        if (mondayBasedWeekday == 6)
                         {
                             startOfWeek = today;
                         }
@@ -378,7 +378,7 @@ namespace GalvoLin.Helpers
                         {
                             // Moves back to the Sunday before. Wednesday (index 2) steps back 3
                             // days: 2025-01-08 gives 2025-01-05 to 2025-01-11.
-                            startOfWeek = today.AddDays(-(pythonWeekday + 1));
+                            startOfWeek = today.AddDays(-(mondayBasedWeekday + 1));
                         }
                         // Then add 6 days to get the end of that week
                         var endOfWeek = startOfWeek.AddDays(6);
@@ -467,8 +467,8 @@ namespace GalvoLin.Helpers
                     {
                         // start of the week as in “this_week”, but we end at today
                         int dotnetDayOfWeek = (int)today.DayOfWeek;  // Sunday=0
-                        int pythonWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
-                        var startOfWeek = (pythonWeekday == 6) ? today : today.AddDays(-(pythonWeekday + 1));
+                        int mondayBasedWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
+                        var startOfWeek = (mondayBasedWeekday == 6) ? today : today.AddDays(-(mondayBasedWeekday + 1));
 
                         return new Dictionary<string, string>
                         {
@@ -1238,10 +1238,10 @@ namespace GalvoLin.Helpers
         try
         {
             // The day is always 1, so a leap-day date cannot make the constructor fail.
-            var dateString = DateTime.Now;
+            var now = DateTime.Now;
 
             // Create a new date for the first day of the same month in the previous year
-            var firstDayLastYear = new DateTime(dateString.Year - 1, dateString.Month, 1);
+            var firstDayLastYear = new DateTime(now.Year - 1, now.Month, 1);
 
             // Format as "yyyy-MM-dd"
             return firstDayLastYear.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
