@@ -395,7 +395,7 @@ namespace GalvoLin.Helpers
                     {
                         // Looks for a period that contains today and belongs to the current fiscal
                         // year. If none is found, both values are empty strings rather than null.
-                        var currentFiscalPeriod = GalvoLin.Helpers.DateHelpers.GetDatesQuarters(currentFiscalYear, todayString, calendar);
+                        var currentFiscalPeriod = GetDatesQuarters(currentFiscalYear, todayString, calendar);
                         string startStr = (currentFiscalPeriod != null)
                                             ? currentFiscalPeriod["start"]
                                             : "";
@@ -415,8 +415,7 @@ namespace GalvoLin.Helpers
                     {
                         // Returns null when the "calendar" array is absent. Values are empty
                         // strings when the P01 or P12 period is missing.
-                        var fiscalBoundaries = GetFiscalYearBoundaries(currentFiscalYear, calendar);
-                        return fiscalBoundaries;
+                        return GetFiscalYearBoundaries(currentFiscalYear, calendar);
                     }
 
                 // ---------------- “FISCAL YEAR YTD” ----------------
@@ -435,31 +434,26 @@ namespace GalvoLin.Helpers
                 case "last_fiscal_year":
                     {
                         // The same boundaries for the fiscal year before the stored current one.
-                        var fiscalBoundaries = GetFiscalYearBoundaries(currentFiscalYear - 1, calendar);
-                        return fiscalBoundaries;
+                        return GetFiscalYearBoundaries(currentFiscalYear - 1, calendar);
                     }
 
                 // ---------------- FY QUARTER 1..4 ----------------
                 case "fiscal_year_quarter_1":
                     {
                         // Quarters are matched on an integer "name" equal to the quarter number.
-                        var q1 = GetFiscalYearQuarters(currentFiscalYear, quarters, 1);
-                        return q1;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 1);
                     }
                 case "fiscal_year_quarter_2":
                     {
-                        var q2 = GetFiscalYearQuarters(currentFiscalYear, quarters, 2);
-                        return q2;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 2);
                     }
                 case "fiscal_year_quarter_3":
                     {
-                        var q3 = GetFiscalYearQuarters(currentFiscalYear, quarters, 3);
-                        return q3;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 3);
                     }
                 case "fiscal_year_quarter_4":
                     {
-                        var q4 = GetFiscalYearQuarters(currentFiscalYear, quarters, 4);
-                        return q4;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 4);
                     }
 
                 // ---------------- “WEEK TO DATE” ----------------
@@ -481,9 +475,7 @@ namespace GalvoLin.Helpers
                 case "month_to_date":
                     {
                         // Returns null when no calendar period contains today.
-                        var currentFiscalPeriod = DateHelpers.GetCurrentFiscalPeriod(calendar);
-
-                        return currentFiscalPeriod;
+                        return GetCurrentFiscalPeriod(calendar);
                     }
 
                 // ---------------- “YEAR TO DATE” ----------------
