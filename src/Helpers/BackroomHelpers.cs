@@ -45,8 +45,8 @@ public static class BackroomHelpers
 
                                 if (date.WeekDate == prodDueDate)
                                 {
-                                    double b = Convert.ToDouble(eachService.TotalBill);
-                                    dayTotal += b;
+                                    double serviceBill = Convert.ToDouble(eachService.TotalBill);
+                                    dayTotal += serviceBill;
 
                                     if (eachService.Express == "express")
                                     {
@@ -74,15 +74,15 @@ public static class BackroomHelpers
                                             express = eachService.Express,
                                             danger = danger
                                         };
-                                        order.totalBill = b;
+                                        order.totalBill = serviceBill;
 
                                         dayOrders.Add(order);
                                     }
                                     else
                                     {
                                         // Check if a non-express order with the same inv id was already added
-                                        var ef = dayOrders.Where(e => e.invoiceId == inv.Id && e.express == "no").ToList();
-                                        if (!ef.Any())
+                                        var sameInvoiceOrders = dayOrders.Where(e => e.invoiceId == inv.Id && e.express == "no").ToList();
+                                        if (!sameInvoiceOrders.Any())
                                         {
                                             string danger = CheckAlertNessOfOrder(prodDueDate, inv.DueTime);
 
@@ -108,7 +108,7 @@ public static class BackroomHelpers
                                                 express = eachService.Express,
                                                 danger = danger
                                             };
-                                            order.totalBill = b;
+                                            order.totalBill = serviceBill;
 
                                             dayOrders.Add(order);
                                         }
@@ -129,8 +129,8 @@ public static class BackroomHelpers
                                     {
                                         if (eachService.TotalBill != null)
                                         {
-                                            double b = Convert.ToDouble(eachService.TotalBill);
-                                            dayTotal += b;
+                                            double serviceBill = Convert.ToDouble(eachService.TotalBill);
+                                            dayTotal += serviceBill;
                                         }
                                     }
 
@@ -166,8 +166,8 @@ public static class BackroomHelpers
                                     else
                                     {
                                         // Check if a non-express order with the same inv id was already added
-                                        var ef = dayOrders.Where(e => e.invoiceId == inv.Id && e.express == "no").ToList();
-                                        if (!ef.Any())
+                                        var sameInvoiceOrders = dayOrders.Where(e => e.invoiceId == inv.Id && e.express == "no").ToList();
+                                        if (!sameInvoiceOrders.Any())
                                         {
                                             string danger = CheckAlertNessOfOrder(prodDueDate, eachService.DueTime);
                                             
@@ -220,31 +220,31 @@ public static class BackroomHelpers
     /// <summary>
     /// Checks the alert status of an order based on its production date and due time.
     /// </summary>
-    /// <param name="pD">Production date of the order.</param>
-    /// <param name="dT">Due time of the order.</param>
+    /// <param name="prodDueDate">Production date of the order.</param>
+    /// <param name="dueTime">Due time of the order.</param>
     /// <returns>The alert status of the order.</returns>
-    public static string CheckAlertNessOfOrder(string pD, string dT)
+    public static string CheckAlertNessOfOrder(string prodDueDate, string dueTime)
     {
         try
         {
-            DateTime orderCreateDate = DateTime.Now;
-            DateTime prodDate = DateTime.Parse(pD);
+            DateTime now = DateTime.Now;
+            DateTime prodDate = DateTime.Parse(prodDueDate);
             var dangerStatus = string.Empty;
 
             // Production date is already past
-            if (orderCreateDate.Date > prodDate.Date)
+            if (now.Date > prodDate.Date)
             {
                 // Move to danger to not completed
                 dangerStatus = "over";
             }
             // If the dates are the same check if valid due date time
-            else if (orderCreateDate.Date == prodDate.Date)
+            else if (now.Date == prodDate.Date)
             {
                 // Convert order due time to time only
                 TimeSpan timeSpan;
-                if (TimeSpan.TryParse(dT, out timeSpan))
+                if (TimeSpan.TryParse(dueTime, out timeSpan))
                 {
-                    int timeLeft = (timeSpan - orderCreateDate.TimeOfDay).Hours;
+                    int timeLeft = (timeSpan - now.TimeOfDay).Hours;
 
                     if (timeLeft > 3) // if greater than 3 hours
                     {
@@ -260,9 +260,9 @@ public static class BackroomHelpers
                     dangerStatus = "over";
                 }
             }
-            // Order create date is less than the prod date
+            // Now is earlier than the prod date
             // This is a valid order that has time
-            else if (orderCreateDate < prodDate)
+            else if (now < prodDate)
             {
                 dangerStatus = "has_time";
             }
@@ -278,40 +278,40 @@ public static class BackroomHelpers
     /// <summary>
     /// Gets the production date of a service based on its express status and due date.
     /// </summary>
-    /// <param name="ins">The invoice service.</param>
+    /// <param name="service">The invoice service.</param>
     /// <param name="invoice">The invoice model.</param>
     /// <returns>The production date of the service.</returns>
-    public static string GetProductionDate(InvoiceService ins, InvoiceModel invoice)
+    public static string GetProductionDate(InvoiceService service, InvoiceModel invoice)
     {
         try
         {
-            string koher = string.Empty;
+            string prodDate = string.Empty;
 
-            if (ins.Express == "express")
+            if (service.Express == "express")
             {
                 // Give prodDueDate priority
-                if (ins.ProdDueDate != null)
+                if (service.ProdDueDate != null)
                 {
-                    koher = ins.ProdDueDate ?? string.Empty;
+                    prodDate = service.ProdDueDate ?? string.Empty;
                 }
                 else
                 {
-                    koher = ins.DueDate ?? string.Empty;
+                    prodDate = service.DueDate ?? string.Empty;
                 }
             }
             else
             {
                 if (invoice.ProdDate != null)
                 {
-                    koher = invoice.ProdDate ?? string.Empty;
+                    prodDate = invoice.ProdDate ?? string.Empty;
                 }
                 else
                 {
-                    koher = invoice.DueDate ?? string.Empty;
+                    prodDate = invoice.DueDate ?? string.Empty;
                 }
             }
 
-            return koher;
+            return prodDate;
         }
         catch
         {
