@@ -41,7 +41,7 @@ namespace GalvoLin.Modules
                                 // Values up to int.MaxValue are stored as int, larger ones as
                                 // long; very negative values still go to SetInt and can overflow
                                 // in ToObject<int>.
-                                if (value.Type == JTokenType.Integer && value.ToObject<long>() <= int.MaxValue)
+                                if (value.ToObject<long>() <= int.MaxValue)
                                     dict.SetInt(key, value.ToObject<int>());
                                 else
                                     dict.SetLong(key, value.ToObject<long>());
@@ -165,11 +165,11 @@ namespace GalvoLin.Modules
         /// Accepts the bounds in either order, and the range includes both ends; any string not in
         /// yyyy-MM-dd gives false.
         /// </summary>
-        public static bool IsDateBetweenYmd(string targetDateStr, string date1Str, string date2Str)
+        public static bool IsDateBetweenYmd(string targetDateStr, string startDateStr, string endDateStr)
         {
             if (!DateTime.TryParseExact(targetDateStr, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var targetDate) ||
-                !DateTime.TryParseExact(date1Str, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var start) ||
-                !DateTime.TryParseExact(date2Str, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var end))
+                !DateTime.TryParseExact(startDateStr, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var start) ||
+                !DateTime.TryParseExact(endDateStr, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var end))
             {
                 return false;
             }
@@ -183,7 +183,7 @@ namespace GalvoLin.Modules
         /// <summary>
         /// Returns the fallback for a null dictionary, a missing key, or a stored null value.
         /// </summary>
-        public static string GetOrDefault(System.Collections.Generic.Dictionary<string, string> d, string key, string fallback = "")
+        public static string GetOrDefault(Dictionary<string, string> d, string key, string fallback = "")
         {
             if (d == null) return fallback;
             return d.TryGetValue(key, out var val) ? (val ?? fallback) : fallback;
@@ -257,13 +257,13 @@ namespace GalvoLin.Modules
             {
                 if (index == 0)
                 {
-                    var tex = taxes[0];
-                    tax = (tex?.TaxName ?? "") != "None" ? (tex?.TaxName + " $" + (tex?.TaxAmount ?? 0)) : "";
+                    var taxEntry = taxes[0];
+                    tax = (taxEntry?.TaxName ?? "") != "None" ? (taxEntry?.TaxName + " $" + (taxEntry?.TaxAmount ?? 0)) : "";
                 }
                 else if (taxes.Count > 1 && index >= 0 && index < taxes.Count)
                 {
-                    var tex = taxes[index];
-                    tax = (tex?.TaxName ?? "") != "None" ? (tex?.TaxName + " $" + (tex?.TaxAmount ?? 0)) : "";
+                    var taxEntry = taxes[index];
+                    tax = (taxEntry?.TaxName ?? "") != "None" ? (taxEntry?.TaxName + " $" + (taxEntry?.TaxAmount ?? 0)) : "";
                 }
             }
             return tax;
@@ -341,15 +341,15 @@ namespace GalvoLin.Modules
         /// Keeps the first row per invoice and numbers the invoices 1, 2, 3… in order of first
         /// appearance; later duplicates are ignored, not summed.
         /// </summary>
-        public static Dictionary<string, RedoReportModel> GroupByInvoiceId(List<RedoReportModel> sr)
+        public static Dictionary<string, RedoReportModel> GroupByInvoiceId(List<RedoReportModel> rows)
         {
             Dictionary<string, RedoReportModel> result = new();
 
-            if (sr == null || sr.Count == 0) return result;
+            if (rows == null || rows.Count == 0) return result;
 
             int num = 1;
 
-            foreach (var data in sr)
+            foreach (var data in rows)
             {
                 if (data == null) continue;
                 var invoiceId = data.InvoiceId ?? string.Empty;
@@ -384,14 +384,14 @@ namespace GalvoLin.Modules
         /// Sums totals per service ID and numbers each service by first appearance; a null ID is
         /// grouped under the empty-string key.
         /// </summary>
-        public static Dictionary<string, ServiceSummaryReportModel> GroupByServiceId(List<ServiceSummaryReportModel> sr)
+        public static Dictionary<string, ServiceSummaryReportModel> GroupByServiceId(List<ServiceSummaryReportModel> rows)
         {
             Dictionary<string, ServiceSummaryReportModel> result = new Dictionary<string, ServiceSummaryReportModel>(StringComparer.Ordinal);
 
             int num = 1;
-            if (sr == null || sr.Count == 0) return result;
+            if (rows == null || rows.Count == 0) return result;
 
-            foreach (var data in sr)
+            foreach (var data in rows)
             {
                 if (data == null) continue;
                 var serviceId = data.ServiceId ?? string.Empty;
@@ -418,15 +418,15 @@ namespace GalvoLin.Modules
         /// <summary>
         /// Same grouping as the List overload, for read-only lists.
         /// </summary>
-        public static Dictionary<string, RedoReportModel> GroupByInvoiceId(IReadOnlyList<RedoReportModel> sr)
+        public static Dictionary<string, RedoReportModel> GroupByInvoiceId(IReadOnlyList<RedoReportModel> rows)
         {
             Dictionary<string, RedoReportModel> result = new();
 
-            if (sr == null || sr.Count == 0) return result;
+            if (rows == null || rows.Count == 0) return result;
 
             int num = 1;
 
-            foreach (var data in sr)
+            foreach (var data in rows)
             {
                 if (data == null) continue;
                 var invoiceId = data.InvoiceId ?? string.Empty;
