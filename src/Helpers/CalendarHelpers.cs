@@ -100,15 +100,15 @@ public static class CalendarHelpers
         {
             foreach (var period in periods)
             {
-                var p = period["name"]?.ToString();
-                int f = period["fiscal_year"]?.ToObject<int>() ?? 0;
+                var name = period["name"]?.ToString();
+                int fiscalYear = period["fiscal_year"]?.ToObject<int>() ?? 0;
 
-                if (p == "P01" && f == fiscal)
+                if (name == "P01" && fiscalYear == fiscal)
                 {
                     P01 = period["start"]?.ToString() ?? string.Empty;
                 }
 
-                if (p == "P12" && f == fiscal)
+                if (name == "P12" && fiscalYear == fiscal)
                 {
                     P12 = period["end"]?.ToString() ?? string.Empty;
                 }
@@ -140,12 +140,7 @@ public static class CalendarHelpers
                 if (name is not null && year is not null)
                 {
                     int y = year.ToObject<int>();
-                    int q = 0; // Initialize q to a default value
-
-                    if (int.TryParse(name.ToString(), out var parsedQ))
-                    {
-                        q = parsedQ;
-                    }
+                    int.TryParse(name.ToString(), out int q); // q stays 0 when the name is not a number
 
                     if (q == number && y == fiscal)
                     {
@@ -172,7 +167,7 @@ public static class CalendarHelpers
         }
 
         var today = DateTime.Today;
-        var roundedEnd = today.ToString("yyyy-MM-dd");
+        var todayString = today.ToString("yyyy-MM-dd");
 
         foreach (var period in periods)
         {
@@ -187,7 +182,7 @@ public static class CalendarHelpers
                     return new Dictionary<string, string>
                 {
                     { "start", start },
-                    { "end", roundedEnd }
+                    { "end", todayString }
                 };
                 }
             }
