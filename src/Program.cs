@@ -1,7 +1,7 @@
 using GalvoLin.Modules;
 using Serilog;
 
-AppConstants.LoadPosId();
+AppConstants.LoadPosConfig();
 Log.Logger = new LoggerConfiguration().WriteTo.Console().CreateLogger();
 
 var builder = WebApplication.CreateBuilder(args);

@@ -26,12 +26,12 @@ namespace GalvoLin.Helpers
         /// <summary>
         /// Executes a Couchbase Lite query and returns results as a list of dictionaries.
         /// </summary>
-        /// <param name="_collection">The Couchbase Lite collection to query.</param>
+        /// <param name="collection">The Couchbase Lite collection to query.</param>
         /// <param name="queryStr">The query string (N1QL or SQL++ syntax).</param>
         /// <returns>List</returns>
-        public static List<Dictionary<string, object>> ExecuteQuery(Collection _collection, string queryStr)
+        public static List<Dictionary<string, object>> ExecuteQuery(Collection collection, string queryStr)
         {
-            using var query = _collection.CreateQuery(queryStr);
+            using var query = collection.CreateQuery(queryStr);
 
             var resultSet = query.Execute();
 

@@ -10,7 +10,7 @@ namespace GalvoLin.Modules
         /// Loads POS, store and gateway settings from the shared application data folder; if the
         /// file is missing it is written with the current defaults.
         /// </summary>
-        public static void LoadPosId()
+        public static void LoadPosConfig()
         {
             try
             {
@@ -60,7 +60,7 @@ namespace GalvoLin.Modules
     }
 
     /// <summary>
-    /// Shape of pos_config.json; Language is written but not read by LoadPosId.
+    /// Shape of pos_config.json; Language is written but not read by LoadPosConfig.
     /// </summary>
     public class AppConfig
     {

@@ -69,9 +69,7 @@ namespace GalvoLin.Modules
             cipher.DoFinal(decryptedBytes, decryptedLength);
 
             // Convert decrypted data to a string and trim surrounding whitespace
-            var decryptedString = Encoding.UTF8.GetString(decryptedBytes).Trim();
-
-            return decryptedString;
+            return Encoding.UTF8.GetString(decryptedBytes).Trim();
         }
     }
 }

@@ -44,7 +44,6 @@ public static class ServiceRegistrar
             // Register LanlenorReplication
             services.AddSingleton(provider =>
             {
-                var logger = provider.GetRequiredService<ILogger<LanlenorReplication>>();
                 var databaseModule = provider.GetRequiredService<DatabaseModule>();
                 var database = databaseModule.GetDatabase();
                 LanlenorReplication lanlenorReplication = null;

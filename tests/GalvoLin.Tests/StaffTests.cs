@@ -175,14 +175,14 @@ public class PosSettingsTests : IClassFixture<PosApp>
             foreach (var d in new[] { set["data"], blank["data"], got })
                 Assert.Equal(("7", "3221", "127.0.0.1", "fr"), ((string)d["pos_id"], (string)d["store_id"], (string)d["gateway_ip"], (string)d["language"]));
 
-            AppConstants.LoadPosId();
+            AppConstants.LoadPosConfig();
             Assert.Equal(("7", "3221", "127.0.0.1"), (AppConstants.POS_ID, AppConstants.STORE_ID, AppConstants.GATEWAY_IP));
         }
         finally
         {
             await c.PostAsync("api/developers-settings/update-settings", Form(("pos_id", (string)old["pos_id"]), ("store_id", "3221"),
                 ("gateway_ip", "127.0.0.1"), ("language", (string)old["language"])));
-            AppConstants.LoadPosId();
+            AppConstants.LoadPosConfig();
         }
         Assert.Equal((string)old["pos_id"], AppConstants.POS_ID);
     }
