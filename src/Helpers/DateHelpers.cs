@@ -314,10 +314,10 @@ namespace GalvoLin.Helpers
         /// that document is missing. The "start"/"end" values come from the fiscal calendar arrays
         /// "calendar", "quarters" and "fiscal_year_ranges".
         /// </summary>
-        public static Dictionary<string, string>? GetFilterDateRange(string filterDate, Collection db)
+        public static Dictionary<string, string>? GetFilterDateRange(string filterDate, Collection collection)
         {
             // Retrieve the main calendar document
-            var calendarDoc = db.GetDocument("calendar_1");
+            var calendarDoc = collection.GetDocument("calendar_1");
 
             // If doc doesn't exist, fallback to today for both start and end
             if (calendarDoc == null)
@@ -631,12 +631,12 @@ namespace GalvoLin.Helpers
         /// Returns the full day name of the given date in the current UI culture,
         /// or an empty string if the date cannot be parsed.
         /// </summary>
-        public static string GetDayName(string d)
+        public static string GetDayName(string date)
         {
             try
             {
                 // A lenient parse, so formats other than yyyy-MM-dd are also accepted.
-                var parsedDate = DateTime.Parse(d, CultureInfo.InvariantCulture);
+                var parsedDate = DateTime.Parse(date, CultureInfo.InvariantCulture);
                 return parsedDate.ToString("dddd", CultureInfo.CurrentUICulture);
             }
             catch
@@ -691,10 +691,10 @@ namespace GalvoLin.Helpers
     /// <summary>
     /// Returns null only when the document is missing. A missing field comes back as 0.
     /// </summary>
-    public static int? GetCurrentFiscalYear(Collection db)
+    public static int? GetCurrentFiscalYear(Collection collection)
     {
 
-        var calendarDoc = db.GetDocument("calendar_1");
+        var calendarDoc = collection.GetDocument("calendar_1");
         // If the doc doesn't exist, return null
         if (calendarDoc == null)
             return null;
@@ -1032,14 +1032,14 @@ namespace GalvoLin.Helpers
                     // The date belongs to the previous fiscal year
                     fiscalYearStart = fiscalYearStart.AddYears(-1);
                     fiscalYearEnd = fiscalYearEnd.AddYears(-1);
-                    fiscalYear = (fiscalYearStart).Year;
+                    fiscalYear = fiscalYearStart.Year;
                 }
                 else
                 {
                     // The date belongs to the next fiscal year
                     fiscalYearStart = fiscalYearStart.AddYears(1);
                     fiscalYearEnd = fiscalYearEnd.AddYears(1);
-                    fiscalYear = (fiscalYearStart).Year;
+                    fiscalYear = fiscalYearStart.Year;
 
                 }
             }
@@ -1083,9 +1083,9 @@ namespace GalvoLin.Helpers
 
         // Parse the two date strings into DateTime
         if (!DateTime.TryParseExact(fiscalStartDate, "yyyy-MM-dd", culture, DateTimeStyles.None, out DateTime fiscalStart))
-            throw new ArgumentException($"fiscalStartDate must be in {"yyyy-MM-dd"} format. Received '{fiscalStartDate}'.", nameof(fiscalStartDate));
+            throw new ArgumentException($"fiscalStartDate must be in yyyy-MM-dd format. Received '{fiscalStartDate}'.", nameof(fiscalStartDate));
         if (!DateTime.TryParseExact(fiscalEndDate, "yyyy-MM-dd", culture, DateTimeStyles.None, out DateTime fiscalEnd))
-            throw new ArgumentException($"fiscalEndDate must be in {"yyyy-MM-dd"} format. Received '{fiscalEndDate}'.", nameof(fiscalEndDate));
+            throw new ArgumentException($"fiscalEndDate must be in yyyy-MM-dd format. Received '{fiscalEndDate}'.", nameof(fiscalEndDate));
 
         // Ensure the fiscalStart is before or equal to fiscalEnd
         if (fiscalStart > fiscalEnd)
@@ -1125,11 +1125,11 @@ namespace GalvoLin.Helpers
         return output;
     }
 
-    public static Dictionary<string, string>? GetFiscalYearRange(Collection db, string fiscalYear)
+    public static Dictionary<string, string>? GetFiscalYearRange(Collection collection, string fiscalYear)
     {
         // A missing document gives today/today, while a missing array or unmatched year gives
         // null. The first matching entry wins.
-        var calendarDoc = db.GetDocument("calendar_1");
+        var calendarDoc = collection.GetDocument("calendar_1");
         // If the doc doesn't exist -> fall back to today for both start and end
         if (calendarDoc == null)
             return new Dictionary<string, string>
@@ -1173,10 +1173,10 @@ namespace GalvoLin.Helpers
         return null;
     }
 
-    public static Dictionary<string, string>? GetWeekRangeFormDate(Collection db, string date)
+    public static Dictionary<string, string>? GetWeekRangeFormDate(Collection collection, string date)
     {
         // Get the current fiscal year from the database
-        var currentFiscalYearNullable = GetCurrentFiscalYear(db);
+        var currentFiscalYearNullable = GetCurrentFiscalYear(collection);
         // A stored fiscal year of 0 becomes "0", which is not empty and therefore continues to the
         // range lookup.
         string? currentFiscalYear = currentFiscalYearNullable.HasValue
@@ -1189,7 +1189,7 @@ namespace GalvoLin.Helpers
         }
 
         // Get the fiscal year range for the current fiscal year
-        var fiscalRange = GetFiscalYearRange(db, currentFiscalYear);
+        var fiscalRange = GetFiscalYearRange(collection, currentFiscalYear);
         // Also reached when the fiscal year has no range entry. Because the document's existence
         // was already checked above, today/today never arrives here.
         if (fiscalRange == null)
@@ -1207,7 +1207,7 @@ namespace GalvoLin.Helpers
             return null;
         }
         // Find the week that contains our date
-        foreach (var week in weeks!)
+        foreach (var week in weeks)
         {
             // Weeks do not overlap, so at most one can contain the date. An unparsable date
             // matches none.
@@ -1248,13 +1248,13 @@ namespace GalvoLin.Helpers
     /// Returns the year from the specified date string.
     /// For example, for "2025-01-03" it returns 2025.
     /// </description>
-    public static int GetYearFromDate(string d)
+    public static int GetYearFromDate(string date)
     {
         try
         {
             // Attempt to parse the date in "yyyy-MM-dd" format
             if (!DateTime.TryParseExact(
-                    d,
+                    date,
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -1278,16 +1278,16 @@ namespace GalvoLin.Helpers
     /// Converts "HH:mm" time to 12-hour format with AM/PM, e.g. "14:33" -> "2:33 PM".
     /// Returns an empty string on any error or if input is null/blank.
     /// </description>
-    public static string FormatTime(string d)
+    public static string FormatTime(string time)
     {
-        // if d is empty or null => return ""
-        if (string.IsNullOrWhiteSpace(d))
+        // if time is empty or null => return ""
+        if (string.IsNullOrWhiteSpace(time))
             return string.Empty;
 
         try
         {
             // Parse the string as HH:mm in 24-hour format
-            var parsedTime = DateTime.ParseExact(d, "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None);
+            var parsedTime = DateTime.ParseExact(time, "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None);
 
             // Format to something like "2:33 PM"
             // "h:mm tt" => single-digit hour (2:33 PM), "tt" => AM/PM
@@ -1304,10 +1304,10 @@ namespace GalvoLin.Helpers
     /// Attempt to parse a date string "yyyy-MM-dd" and return the Month portion (1–12).
     /// If the input is invalid or not strictly in "yyyy-MM-dd" format, return 0.
     /// </summary>
-    public static int GetMonthNumber(string d)
+    public static int GetMonthNumber(string date)
     {
         // If null or empty => return 0
-        if (string.IsNullOrWhiteSpace(d))
+        if (string.IsNullOrWhiteSpace(date))
             return 0;
 
         // Requires the exact yyyy-MM-dd text; anything else gives 0.
@@ -1315,7 +1315,7 @@ namespace GalvoLin.Helpers
         {
             // Attempt to parse
             if (!DateTime.TryParseExact(
-                    d,
+                    date,
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -1328,7 +1328,7 @@ namespace GalvoLin.Helpers
             string reFormatted = parsedDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
             // If original wasn't exactly the same, return 0
-            if (!string.Equals(reFormatted, d, StringComparison.Ordinal))
+            if (!string.Equals(reFormatted, date, StringComparison.Ordinal))
                 return 0;
 
             // Return the month (1..12)
@@ -1345,34 +1345,34 @@ namespace GalvoLin.Helpers
     /// e.g. 1 -> "Jan", 2 -> "Feb", ... 12 -> "Dec".
     /// If month is outside 1..12, returns an empty string.
     /// </summary>
-    public static string GetShortMonthName(int m)
+    public static string GetShortMonthName(int month)
     {
-        if (m < 1 || m > 12)
+        if (month < 1 || month > 12)
             return string.Empty;
 
-        // The abbreviated names array is zero-based and has 13 entries, so m - 1 maps 1 to 12 onto
+        // The abbreviated names array is zero-based and has 13 entries, so month - 1 maps 1 to 12 onto
         // the real names.
         return CultureInfo
             .InvariantCulture
             .DateTimeFormat
-            .AbbreviatedMonthNames[m - 1];  // abbreviatedMonthNames[0] => "Jan"
+            .AbbreviatedMonthNames[month - 1];  // abbreviatedMonthNames[0] => "Jan"
     }
 
     /// <summary>
     /// Attempt to parse a date string and return the year portion (e.g. 2025).
     /// If the input is invalid, return 0.
     /// </summary>
-    public static int GetYear(string d)
+    public static int GetYear(string date)
     {
         // If null or empty => return 0
-        if (string.IsNullOrWhiteSpace(d))
+        if (string.IsNullOrWhiteSpace(date))
             return 0;
 
         // A lenient parse, unlike GetYearFromDate, which requires exactly yyyy-MM-dd.
         try
         {
             // Attempt to parse
-            if (!DateTime.TryParse(d, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate))
+            if (!DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate))
             {
                 return 0; // If parsing fails
             }

@@ -227,11 +227,11 @@ namespace GalvoLin.Modules
         /// <summary>
         /// Returns an empty string for input not in yyyy-MM-dd; 29 February moves to 28 February.
         /// </summary>
-        public static string SubtractYear(string d)
+        public static string SubtractYear(string date)
         {
             try
             {
-                if (!DateTime.TryParseExact(d, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var inputDate))
+                if (!DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var inputDate))
                 {
                     return string.Empty;
                 }
