@@ -348,12 +348,12 @@ public static class BackroomHelpers
     /// <returns>The extracted invoice service as a BkrOrderModel.</returns>
     public static BkrOrderModel ExtractInvoiceService(List<Dictionary<string, object>> data, string workingStatus, string reqType)
     {
-        var orderServices = new BkrOrderModel();
+        var result = new BkrOrderModel();
 
         if (data != null)
         {
             var invoice = new InvoiceModel();
-            var orderService = new List<BkrOrderServiceModel>();
+            var orderServices = new List<BkrOrderServiceModel>();
 
             foreach (var eachData in data)
             {
@@ -386,15 +386,15 @@ public static class BackroomHelpers
                             Service = imageService
                         };
 
-                        orderService.Add(order);
+                        orderServices.Add(order);
                     }
                 }
             }
 
-            orderServices.Invoice = invoice;
-            orderServices.OrderService = orderService.AsEnumerable().Reverse().ToList();
+            result.Invoice = invoice;
+            result.OrderService = orderServices.AsEnumerable().Reverse().ToList();
         }
 
-        return orderServices;
+        return result;
     }
 }
