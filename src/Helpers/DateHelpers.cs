@@ -16,22 +16,22 @@ namespace GalvoLin.Helpers
         public static Dictionary<string, string> FetchTheWeekDates(string weekDate)
         {
             // Parse the input date
-            DateTime d = DateTime.Parse(weekDate);
+            DateTime date = DateTime.Parse(weekDate);
 
             // Determine if it's a Sunday, and adjust if necessary
-            if (d.DayOfWeek == DayOfWeek.Sunday)
+            if (date.DayOfWeek == DayOfWeek.Sunday)
             {
-                // Move to the next day (Monday) if d is Sunday
-                d = d.AddDays(1);
+                // Move to the next day (Monday) if date is Sunday
+                date = date.AddDays(1);
             }
 
             // Compute the ISO week number and ISO week year for the adjusted date
-            int isoYear = ISOWeek.GetYear(d);
+            int isoYear = ISOWeek.GetYear(date);
             // A Sunday input was moved to Monday above, so its ISO week is the one that begins the
             // next day. The "sunday" entry therefore equals the input itself: 2025-01-05 (Sunday)
             // gives 2025-01-05 to 2025-01-12. The ISO year is used together with the ISO week so
             // that weeks crossing New Year resolve correctly: 2024-12-30 falls in ISO 2025 week 1.
-            int isoWeek = ISOWeek.GetWeekOfYear(d);
+            int isoWeek = ISOWeek.GetWeekOfYear(date);
 
             // DateTime corresponding to Monday of this ISO week
             DateTime monday = ISOWeek.ToDateTime(isoYear, isoWeek, DayOfWeek.Monday);
@@ -488,14 +488,14 @@ namespace GalvoLin.Helpers
                         {
                             // Every matching entry overwrites newStart, so the last entry for the
                             // current fiscal year wins. When nothing matches, start stays empty.
-                            var rng = fiscalYearRanges.GetDictionary(i);
-                            if (rng == null)
+                            var range = fiscalYearRanges.GetDictionary(i);
+                            if (range == null)
                                 continue;
 
-                            int fy = rng.GetInt("fiscal_year");
+                            int fy = range.GetInt("fiscal_year");
                             if (fy == currentFiscalYear)
                             {
-                                newStart = rng.GetString("start");
+                                newStart = range.GetString("start");
                             }
                         }
 
@@ -1244,10 +1244,10 @@ namespace GalvoLin.Helpers
         }
     }
 
-    /// <description>
+    /// <summary>
     /// Returns the year from the specified date string.
     /// For example, for "2025-01-03" it returns 2025.
-    /// </description>
+    /// </summary>
     public static int GetYearFromDate(string date)
     {
         try
@@ -1274,10 +1274,10 @@ namespace GalvoLin.Helpers
         }
     }
 
-    /// <description>
+    /// <summary>
     /// Converts "HH:mm" time to 12-hour format with AM/PM, e.g. "14:33" -> "2:33 PM".
     /// Returns an empty string on any error or if input is null/blank.
-    /// </description>
+    /// </summary>
     public static string FormatTime(string time)
     {
         // if time is empty or null => return ""

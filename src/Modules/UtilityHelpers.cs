@@ -183,10 +183,10 @@ namespace GalvoLin.Modules
         /// <summary>
         /// Returns the fallback for a null dictionary, a missing key, or a stored null value.
         /// </summary>
-        public static string GetOrDefault(Dictionary<string, string> d, string key, string fallback = "")
+        public static string GetOrDefault(Dictionary<string, string> dict, string key, string fallback = "")
         {
-            if (d == null) return fallback;
-            return d.TryGetValue(key, out var val) ? (val ?? fallback) : fallback;
+            if (dict == null) return fallback;
+            return dict.TryGetValue(key, out var val) ? (val ?? fallback) : fallback;
         }
 
         /// <summary>
