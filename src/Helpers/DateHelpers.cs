@@ -15,28 +15,28 @@ namespace GalvoLin.Helpers
         /// </returns>
         public static Dictionary<string, string> FetchTheWeekDates(string weekDate)
         {
-            // Step 1: Parse the input date
-            DateTime d = DateTime.Parse(weekDate);
+            // Parse the input date
+            DateTime date = DateTime.Parse(weekDate);
 
-            // Step 2: Determine if it's a Sunday, and adjust if necessary
-            if (d.DayOfWeek == DayOfWeek.Sunday)
+            // Determine if it's a Sunday, and adjust if necessary
+            if (date.DayOfWeek == DayOfWeek.Sunday)
             {
-                // Move to the next day (Monday) if d is Sunday
-                d = d.AddDays(1);
+                // Move to the next day (Monday) if date is Sunday
+                date = date.AddDays(1);
             }
 
-            // Step 3: Compute the ISO week number and ISO week year for the adjusted date
-            int isoYear = ISOWeek.GetYear(d);
+            // Compute the ISO week number and ISO week year for the adjusted date
+            int isoYear = ISOWeek.GetYear(date);
             // A Sunday input was moved to Monday above, so its ISO week is the one that begins the
             // next day. The "sunday" entry therefore equals the input itself: 2025-01-05 (Sunday)
             // gives 2025-01-05 to 2025-01-12. The ISO year is used together with the ISO week so
             // that weeks crossing New Year resolve correctly: 2024-12-30 falls in ISO 2025 week 1.
-            int isoWeek = ISOWeek.GetWeekOfYear(d);
+            int isoWeek = ISOWeek.GetWeekOfYear(date);
 
-            // Step 4: DateTime corresponding to Monday of this ISO week
+            // DateTime corresponding to Monday of this ISO week
             DateTime monday = ISOWeek.ToDateTime(isoYear, isoWeek, DayOfWeek.Monday);
 
-            // Step 5: Compute the days from the Sunday before Monday up to the following Sunday
+            // Compute the days from the Sunday before Monday up to the following Sunday
             var sunday = monday.AddDays(-1);
             // There are eight entries, not seven. "next_sunday" is always "sunday" plus 7 days, so
             // callers get both ends of a Sunday-to-Sunday span.
@@ -63,15 +63,15 @@ namespace GalvoLin.Helpers
         /// <returns>First day of the previous month as a string (yyyy-MM-dd).</returns>
         public static string GetFirstDayOfLastMonth(string dateString)
         {
-            // 1. Parse the input date
+            // Parse the input date
             DateTime parsedDate = DateTime.Parse(dateString);
 
-            // 2. Create a DateTime for the first day of the CURRENT month
+            // Create a DateTime for the first day of the CURRENT month
             DateTime firstDayOfCurrentMonth = new DateTime(parsedDate.Year, parsedDate.Month, 1);
-            // 3. Subtract one month to get the previous month's first day
+            // Subtract one month to get the previous month's first day
             var firstDayOfLastMonth = firstDayOfCurrentMonth.AddMonths(-1);
 
-            // 4. Format as yyyy-MM-dd
+            // Format as yyyy-MM-dd
             return firstDayOfLastMonth.ToString("yyyy-MM-dd");
         }
 
@@ -141,11 +141,11 @@ namespace GalvoLin.Helpers
                     // 2025-01-05 to 2025-01-11.
                     int dotnetDayOfWeek = (int)today.DayOfWeek; // Sunday=0 ... Saturday=6
 
-                    DateTime monday = today.AddDays(-dotnetDayOfWeek); // Move back to this week's Sunday
-                    DateTime sunday = monday.AddDays(6);               // Saturday = Sunday + 6
+                    DateTime sunday = today.AddDays(-dotnetDayOfWeek); // Move back to this week's Sunday
+                    DateTime saturday = sunday.AddDays(6);             // Saturday = Sunday + 6
 
-                    date1 = monday.ToString(fmt);
-                    date2 = sunday.ToString(fmt);
+                    date1 = sunday.ToString(fmt);
+                    date2 = saturday.ToString(fmt);
                 }
                 else if (filter == "this_month")
                 {
@@ -160,16 +160,16 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "last_week")
                 {
-                    // 1) Move today back by 7 days
+                    // Move today back by 7 days
                     var lastWeekDate = today.AddDays(-7);
 
-                    // 2) Find the Sunday of that week
+                    // Find the Sunday of that week
                     var dow = (int)lastWeekDate.DayOfWeek; // Sunday=0 ... Saturday=6
                     // The same Sunday rule is applied to the date seven days back, so the range is
                     // the full Sunday-to-Saturday week before the current one.
                     var lastSunday = lastWeekDate.AddDays(-dow); // Move back to last Sunday
 
-                    // 3) The Saturday
+                    // The Saturday
                     var lastSaturday = lastSunday.AddDays(6);
 
                     date1 = lastSunday.ToString(fmt);
@@ -177,13 +177,13 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "last_month")
                 {
-                    // 1) Move back 1 month from today
+                    // Move back 1 month from today
                     var lastMonthDate = today.AddMonths(-1);
 
-                    // 2) The first day of that month
+                    // The first day of that month
                     var firstOfLastMonth = new DateTime(lastMonthDate.Year, lastMonthDate.Month, 1);
 
-                    // 3) The last day of that month
+                    // The last day of that month
                     //    => first_of_month.AddMonths(1).AddDays(-1)
                     var lastOfLastMonth = firstOfLastMonth.AddMonths(1).AddDays(-1);
 
@@ -194,15 +194,15 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "next_week")
                 {
-                    // 1) Move forward 7 days
+                    // Move forward 7 days
                     var nextWeekDate = today.AddDays(7);
 
-                    // 2) Sunday of that week
+                    // Sunday of that week
                     var dow = (int)nextWeekDate.DayOfWeek; // Sunday=0 ... Saturday=6
                     // The same Sunday rule is applied to the date seven days ahead.
                     var nextSunday = nextWeekDate.AddDays(-dow);
 
-                    // 3) The Saturday = nextSunday + 6
+                    // The Saturday = nextSunday + 6
                     var nextSaturday = nextSunday.AddDays(6);
 
                     date1 = nextSunday.ToString(fmt);
@@ -210,17 +210,17 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "next_month")
                 {
-                    // 1) Move forward 1 month
-                    var nextMonthTemp = today.AddMonths(1);
+                    // Move forward 1 month
+                    var nextMonthDate = today.AddMonths(1);
 
-                    // 2) First day of that next month
+                    // First day of that next month
                     var firstOfNextMonth = new DateTime(
-                        nextMonthTemp.Year,
-                        nextMonthTemp.Month,
+                        nextMonthDate.Year,
+                        nextMonthDate.Month,
                         1
                     );
 
-                    // 3) Last day of that next month
+                    // Last day of that next month
                     //    => firstOfNextMonth.AddMonths(1).AddDays(-1)
                     var lastOfNextMonth = firstOfNextMonth.AddMonths(1).AddDays(-1);
 
@@ -229,20 +229,20 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "last_three")
                 {
-                    // 1) First day of the current month
+                    // First day of the current month
                     var firstOfCurrentMonth = new DateTime(today.Year, today.Month, 1);
 
-                    // 2) Subtract 3 months from firstOfCurrentMonth
+                    // Subtract 3 months from firstOfCurrentMonth
                     var lastThreeStart = firstOfCurrentMonth.AddMonths(-3);
 
-                    // 3) For the end, subtract 1 day from the first day of the current month
+                    // For the end, subtract 1 day from the first day of the current month
                     //    => that is the last day of the previous month
-                    var theEnd = firstOfCurrentMonth.AddDays(-1);
+                    var lastThreeEnd = firstOfCurrentMonth.AddDays(-1);
 
                     // Three whole months ending before the current month. Today 2025-05-14 gives
                     // 2025-02-01 to 2025-04-30.
                     date1 = lastThreeStart.ToString(fmt);
-                    date2 = theEnd.ToString(fmt);
+                    date2 = lastThreeEnd.ToString(fmt);
                 }
                 else if (filter == "this_year")
                 {
@@ -264,13 +264,13 @@ namespace GalvoLin.Helpers
                 }
                 else if (filter == "this_last_month")
                 {
-                    // 1) Move back 1 month from today
+                    // Move back 1 month from today
                     var localToday = today.AddMonths(-1);
 
-                    // 2) First day of that month
+                    // First day of that month
                     var firstOfLastMonth = new DateTime(localToday.Year, localToday.Month, 1);
 
-                    // 3) Last day of the current month:
+                    // Last day of the current month:
                     // => new DateTime(today.Year, today.Month, 1) then AddMonths(1).AddDays(-1)
                     var currentMonthFirst = new DateTime(today.Year, today.Month, 1);
                     var lastOfCurrentMonth = currentMonthFirst.AddMonths(1).AddDays(-1);
@@ -298,12 +298,12 @@ namespace GalvoLin.Helpers
             else
             {
                 // Default: first day of current month → last day of current month
-                var firstOfMonth2 = new DateTime(today.Year, today.Month, 1);
+                var firstOfMonth = new DateTime(today.Year, today.Month, 1);
                 // Fallback when no filter and no complete custom range: the whole current month.
-                var lastOfMonth2 = firstOfMonth2.AddMonths(1).AddDays(-1);
+                var lastOfMonth = firstOfMonth.AddMonths(1).AddDays(-1);
 
-                filterDates["date1"] = firstOfMonth2.ToString(fmt);
-                filterDates["date2"] = lastOfMonth2.ToString(fmt);
+                filterDates["date1"] = firstOfMonth.ToString(fmt);
+                filterDates["date2"] = lastOfMonth.ToString(fmt);
             }
 
             return filterDates;
@@ -314,10 +314,10 @@ namespace GalvoLin.Helpers
         /// that document is missing. The "start"/"end" values come from the fiscal calendar arrays
         /// "calendar", "quarters" and "fiscal_year_ranges".
         /// </summary>
-        public static Dictionary<string, string>? GetFilterDateRange(string filterDate, Collection db)
+        public static Dictionary<string, string>? GetFilterDateRange(string filterDate, Collection collection)
         {
             // Retrieve the main calendar document
-            var calendarDoc = db.GetDocument("calendar_1");
+            var calendarDoc = collection.GetDocument("calendar_1");
 
             // If doc doesn't exist, fallback to today for both start and end
             if (calendarDoc == null)
@@ -366,11 +366,11 @@ namespace GalvoLin.Helpers
                         //   Sunday=0 → 6, Monday=1 → 0, Tuesday=2 → 1, ...
                         int dotnetDayOfWeek = (int)today.DayOfWeek; // 0..6
                         // Monday-based index, 0 (Monday) to 6 (Sunday).
-                        int pythonWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
+                        int mondayBasedWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
 
                         // On Sunday the week starts today; otherwise move back to the previous Sunday
                         DateTime startOfWeek;
-                        if (pythonWeekday == 6)
+                        if (mondayBasedWeekday == 6)
                         {
                             startOfWeek = today;
                         }
@@ -378,7 +378,7 @@ namespace GalvoLin.Helpers
                         {
                             // Moves back to the Sunday before. Wednesday (index 2) steps back 3
                             // days: 2025-01-08 gives 2025-01-05 to 2025-01-11.
-                            startOfWeek = today.AddDays(-(pythonWeekday + 1));
+                            startOfWeek = today.AddDays(-(mondayBasedWeekday + 1));
                         }
                         // Then add 6 days to get the end of that week
                         var endOfWeek = startOfWeek.AddDays(6);
@@ -395,7 +395,7 @@ namespace GalvoLin.Helpers
                     {
                         // Looks for a period that contains today and belongs to the current fiscal
                         // year. If none is found, both values are empty strings rather than null.
-                        var currentFiscalPeriod = GalvoLin.Helpers.DateHelpers.GetDatesQuarters(currentFiscalYear, todayString, calendar);
+                        var currentFiscalPeriod = GetDatesQuarters(currentFiscalYear, todayString, calendar);
                         string startStr = (currentFiscalPeriod != null)
                                             ? currentFiscalPeriod["start"]
                                             : "";
@@ -415,8 +415,7 @@ namespace GalvoLin.Helpers
                     {
                         // Returns null when the "calendar" array is absent. Values are empty
                         // strings when the P01 or P12 period is missing.
-                        var fiscalBoundaries = GetFiscalYearBoundaries(currentFiscalYear, calendar);
-                        return fiscalBoundaries;
+                        return GetFiscalYearBoundaries(currentFiscalYear, calendar);
                     }
 
                 // ---------------- “FISCAL YEAR YTD” ----------------
@@ -435,31 +434,26 @@ namespace GalvoLin.Helpers
                 case "last_fiscal_year":
                     {
                         // The same boundaries for the fiscal year before the stored current one.
-                        var fiscalBoundaries = GetFiscalYearBoundaries(currentFiscalYear - 1, calendar);
-                        return fiscalBoundaries;
+                        return GetFiscalYearBoundaries(currentFiscalYear - 1, calendar);
                     }
 
                 // ---------------- FY QUARTER 1..4 ----------------
                 case "fiscal_year_quarter_1":
                     {
                         // Quarters are matched on an integer "name" equal to the quarter number.
-                        var q1 = GetFiscalYearQuarters(currentFiscalYear, quarters, 1);
-                        return q1;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 1);
                     }
                 case "fiscal_year_quarter_2":
                     {
-                        var q2 = GetFiscalYearQuarters(currentFiscalYear, quarters, 2);
-                        return q2;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 2);
                     }
                 case "fiscal_year_quarter_3":
                     {
-                        var q3 = GetFiscalYearQuarters(currentFiscalYear, quarters, 3);
-                        return q3;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 3);
                     }
                 case "fiscal_year_quarter_4":
                     {
-                        var q4 = GetFiscalYearQuarters(currentFiscalYear, quarters, 4);
-                        return q4;
+                        return GetFiscalYearQuarters(currentFiscalYear, quarters, 4);
                     }
 
                 // ---------------- “WEEK TO DATE” ----------------
@@ -467,8 +461,8 @@ namespace GalvoLin.Helpers
                     {
                         // start of the week as in “this_week”, but we end at today
                         int dotnetDayOfWeek = (int)today.DayOfWeek;  // Sunday=0
-                        int pythonWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
-                        var startOfWeek = (pythonWeekday == 6) ? today : today.AddDays(-(pythonWeekday + 1));
+                        int mondayBasedWeekday = (dotnetDayOfWeek == 0) ? 6 : dotnetDayOfWeek - 1;
+                        var startOfWeek = (mondayBasedWeekday == 6) ? today : today.AddDays(-(mondayBasedWeekday + 1));
 
                         return new Dictionary<string, string>
                         {
@@ -481,9 +475,7 @@ namespace GalvoLin.Helpers
                 case "month_to_date":
                     {
                         // Returns null when no calendar period contains today.
-                        var currentFiscalPeriod = DateHelpers.GetCurrentFiscalPeriod(calendar);
-
-                        return currentFiscalPeriod;
+                        return GetCurrentFiscalPeriod(calendar);
                     }
 
                 // ---------------- “YEAR TO DATE” ----------------
@@ -496,14 +488,14 @@ namespace GalvoLin.Helpers
                         {
                             // Every matching entry overwrites newStart, so the last entry for the
                             // current fiscal year wins. When nothing matches, start stays empty.
-                            var rng = fiscalYearRanges.GetDictionary(i);
-                            if (rng == null)
+                            var range = fiscalYearRanges.GetDictionary(i);
+                            if (range == null)
                                 continue;
 
-                            int fy = rng.GetInt("fiscal_year");
+                            int fy = range.GetInt("fiscal_year");
                             if (fy == currentFiscalYear)
                             {
-                                newStart = rng.GetString("start");
+                                newStart = range.GetString("start");
                             }
                         }
 
@@ -639,12 +631,12 @@ namespace GalvoLin.Helpers
         /// Returns the full day name of the given date in the current UI culture,
         /// or an empty string if the date cannot be parsed.
         /// </summary>
-        public static string GetDayName(string d)
+        public static string GetDayName(string date)
         {
             try
             {
                 // A lenient parse, so formats other than yyyy-MM-dd are also accepted.
-                var parsedDate = DateTime.Parse(d, CultureInfo.InvariantCulture);
+                var parsedDate = DateTime.Parse(date, CultureInfo.InvariantCulture);
                 return parsedDate.ToString("dddd", CultureInfo.CurrentUICulture);
             }
             catch
@@ -699,10 +691,10 @@ namespace GalvoLin.Helpers
     /// <summary>
     /// Returns null only when the document is missing. A missing field comes back as 0.
     /// </summary>
-    public static int? GetCurrentFiscalYear(Collection db)
+    public static int? GetCurrentFiscalYear(Collection collection)
     {
 
-        var calendarDoc = db.GetDocument("calendar_1");
+        var calendarDoc = collection.GetDocument("calendar_1");
         // If the doc doesn't exist, return null
         if (calendarDoc == null)
             return null;
@@ -727,7 +719,7 @@ namespace GalvoLin.Helpers
         string date,
         ArrayObject periods)
     {
-        // 1) Attempt to parse the input date
+        // Attempt to parse the input date
         if (!DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture,
                                     DateTimeStyles.None, out var parsedDate))
         {
@@ -739,7 +731,7 @@ namespace GalvoLin.Helpers
         if (periods == null)
             return null;
 
-        // 2) For each period, see if `parsedDate` is within [start, end]
+        // For each period, see if `parsedDate` is within [start, end]
         for (int i = 0; i < periods.Count; i++)
         {
             // The first period in array order that contains the date and has the matching fiscal
@@ -773,7 +765,7 @@ namespace GalvoLin.Helpers
             }
         }
 
-        // 3) If we never found a match, return null
+        // If we never found a match, return null
         return null;
     }
 
@@ -1006,7 +998,7 @@ namespace GalvoLin.Helpers
         string fiscalYearStartDate,
         string fiscalYearEndDate)
     {
-        // 1) Parse strings into DateTime
+        // Parse strings into DateTime
         int fiscalYear = 0;
         // Null unless all three strings are exactly yyyy-MM-dd.
         if (DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture,
@@ -1017,13 +1009,13 @@ namespace GalvoLin.Helpers
                                    DateTimeStyles.None, out var fiscalYearEnd))
         {
 
-            // 3) Validate that fiscalYearEnd is not before fiscalYearStart
+            // Validate that fiscalYearEnd is not before fiscalYearStart
             if (fiscalYearEnd < fiscalYearStart)
             {
                 throw new Exception("Fiscal year end date must be after the start date.");
             }
 
-            // 4) Determine the fiscal year for the given date
+            // Determine the fiscal year for the given date
 
             {
                 // The bounds are shifted by one year at most, so a date more than a year outside
@@ -1040,14 +1032,14 @@ namespace GalvoLin.Helpers
                     // The date belongs to the previous fiscal year
                     fiscalYearStart = fiscalYearStart.AddYears(-1);
                     fiscalYearEnd = fiscalYearEnd.AddYears(-1);
-                    fiscalYear = (fiscalYearStart).Year;
+                    fiscalYear = fiscalYearStart.Year;
                 }
                 else
                 {
                     // The date belongs to the next fiscal year
                     fiscalYearStart = fiscalYearStart.AddYears(1);
                     fiscalYearEnd = fiscalYearEnd.AddYears(1);
-                    fiscalYear = (fiscalYearStart).Year;
+                    fiscalYear = fiscalYearStart.Year;
 
                 }
             }
@@ -1057,13 +1049,13 @@ namespace GalvoLin.Helpers
             return null;
         }
 
-        // 5) Calculate the number of days between the date and the fiscal year start
+        // Calculate the number of days between the date and the fiscal year start
         var totalDays = (parsedDate - fiscalYearStart).Days;
 
-        // 6) Determine the Sunday-start week number via Ceiling
+        // Determine the Sunday-start week number via Ceiling
         int weekNumberSunday = (int)Math.Ceiling((totalDays + 1) / 7.0);
 
-        // 7) Return dictionary of results
+        // Return dictionary of results
         return new Dictionary<string, string>
 {
     { "week_number", weekNumberSunday.ToString() },
@@ -1089,20 +1081,20 @@ namespace GalvoLin.Helpers
         // type.
         var culture = CultureInfo.InvariantCulture;
 
-        // 1) Parse the two date strings into DateTime
+        // Parse the two date strings into DateTime
         if (!DateTime.TryParseExact(fiscalStartDate, "yyyy-MM-dd", culture, DateTimeStyles.None, out DateTime fiscalStart))
-            throw new ArgumentException($"fiscalStartDate must be in {"yyyy-MM-dd"} format. Received '{fiscalStartDate}'.", nameof(fiscalStartDate));
+            throw new ArgumentException($"fiscalStartDate must be in yyyy-MM-dd format. Received '{fiscalStartDate}'.", nameof(fiscalStartDate));
         if (!DateTime.TryParseExact(fiscalEndDate, "yyyy-MM-dd", culture, DateTimeStyles.None, out DateTime fiscalEnd))
-            throw new ArgumentException($"fiscalEndDate must be in {"yyyy-MM-dd"} format. Received '{fiscalEndDate}'.", nameof(fiscalEndDate));
+            throw new ArgumentException($"fiscalEndDate must be in yyyy-MM-dd format. Received '{fiscalEndDate}'.", nameof(fiscalEndDate));
 
         // Ensure the fiscalStart is before or equal to fiscalEnd
         if (fiscalStart > fiscalEnd)
             throw new ArgumentException("fiscalStartDate must be on or before fiscalEndDate.");
 
-        // 2) We'll store the results here
+        // We'll store the results here
         var output = new List<Dictionary<string, string>>();
 
-        // 3) Loop week by week until the fiscal end date is passed.
+        // Loop week by week until the fiscal end date is passed.
         //    We track weekStartDate incrementally to avoid drifting.
         var weekStartDate = fiscalStart;
         int weekNo = 1;
@@ -1133,11 +1125,11 @@ namespace GalvoLin.Helpers
         return output;
     }
 
-    public static Dictionary<string, string>? GetFiscalYearRange(Collection db, string fiscalYear)
+    public static Dictionary<string, string>? GetFiscalYearRange(Collection collection, string fiscalYear)
     {
         // A missing document gives today/today, while a missing array or unmatched year gives
         // null. The first matching entry wins.
-        var calendarDoc = db.GetDocument("calendar_1");
+        var calendarDoc = collection.GetDocument("calendar_1");
         // If the doc doesn't exist -> fall back to today for both start and end
         if (calendarDoc == null)
             return new Dictionary<string, string>
@@ -1181,10 +1173,10 @@ namespace GalvoLin.Helpers
         return null;
     }
 
-    public static Dictionary<string, string>? GetWeekRangeFormDate(Collection db, string date)
+    public static Dictionary<string, string>? GetWeekRangeFormDate(Collection collection, string date)
     {
         // Get the current fiscal year from the database
-        var currentFiscalYearNullable = GetCurrentFiscalYear(db);
+        var currentFiscalYearNullable = GetCurrentFiscalYear(collection);
         // A stored fiscal year of 0 becomes "0", which is not empty and therefore continues to the
         // range lookup.
         string? currentFiscalYear = currentFiscalYearNullable.HasValue
@@ -1197,7 +1189,7 @@ namespace GalvoLin.Helpers
         }
 
         // Get the fiscal year range for the current fiscal year
-        var fiscalRange = GetFiscalYearRange(db, currentFiscalYear);
+        var fiscalRange = GetFiscalYearRange(collection, currentFiscalYear);
         // Also reached when the fiscal year has no range entry. Because the document's existence
         // was already checked above, today/today never arrives here.
         if (fiscalRange == null)
@@ -1215,7 +1207,7 @@ namespace GalvoLin.Helpers
             return null;
         }
         // Find the week that contains our date
-        foreach (var week in weeks!)
+        foreach (var week in weeks)
         {
             // Weeks do not overlap, so at most one can contain the date. An unparsable date
             // matches none.
@@ -1238,10 +1230,10 @@ namespace GalvoLin.Helpers
         try
         {
             // The day is always 1, so a leap-day date cannot make the constructor fail.
-            var dateString = DateTime.Now;
+            var now = DateTime.Now;
 
             // Create a new date for the first day of the same month in the previous year
-            var firstDayLastYear = new DateTime(dateString.Year - 1, dateString.Month, 1);
+            var firstDayLastYear = new DateTime(now.Year - 1, now.Month, 1);
 
             // Format as "yyyy-MM-dd"
             return firstDayLastYear.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -1252,17 +1244,17 @@ namespace GalvoLin.Helpers
         }
     }
 
-    /// <description>
+    /// <summary>
     /// Returns the year from the specified date string.
     /// For example, for "2025-01-03" it returns 2025.
-    /// </description>
-    public static int GetYearFromDate(string d)
+    /// </summary>
+    public static int GetYearFromDate(string date)
     {
         try
         {
             // Attempt to parse the date in "yyyy-MM-dd" format
             if (!DateTime.TryParseExact(
-                    d,
+                    date,
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -1282,20 +1274,20 @@ namespace GalvoLin.Helpers
         }
     }
 
-    /// <description>
+    /// <summary>
     /// Converts "HH:mm" time to 12-hour format with AM/PM, e.g. "14:33" -> "2:33 PM".
     /// Returns an empty string on any error or if input is null/blank.
-    /// </description>
-    public static string FormatTime(string d)
+    /// </summary>
+    public static string FormatTime(string time)
     {
-        // if d is empty or null => return ""
-        if (string.IsNullOrWhiteSpace(d))
+        // if time is empty or null => return ""
+        if (string.IsNullOrWhiteSpace(time))
             return string.Empty;
 
         try
         {
             // Parse the string as HH:mm in 24-hour format
-            var parsedTime = DateTime.ParseExact(d, "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None);
+            var parsedTime = DateTime.ParseExact(time, "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None);
 
             // Format to something like "2:33 PM"
             // "h:mm tt" => single-digit hour (2:33 PM), "tt" => AM/PM
@@ -1312,10 +1304,10 @@ namespace GalvoLin.Helpers
     /// Attempt to parse a date string "yyyy-MM-dd" and return the Month portion (1–12).
     /// If the input is invalid or not strictly in "yyyy-MM-dd" format, return 0.
     /// </summary>
-    public static int GetMonthNumber(string d)
+    public static int GetMonthNumber(string date)
     {
         // If null or empty => return 0
-        if (string.IsNullOrWhiteSpace(d))
+        if (string.IsNullOrWhiteSpace(date))
             return 0;
 
         // Requires the exact yyyy-MM-dd text; anything else gives 0.
@@ -1323,7 +1315,7 @@ namespace GalvoLin.Helpers
         {
             // Attempt to parse
             if (!DateTime.TryParseExact(
-                    d,
+                    date,
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -1336,7 +1328,7 @@ namespace GalvoLin.Helpers
             string reFormatted = parsedDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
             // If original wasn't exactly the same, return 0
-            if (!string.Equals(reFormatted, d, StringComparison.Ordinal))
+            if (!string.Equals(reFormatted, date, StringComparison.Ordinal))
                 return 0;
 
             // Return the month (1..12)
@@ -1353,34 +1345,34 @@ namespace GalvoLin.Helpers
     /// e.g. 1 -> "Jan", 2 -> "Feb", ... 12 -> "Dec".
     /// If month is outside 1..12, returns an empty string.
     /// </summary>
-    public static string GetShortMonthName(int m)
+    public static string GetShortMonthName(int month)
     {
-        if (m < 1 || m > 12)
+        if (month < 1 || month > 12)
             return string.Empty;
 
-        // The abbreviated names array is zero-based and has 13 entries, so m - 1 maps 1 to 12 onto
+        // The abbreviated names array is zero-based and has 13 entries, so month - 1 maps 1 to 12 onto
         // the real names.
         return CultureInfo
             .InvariantCulture
             .DateTimeFormat
-            .AbbreviatedMonthNames[m - 1];  // abbreviatedMonthNames[0] => "Jan"
+            .AbbreviatedMonthNames[month - 1];  // abbreviatedMonthNames[0] => "Jan"
     }
 
     /// <summary>
     /// Attempt to parse a date string and return the year portion (e.g. 2025).
     /// If the input is invalid, return 0.
     /// </summary>
-    public static int GetYear(string d)
+    public static int GetYear(string date)
     {
         // If null or empty => return 0
-        if (string.IsNullOrWhiteSpace(d))
+        if (string.IsNullOrWhiteSpace(date))
             return 0;
 
         // A lenient parse, unlike GetYearFromDate, which requires exactly yyyy-MM-dd.
         try
         {
             // Attempt to parse
-            if (!DateTime.TryParse(d, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate))
+            if (!DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate))
             {
                 return 0; // If parsing fails
             }
