@@ -29,7 +29,7 @@ public class BackroomRepo
         _transactionRepo = transactionRepo;
     }
 
-    // #2 Function to Get invoices of the weeks from Laudry Board Page
+    // Function to Get invoices of the weeks from Laudry Board Page
 
     public List<BkrWeekOrdersModel> GetOrdersOfTheWeek(string weekDate, string branchId, string status)
     {
@@ -82,7 +82,6 @@ public class BackroomRepo
         return weekOrders;
     }
 
-    // #3
     public BkrOrderModel GetSingleOrderDetails(string invoiceId, string reqType, string workingStatus)
     {
         var databaseName = AppConstants.DATABASE_NAME;
@@ -108,7 +107,6 @@ public class BackroomRepo
         return invoiceData;
     }
 
-    // #4
     public bool setOrderToEmployee(string invoiceId, string employeeId, List<string> selectedItems,
         List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills, string branchId)
     {
@@ -177,7 +175,6 @@ public class BackroomRepo
         return true;
     }
 
-    // #5
     public bool setOrderToComplete(string invoiceId, string employeeId, List<string> selectedItems,
         List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills, string branchId)
     {
@@ -230,7 +227,6 @@ public class BackroomRepo
         return true;
     }
 
-    // #6
     public bool setOrderToCancel(string invoiceId, string employeeId, List<string> selectedItems,
         List<string> selectedServiceName, List<int> selectedServiceQty, List<double> selectedOrderBills, string branchId)
     {
@@ -288,7 +284,6 @@ public class BackroomRepo
         return true;
     }
 
-    // #7
     public List<BkrEmployeeWorkedOnModel> GetEmployeeWorkedOrder(string invoiceId)
     {
         var docId = $"invoice_{invoiceId}";
@@ -338,7 +333,6 @@ public class BackroomRepo
         return new List<BkrEmployeeWorkedOnModel>();
     }
 
-    // #8
     public string BarcodeOrderEmployee(string id, string empId, string actionType, string invType, string branchId)
     {
         const string statusRack = "rack";
@@ -652,7 +646,6 @@ public class BackroomRepo
         }
     }
 
-    // #1
     public BkrOrderModel GetPrepReceipt(string invoiceId)
     {
         var databaseName = AppConstants.DATABASE_NAME;
@@ -730,7 +723,6 @@ public class BackroomRepo
         return invoiceData;
     }
 
-    // #9
     public string SavePrepOrder(string invType, string invoiceId, string employeeId, List<string> salesId,
         string workingStatus, string branchId)
     {
