@@ -125,6 +125,7 @@ public class StoreOpsTests : IClassFixture<PosApp>
         var c = await _app.LoggedInClient();
         string name = "Till " + Guid.NewGuid().ToString("N");
         var added = await Post(c, "api/printer-setup/add", ("name", name), ("type", "thermal"), ("status", "Active"));
+        await Task.Delay(2); // ids are the store and the time to the millisecond: one add per millisecond
         await Post(c, "api/printer-setup/add", ("name", name + "b"), ("type", "label"), ("status", "Inactive"));
         async Task<List<JToken>> Mine() => (await Json(await c.GetAsync("api/printer-setup/lists")))["data"]
             .Select(r => r["p"]).Where(p => ((string)p["printer_name"]).StartsWith(name)).ToList();
@@ -147,6 +148,7 @@ public class StoreOpsTests : IClassFixture<PosApp>
         var c = await _app.LoggedInClient();
         string heading = "Thanks " + Guid.NewGuid().ToString("N");
         await Post(c, "api/printer-receipt/add", ("heading", heading), ("content", "Come again"), ("priority", "1"), ("status", "Active"));
+        await Task.Delay(2); // ids are the store and the time to the millisecond: one add per millisecond
         await Post(c, "api/printer-receipt/add", ("heading", heading + "b"), ("content", "No refunds"), ("priority", "2"), ("status", "Active"));
         async Task<List<JToken>> Mine() => (await Json(await c.GetAsync("api/printer-receipt/lists")))["data"]
             .Select(r => r["pr"]).Where(p => ((string)p["receipt_heading"]).StartsWith(heading)).ToList();
